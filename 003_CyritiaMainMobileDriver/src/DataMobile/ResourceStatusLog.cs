@@ -1,0 +1,16 @@
+using Cyritia.Main.Mobile.Driver.Utility;
+
+namespace Cyritia.Main.Mobile.Driver.DataMobile
+{
+    /// <summary>
+    /// Subclass so ObjectCreator can hand sync this driver-side type.
+    /// </summary>
+    public class ResourceStatusLog : SyncData.ResourceStatusLog
+    {
+        #region Public Methods
+
+        public ResourceStatusLog()
+        { }
+        #endregion
+    }
+}

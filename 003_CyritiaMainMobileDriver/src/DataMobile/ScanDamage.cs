@@ -1,0 +1,15 @@
+namespace Cyritia.Main.Mobile.Driver.DataMobile
+{
+    /// <summary>
+    /// Subclass so ObjectCreator can hand sync this driver-side type.
+    /// </summary>
+    public class ScanDamage : SyncData.ScanDamage
+    {
+        #region Public Methods
+
+        public ScanDamage()
+        { }
+
+        #endregion Public Methods
+    }
+}

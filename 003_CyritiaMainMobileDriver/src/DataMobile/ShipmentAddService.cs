@@ -1,0 +1,11 @@
+namespace Cyritia.Main.Mobile.Driver.DataMobile
+{
+    /// <summary>
+    /// Subclass so ObjectCreator can hand sync this driver-side type.
+    /// </summary>
+    public class ShipmentAddService : SyncData.ShipmentAddService
+    {
+        #region Public Methods
+        #endregion Public Methods
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.Maui.Controls;
+
+namespace Cyritia.Main.Mobile.Driver.Renderers
+{
+    /// <summary>
+    /// Subclass kept as its own type; it adds nothing to Picker.
+    /// </summary>
+    public class BorderlessPicker : Picker
+    {
+        public BorderlessPicker() : base()
+        {
+        }
+    }
+}

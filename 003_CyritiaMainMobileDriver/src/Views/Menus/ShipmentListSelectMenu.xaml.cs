@@ -1,0 +1,15 @@
+using Cyritia.Main.Mobile.Driver.ViewModels;
+using Cyritia.Main.Mobile.Driver.Views.Folders.EquipmentStatusViews;
+using Cyritia.Main.Mobile.SyncData.Models;
+
+namespace Cyritia.Main.Mobile.Driver.Views.Menus;
+
+public partial class ShipmentListSelectMenu : BottomMenuView
+{
+    public ShipmentListSelectMenu()
+    {
+        InitializeComponent();
+        // XAML binds IsOpen, CloseSelectCommand and ShipmentOptions to this view model.
+        BindingContext = new ShipmentListSelectViewModel();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Cyritia.Main.Mobile.SyncData
+{
+    using Interfaces.Synchronization.SyncData;
+
+    /// <summary>
+    /// Implemented by records that hold a Shipment.
+    /// </summary>
+    interface IShipmentParent
+    {
+        Shipment Shipment { get; set; }
+    }
+}

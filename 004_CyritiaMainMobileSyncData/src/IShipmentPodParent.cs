@@ -1,0 +1,13 @@
+namespace Cyritia.Main.Mobile.SyncData
+{
+    using Interfaces.Synchronization.SyncData;
+
+    /// <summary>
+    /// Implemented by records such as UnknownShipmentScan that hold a ShipmentPod.
+    /// </summary>
+    interface IShipmentPodParent
+    {
+        ShipmentPod ShipmentPod { get; set; }
+    }
+
+}
