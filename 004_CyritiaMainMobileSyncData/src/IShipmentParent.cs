@@ -1,6 +1,5 @@
 namespace Cyritia.Main.Mobile.SyncData
 {
-    using Interfaces.Synchronization.SyncData;
 
     /// <summary>
     /// Implemented by records that hold a Shipment.

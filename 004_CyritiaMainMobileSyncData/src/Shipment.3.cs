@@ -11,10 +11,8 @@ namespace Cyritia.Main.Mobile.SyncData
     /// are change-tracked. Plain auto-properties change silently and reach the output only when the
     /// record is otherwise sent or written to file.
     /// </summary>
-    public class Shipment : SyncBase
+    public partial class Shipment : SyncBase
     {
-        public int SHI_DEL_Id_Consignment { get; set; }
-        protected bool _DEL_CNT_CreateNewAddresses;
         public bool DEL_CNT_CreateNewAddresses
         {
             get { return this._DEL_CNT_CreateNewAddresses; }
@@ -34,7 +32,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected bool _DEL_CNT_ConsignmentShipmentsShareUpdate;
         public bool DEL_CNT_ConsignmentShipmentsShareUpdate
         {
             get { return this._DEL_CNT_ConsignmentShipmentsShareUpdate; }
@@ -48,7 +45,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected int _SAS_ShortId;
         public int SAS_ShortId
         {
             get { return this._SAS_ShortId; }
@@ -62,7 +58,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected int _SHI_PLI_Id;
         public int SHI_PLI_Id
         {
             get { return this._SHI_PLI_Id; }
@@ -76,7 +71,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected int _SHI_PLI_Id_Parent;
         public int SHI_PLI_Id_Parent
         {
             get { return this._SHI_PLI_Id_Parent; }
@@ -90,19 +84,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        /// <summary>
-        /// The address ids, resource, status and order fields below are not tracked. Setting them
-        /// alone does not flag the shipment for sync.
-        /// </summary>
-        public int SHI_ADR_Id_From { get; set; }
-        public int SHI_ADR_Id_To { get; set; }
-        public int SHI_ADR_Id_DeliveryFrom { get; set; }
-        public int SHI_ADR_Id_DeliveryTo { get; set; }
-        public int SHI_SMT_Id { get; set; }
-        public int SHI_RES_OFF_Id { get; set; }
-        public int SHI_RES_Id { get; set; }
-        public int SHI_SHS_Id { get; set; }
-        protected bool _SHS_Completed;
         public bool SHS_Completed
         {
             get { return this._SHS_Completed; }
@@ -116,7 +97,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected bool _SAS_Revoked;
         public bool SAS_Revoked
         {
             get { return this._SAS_Revoked; }
@@ -130,7 +110,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected bool _SAS_RevokedConfirmed;
         public bool SAS_RevokedConfirmed
         {
             get { return this._SAS_RevokedConfirmed; }
@@ -144,75 +123,11 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        /// <summary>
-        /// Starts at 9999 rather than null. It serializes as 9999 until it is assigned, and as 0
-        /// only once it is explicitly set to null.
-        /// </summary>
-        public int? SHI_AddressIndexFrom { get; set; } = 9999;
-        public int? SHI_AddressIndexTo { get; set; } = 9999;
-        public DateTime SHI_OrderDate { get; set; }
-        public DateTime SHI_ShipmentDate { get; set; }
-        public DateTime SHI_EarliestPickupTime { get; set; }
-        public DateTime SHI_LatestPickupTime { get; set; }
-        public DateTime SHI_EarliestDeliveryTime { get; set; }
-        public DateTime SHI_LatestDeliveryTime { get; set; }
-        public string SHI_Customer { get; set; } = "";
-        string SHI_CustomerId = "";
-        public string SHI_CustomerCode { get; set; } = "";
-        public string SHI_CustomerReference { get; set; } = "";
-        string SHI_CustomerReferencePhone { get; set; } = "";
-        string SHI_CustomerReferenceMobilePhone { get; set; } = "";
-        public string SHI_ServiceType { get; set; } = "";
-        public string SHI_ServiceTypeCode { get; set; } = "";
-        public string SHI_VehicleType { get; set; } = "";
-        public string SHI_VehicleTypeCode { get; set; } = "";
-        public string SHI_ProjectCode { get; set; } = "";
-        public string SHI_Products { get; set; } = "";
-        public string SHI_FreightBill { get; set; } = "";
-        public string SHI_ProjectNumber { get; set; } = "";
-        public string SHI_CustomerProject { get; set; } = "";
-        string SHI_CustomerProjectCode { get; set; } = "";
-        string SHI_CustomerProjectDescr { get; set; } = "";
-        public string SHI_GoodsType { get; set; } = "";
-        public string SHI_SenderReference { get; set; } = "";
-        public string SHI_ReceiverReference { get; set; } = "";
-        public decimal SHI_TimeMinutes { get; set; }
-        public decimal SHI_DistanceKM { get; set; }
-        public decimal SHI_OdometerStart { get; set; }
-        public decimal SHI_OdometerEnd { get; set; }
-        public decimal? SHI_Volume { get; set; }
-        public decimal? SHI_Area { get; set; }
-        public decimal? SHI_LoadMeter { get; set; }
-        public decimal? SHI_Weight { get; set; }
-        public decimal? SHI_ExtraDimension1 { get; set; }
-        public decimal? SHI_ExtraDimension2 { get; set; }
-        public decimal? SHI_ExtraDimension3 { get; set; }
-        public decimal? SHI_ExtraDimension4 { get; set; }
-        public decimal? SHI_ExtraDimension5 { get; set; }
         string _SHI_ExtraId1 = string.Empty;
         string _SHI_ExtraId2 = string.Empty;
         string _SHI_ExtraId3 = string.Empty;
         string _SHI_ExtraId4 = string.Empty;
         string _SHI_ExtraId5 = string.Empty;
-        public decimal SHI_FuelUsageStart { get; set; }
-        public decimal SHI_FuelUsageEnd { get; set; }
-        public int SHI_Packages { get; set; }
-        public int SHI_Order { get; set; }
-        public string SHI_ExternalMessage { get; set; } = "";
-        public string SHI_Message { get; set; } = "";
-        string SHI_MessageExtra = "";
-        public string SHI_SenderInstruction { get; set; } = "";
-        public string SHI_DriverMessage { get; set; } = "";
-        public string SHI_ExternalId { get; set; } = "";
-        public string SHI_ConsignmentExternalId { get; set; } = "";
-        public string SHI_ShipmentId { get; set; } = "";
-        public string SHI_DEL_Id { get; set; } = "";
-        string SHI_OrderGuid = "";
-        string SHI_OrderPrice = "";
-        string SHI_OrderReceiver = "";
-        string SHI_DeliveryOptions = "";
-        string SHI_DeliveryOptionNames = "";
-        protected string _SHI_FBO_Descr;
         public string SHI_FBO_Descr
         {
             get { return this._SHI_FBO_Descr; }
@@ -228,7 +143,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 }
             }
         }
-        protected decimal? _SHI_FBO_Cost;
         public decimal? SHI_FBO_Cost
         {
             get { return this._SHI_FBO_Cost; }
@@ -245,7 +159,6 @@ namespace Cyritia.Main.Mobile.SyncData
             }
         }
 
-        protected string _SHI_FBO_FBT;
         public string SHI_FBO_FBT
         {
             get { return this._SHI_FBO_FBT; }
@@ -260,7 +173,6 @@ namespace Cyritia.Main.Mobile.SyncData
             }
         }
 
-        protected string _SHI_FDE_Name;
         public string SHI_FDE_Name
         {
             get { return this._SHI_FDE_Name; }
@@ -275,7 +187,6 @@ namespace Cyritia.Main.Mobile.SyncData
             }
         }
 
-        protected DateTime _SHI_FBO_DepartureDateTime;
         public DateTime SHI_FBO_DepartureDateTime
         {
             get { return this._SHI_FBO_DepartureDateTime; }
@@ -290,7 +201,6 @@ namespace Cyritia.Main.Mobile.SyncData
             }
         }
 
-        protected DateTime _SHI_FBO_ArrivalDateTime;
         public DateTime SHI_FBO_ArrivalDateTime
         {
             get { return this._SHI_FBO_ArrivalDateTime; }
@@ -307,32 +217,12 @@ namespace Cyritia.Main.Mobile.SyncData
 
         string SHI_DeliveryConfirmationEmail { get; set; } = "";
         string SHI_DeliveryConfirmationSms { get; set; } = "";
-        string SHI_CustomerPhone1 { get; set; } = "";
-        string SHI_CustomerPhone2 { get; set; } = "";
-        string SHI_CustomerNumber { get; set; } = "";
         string SHI_RouteName = "";
-        public bool SHI_Locked { get; set; }
-        string SHI_DEL_ExternalId = "";
-        public bool SHI_PodNameMandatory { get; set; }
-        public bool SHI_PodSignatureMandatory { get; set; }
-        public bool SHI_PodRemarkMandatory { get; set; }
-        public bool SHI_WarnIfEarlyPickup { get; set; }
-        string SHI_TimeFailureComment = "";
-        string SHI_TrailerName = "";
-        string SHI_TrailerNumber = "";
-        string SHI_TrailerRegNr = "";
-        string SHI_TrailerSupplier = "";
-        string SHI_TRA_Name = "";
-        string DEL_TRA_Name = "";
-        protected DateTime _SHI_Changed;
         /// <summary>
         /// Read-only from outside. It can only be set through the protected field.
         /// </summary>
         public DateTime SHI_Changed { get { return this._SHI_Changed; } }
-        string SHI_TRA_Code = "";
-        string DEL_TRA_Code = "";
         public List<ShipmentScan> ShipmentScans = new List<ShipmentScan>();
-        private bool? _scanned = false;
 
         public string SHI_ExternalStatusId = "";
 
@@ -340,25 +230,21 @@ namespace Cyritia.Main.Mobile.SyncData
         /// Address setters do no change tracking. Whether an address is sent depends on that
         /// address's own SyncRequired and ContainsData.
         /// </summary>
-        protected Address _addressFrom;
         public Address AddressFrom
         {
             get { return _addressFrom; }
             set { _addressFrom = value; }
         }
-        protected Address _addressTo;
         public Address AddressTo
         {
             get { return _addressTo; }
             set { _addressTo = value; }
         }
-        protected Address _deliveryAddressFrom;
         public Address DeliveryAddressFrom
         {
             get { return _deliveryAddressFrom; }
             set { _deliveryAddressFrom = value; }
         }
-        protected Address _deliveryAddressTo;
         public Address DeliveryAddressTo
         {
             get { return _deliveryAddressTo; }
@@ -369,133 +255,114 @@ namespace Cyritia.Main.Mobile.SyncData
         /// Child lists are created by the constructor with this shipment as parent. Replacing one
         /// through the setter with a list built for another parent breaks that link.
         /// </summary>
-        protected ObjectListWithParent<ShipmentAddService, Shipment> _shipmentAddService;
         public ObjectListWithParent<ShipmentAddService, Shipment> ShipmentAddService
         {
             get { return _shipmentAddService; }
             set { _shipmentAddService = value; }
         }
 
-        protected ObjectListWithParent<ShipmentDamage, Shipment> _shipmentDamage;
         public ObjectListWithParent<ShipmentDamage, Shipment> ShipmentDamage
         {
             get { return _shipmentDamage; }
             set { _shipmentDamage = value; }
         }
 
-        protected ObjectListWithParent<ShipmentAddServiceType, Shipment> _shipmentAddServiceType;
         public ObjectListWithParent<ShipmentAddServiceType, Shipment> ShipmentAddServiceType
         {
             get { return _shipmentAddServiceType; }
             set { _shipmentAddServiceType = value; }
         }
 
-        protected ObjectListWithParent<ShipmentPod, Shipment> _shipmentPod;
         public ObjectListWithParent<ShipmentPod, Shipment> ShipmentPod
         {
             get { return _shipmentPod; }
             set { _shipmentPod = value; }
         }
 
-        protected ObjectListWithParent<ShipmentPodType, Shipment> _shipmentPodType;
         public ObjectListWithParent<ShipmentPodType, Shipment> ShipmentPodType
         {
             get { return _shipmentPodType; }
             set { _shipmentPodType = value; }
         }
 
-        protected ObjectListWithParent<ShipmentPodSuggestion, Shipment> _shipmentPodSuggestion;
         public ObjectListWithParent<ShipmentPodSuggestion, Shipment> ShipmentPodSuggestion
         {
             get { return _shipmentPodSuggestion; }
             set { _shipmentPodSuggestion = value; }
         }
 
-        protected ObjectListWithParent<ShipmentStatus, Shipment> _shipmentStatus;
         public ObjectListWithParent<ShipmentStatus, Shipment> ShipmentStatus
         {
             get { return _shipmentStatus; }
             set { _shipmentStatus = value; }
         }
 
-        protected ObjectListWithParent<ShipmentStatusLog, Shipment> _shipmentStatusLog;
         public ObjectListWithParent<ShipmentStatusLog, Shipment> ShipmentStatusLog
         {
             get { return _shipmentStatusLog; }
             set { _shipmentStatusLog = value; }
         }
 
-        protected ObjectListWithParent<ShipmentChange, Shipment> _shipmentChange;
         public ObjectListWithParent<ShipmentChange, Shipment> ShipmentChange
         {
             get { return _shipmentChange; }
             set { _shipmentChange = value; }
         }
 
-        protected ObjectListWithParent<Attachment, Shipment> _shipmentAttachment;
         public ObjectListWithParent<Attachment, Shipment> ShipmentAttachment
         {
             get { return _shipmentAttachment; }
             set { _shipmentAttachment = value; }
         }
 
-        protected ObjectListWithParent<ShipmentPackage, Shipment> _shipmentPackage;
         public ObjectListWithParent<ShipmentPackage, Shipment> ShipmentPackage
         {
             get { return _shipmentPackage; }
             set { _shipmentPackage = value; }
         }
 
-        protected ObjectListWithParent<ContainerItem, Shipment> _shipmentContainerItem;
         public ObjectListWithParent<ContainerItem, Shipment> ShipmentContainerItem
         {
             get { return _shipmentContainerItem; }
             set { _shipmentContainerItem = value; }
         }
 
-        protected ObjectListWithParent<ShipmentPriceItem, Shipment> _shipmentPriceItem;
         public ObjectListWithParent<ShipmentPriceItem, Shipment> ShipmentPriceItem
         {
             get { return _shipmentPriceItem; }
             set { _shipmentPriceItem = value; }
         }
 
-        protected ObjectListWithParent<ShipmentArticle, Shipment> _shipmentArticle;
         public ObjectListWithParent<ShipmentArticle, Shipment> ShipmentArticle
         {
             get { return _shipmentArticle; }
             set { _shipmentArticle = value; }
         }
 
-        protected ObjectListWithParent<ShipmentProject, Shipment> _shipmentProject;
         public ObjectListWithParent<ShipmentProject, Shipment> ShipmentProject
         {
             get { return _shipmentProject; }
             set { _shipmentProject = value; }
         }
 
-        protected ObjectListWithParent<ShipmentQuery, Shipment> _shipmentQuery;
         public ObjectListWithParent<ShipmentQuery, Shipment> ShipmentQuery
         {
             get { return _shipmentQuery; }
             set { _shipmentQuery = value; }
         }
 
-        protected ObjectListWithParent<LooseItem, Shipment> _shipmentLooseItem;
         public ObjectListWithParent<LooseItem, Shipment> ShipmentLooseItem
         {
             get { return _shipmentLooseItem; }
             set { _shipmentLooseItem = value; }
         }
 
-        protected ObjectListWithParent<Lock, Shipment> _shipmentLock;
         public ObjectListWithParent<Lock, Shipment> ShipmentLock
         {
             get { return _shipmentLock; }
             set { _shipmentLock = value; }
         }
 
-        protected ObjectListWithParent<ShipmentConsignmentAddress, Shipment> _shipmentConsignmentAddress;
         public ObjectListWithParent<ShipmentConsignmentAddress, Shipment> ShipmentConsignmentAddress
         {
             get { return _shipmentConsignmentAddress; }
@@ -505,7 +372,6 @@ namespace Cyritia.Main.Mobile.SyncData
         /// <summary>
         /// Sort order is serialized under tag "8" but is not change-tracked.
         /// </summary>
-        protected int _driverSortOrder;
         public int DriverSortOrder
         {
             get { return _driverSortOrder; }
@@ -514,8 +380,6 @@ namespace Cyritia.Main.Mobile.SyncData
         /// <summary>
         /// Plain flag with no tracking. It is not serialized here.
         /// </summary>
-        protected bool _newIncomingShipment;
-
         public bool NewIncomingShipment
         {
             get { return _newIncomingShipment; }

@@ -8,67 +8,10 @@ namespace Cyritia.Main.Mobile.SyncData
 	/// existing children by key, so a repeated sync updates objects in place instead of duplicating
 	/// them.
 	/// </summary>
-	public class Shipment : SyncBase
+	public partial class Shipment : SyncBase
 	{
 		// Backing fields
-		protected int _SHI_ADR_Id_From = 0;
-		protected int _SHI_ADR_Id_To = 0;
-		protected int _SHI_ADR_Id_DeliveryFrom = 0;
-		protected int _SHI_ADR_Id_DeliveryTo = 0;
-		protected bool? _SHI_ServiceTypeAllowAddPackage = null;
-
-		protected Address? _addressFrom = null;
-		protected Address? _addressTo = null;
-		protected Address? _deliveryAddressFrom = null;
-		protected Address? _deliveryAddressTo = null;
-
-		protected ObjectListWithParent<ShipmentAddService, Shipment> _shipmentAddService;
-		protected ObjectListWithParent<ShipmentDamage, Shipment> _shipmentDamage;
-		protected ObjectListWithParent<ShipmentAddServiceType, Shipment> _shipmentAddServiceType;
-		protected ObjectListWithParent<ShipmentPod, Shipment> _shipmentPod;
-		protected ObjectListWithParent<ShipmentPodType, Shipment> _shipmentPodType;
-		protected ObjectListWithParent<ShipmentPodSuggestion, Shipment> _shipmentPodSuggestion;
-		protected ObjectListWithParent<ShipmentStatus, Shipment> _shipmentStatus;
-		protected ObjectListWithParent<ShipmentStatusLog, Shipment> _shipmentStatusLog;
-		protected ObjectListWithParent<ShipmentChange, Shipment> _shipmentChange;
-		protected ObjectListWithParent<Attachment, Shipment> _shipmentAttachment;
-		protected ObjectListWithParent<ShipmentPackage, Shipment> _shipmentPackage;
-		protected ObjectListWithParent<ContainerItem, Shipment> _shipmentContainerItem;
-		protected ObjectListWithParent<ShipmentPriceItem, Shipment> _shipmentPriceItem;
-		protected ObjectListWithParent<ShipmentArticle, Shipment> _shipmentArticle;
-		protected ObjectListWithParent<ShipmentProject, Shipment> _shipmentProject;
-		protected ObjectListWithParent<ShipmentQuery, Shipment> _shipmentQuery;
-		protected ObjectListWithParent<LooseItem, Shipment> _shipmentLooseItem;
-		protected ObjectListWithParent<Lock, Shipment> _shipmentLock;
-		protected ObjectListWithParent<ShipmentConsignmentAddress, Shipment> _shipmentConsignmentAddress;
-
 		private bool? _scanned = null;
-
-		// Model properties
-		public override Tables Table => Tables.Shipment;
-
-		public int SHI_ADR_Id_From { get => _SHI_ADR_Id_From; set => _SHI_ADR_Id_From = value; }
-		public int SHI_ADR_Id_To { get => _SHI_ADR_Id_To; set => _SHI_ADR_Id_To = value; }
-		public int SHI_ADR_Id_DeliveryFrom { get => _SHI_ADR_Id_DeliveryFrom; set => _SHI_ADR_Id_DeliveryFrom = value; }
-		public int SHI_ADR_Id_DeliveryTo { get => _SHI_ADR_Id_DeliveryTo; set => _SHI_ADR_Id_DeliveryTo = value; }
-		public DateTime SHI_OrderDate { get; set; }
-		public DateTime SHI_ShipmentDate { get; set; }
-
-		public ObjectListWithParent<ShipmentAddService, Shipment> ShipmentAddService { get => _shipmentAddService; set => _shipmentAddService = value; }
-		public ObjectListWithParent<ShipmentDamage, Shipment> ShipmentDamage { get => _shipmentDamage; set => _shipmentDamage = value; }
-		public ObjectListWithParent<ShipmentAddServiceType, Shipment> ShipmentAddServiceType { get => _shipmentAddServiceType; set => _shipmentAddServiceType = value; }
-		public ObjectListWithParent<ShipmentPod, Shipment> ShipmentPod { get => _shipmentPod; set => _shipmentPod = value; }
-		public ObjectListWithParent<ShipmentPodType, Shipment> ShipmentPodType { get => _shipmentPodType; set => _shipmentPodType = value; }
-		public ObjectListWithParent<ShipmentPodSuggestion, Shipment> ShipmentPodSuggestion { get => _shipmentPodSuggestion; set => _shipmentPodSuggestion = value; }
-		public ObjectListWithParent<ShipmentStatus, Shipment> ShipmentStatus { get => _shipmentStatus; set => _shipmentStatus = value; }
-		public ObjectListWithParent<ShipmentStatusLog, Shipment> ShipmentStatusLog { get => _shipmentStatusLog; set => _shipmentStatusLog = value; }
-		public ObjectListWithParent<ShipmentChange, Shipment> ShipmentChange { get => _shipmentChange; set => _shipmentChange = value; }
-		public ObjectListWithParent<ShipmentPackage, Shipment> ShipmentPackage { get => _shipmentPackage; set => _shipmentPackage = value; }
-		public ObjectListWithParent<ShipmentPriceItem, Shipment> ShipmentPriceItem { get => _shipmentPriceItem; set => _shipmentPriceItem = value; }
-		public ObjectListWithParent<ShipmentArticle, Shipment> ShipmentArticle { get => _shipmentArticle; set => _shipmentArticle = value; }
-		public ObjectListWithParent<ShipmentProject, Shipment> ShipmentProject { get => _shipmentProject; set => _shipmentProject = value; }
-		public ObjectListWithParent<ShipmentQuery, Shipment> ShipmentQuery { get => _shipmentQuery; set => _shipmentQuery = value; }
-		public ObjectListWithParent<ShipmentConsignmentAddress, Shipment> ShipmentConsignmentAddress { get => _shipmentConsignmentAddress; set => _shipmentConsignmentAddress = value; }
 
 		// Deserialization
 		protected override bool DeserializeV2AddChildObject(TableData tableData, SyncBase syncObject, SerializeMethod method, List<SyncBase> changes)

@@ -216,6 +216,63 @@ namespace Cyritia.Main.Mobile.SyncData
         /// </summary>
         protected DateTime _SHI_Changed;
 
+        #region "Strings and address indexes"
+        /// <summary>
+        /// Strings start as "" and the address indexes as 9999, the defaults SerializeV2 leaves
+        /// out, so a fresh object reads the same as one that received none of these fields.
+        /// </summary>
+        protected string _DEL_TRA_Code = "";
+        protected string _DEL_TRA_Name = "";
+        protected string _SHI_ConsignmentExternalId = "";
+        protected string _SHI_Customer = "";
+        protected string _SHI_CustomerCode = "";
+        protected string _SHI_CustomerId = "";
+        protected string _SHI_CustomerNumber = "";
+        protected string _SHI_CustomerPhone1 = "";
+        protected string _SHI_CustomerPhone2 = "";
+        protected string _SHI_CustomerProject = "";
+        protected string _SHI_CustomerProjectCode = "";
+        protected string _SHI_CustomerProjectDescr = "";
+        protected string _SHI_CustomerReference = "";
+        protected string _SHI_CustomerReferenceMobilePhone = "";
+        protected string _SHI_CustomerReferencePhone = "";
+        protected string _SHI_DEL_ExternalId = "";
+        protected string _SHI_DEL_Id = "";
+        protected string _SHI_DeliveryOptionNames = "";
+        protected string _SHI_DeliveryOptions = "";
+        protected string _SHI_DriverMessage = "";
+        protected string _SHI_ExternalId = "";
+        protected string _SHI_ExternalMessage = "";
+        protected string _SHI_FreightBill = "";
+        protected string _SHI_GoodsType = "";
+        protected string _SHI_Message = "";
+        protected string _SHI_MessageExtra = "";
+        protected string _SHI_OrderGuid = "";
+        protected string _SHI_OrderPrice = "";
+        protected string _SHI_OrderReceiver = "";
+        protected string _SHI_Products = "";
+        protected string _SHI_ProjectCode = "";
+        protected string _SHI_ProjectNumber = "";
+        protected string _SHI_ReceiverReference = "";
+        protected string _SHI_RouteName = "";
+        protected string _SHI_SenderInstruction = "";
+        protected string _SHI_SenderReference = "";
+        protected string _SHI_ServiceType = "";
+        protected string _SHI_ServiceTypeCode = "";
+        protected string _SHI_ShipmentId = "";
+        protected string _SHI_TRA_Code = "";
+        protected string _SHI_TRA_Name = "";
+        protected string _SHI_TimeFailureComment = "";
+        protected string _SHI_TrailerName = "";
+        protected string _SHI_TrailerNumber = "";
+        protected string _SHI_TrailerRegNr = "";
+        protected string _SHI_TrailerSupplier = "";
+        protected string _SHI_VehicleType = "";
+        protected string _SHI_VehicleTypeCode = "";
+        protected int? _SHI_AddressIndexFrom = 9999;
+        protected int? _SHI_AddressIndexTo = 9999;
+        #endregion
+
         #region "Address object variables"
         /// <summary>
         /// The address objects sit next to the address ids above. Setting an id does not replace
@@ -354,7 +411,7 @@ namespace Cyritia.Main.Mobile.SyncData
                     // The int cast of the ShipmentChange value and the name string must both match
                     // this property. A copied setter that keeps the wrong code or name would
                     // report the change under another field.
-                    RegisterChange((int)ShipmentChange.Values.SHI_DEL_Id_Consignment, value, "SHI_DEL_Id_Consignment");
+                    RegisterChange((int)PropertyNumbers.SHI_DEL_Id_Consignment, value, "SHI_DEL_Id_Consignment");
 
                     _SHI_DEL_Id_Consignment = value;
                     SetDataChanged(true, "SHI_DEL_Id_Consignment");
@@ -368,7 +425,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ADR_Id_From != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ADR_Id_From, value, "SHI_ADR_Id_From");
+                    RegisterChange((int)PropertyNumbers.SHI_ADR_Id_From, value, "SHI_ADR_Id_From");
 
                     _SHI_ADR_Id_From = value;
                     SetDataChanged(true, "SHI_ADR_Id_From");
@@ -386,7 +443,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_TFR_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_TFR_Id, value, "SHI_TFR_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_TFR_Id, value, "SHI_TFR_Id");
 
                     _SHI_TFR_Id = value;
                     SetDataChanged(true, "SHI_TFR_Id");
@@ -400,7 +457,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ADR_Id_To != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ADR_Id_To, value, "SHI_ADR_Id_To");
+                    RegisterChange((int)PropertyNumbers.SHI_ADR_Id_To, value, "SHI_ADR_Id_To");
 
                     _SHI_ADR_Id_To = value;
                     SetDataChanged(true, "SHI_ADR_Id_To");
@@ -414,7 +471,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ADR_Id_DeliveryFrom != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ADR_Id_DeliveryFrom, value, "SHI_ADR_Id_DeliveryFrom");
+                    RegisterChange((int)PropertyNumbers.SHI_ADR_Id_DeliveryFrom, value, "SHI_ADR_Id_DeliveryFrom");
 
                     _SHI_ADR_Id_DeliveryFrom = value;
                     SetDataChanged(true, "SHI_ADR_Id_DeliveryFrom");
@@ -431,7 +488,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ADR_Id_DeliveryTo != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ADR_Id_DeliveryTo, value, "SHI_ADR_Id_DeliveryTo");
+                    RegisterChange((int)PropertyNumbers.SHI_ADR_Id_DeliveryTo, value, "SHI_ADR_Id_DeliveryTo");
 
                     _SHI_ADR_Id_DeliveryTo = value;
                     SetDataChanged(true, "SHI_ADR_Id_DeliveryTo");
@@ -445,7 +502,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_SMT_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_SMT_Id, value, "SHI_SMT_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_SMT_Id, value, "SHI_SMT_Id");
 
                     _SHI_SMT_Id = value;
                     SetDataChanged(true, "SHI_SMT_Id");
@@ -459,7 +516,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_RES_OFF_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_RES_OFF_Id, value, "SHI_RES_OFF_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_RES_OFF_Id, value, "SHI_RES_OFF_Id");
 
                     _SHI_RES_OFF_Id = value;
                     SetDataChanged(true, "SHI_RES_OFF_Id");
@@ -473,7 +530,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_RES_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_RES_Id, value, "SHI_RES_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_RES_Id, value, "SHI_RES_Id");
 
                     _SHI_RES_Id = value;
                     SetDataChanged(true, "SHI_RES_Id");
@@ -487,7 +544,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_VHC_OFF_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_VHC_OFF_Id, value, "SHI_VHC_OFF_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_VHC_OFF_Id, value, "SHI_VHC_OFF_Id");
 
                     _SHI_VHC_OFF_Id = value;
                     SetDataChanged(true, "SHI_VHC_OFF_Id");
@@ -501,7 +558,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_VHC_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_VHC_Id, value, "SHI_VHC_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_VHC_Id, value, "SHI_VHC_Id");
 
                     _SHI_VHC_Id = value;
                     SetDataChanged(true, "SHI_VHC_Id");
@@ -515,7 +572,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_VHC_Id_Trailer != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_VHC_Id_Trailer, value, "SHI_VHC_Id_Trailer");
+                    RegisterChange((int)PropertyNumbers.SHI_VHC_Id_Trailer, value, "SHI_VHC_Id_Trailer");
 
                     _SHI_VHC_Id_Trailer = value;
                     SetDataChanged(true, "SHI_VHC_Id_Trailer");
@@ -537,7 +594,7 @@ namespace Cyritia.Main.Mobile.SyncData
                     // The change is registered before the cache is cleared and before the new
                     // status is stored. Keep RegisterChange first so it runs while the field still
                     // holds the old status.
-                    RegisterChange((int)ShipmentChange.Values.SHI_SHS_Id, value, "SHI_SHS_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_SHS_Id, value, "SHI_SHS_Id");
 
                     // The cache is cleared before the field is assigned, so nothing reading the
                     // cache between these two lines can keep a result built from the old status.
@@ -596,7 +653,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 // real move between null and a number, or between two numbers, gets registered.
                 if (SHI_AddressIndexFrom != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_AddressIndexFrom, value, "SHI_AddressIndexFrom");
+                    RegisterChange((int)PropertyNumbers.SHI_AddressIndexFrom, value, "SHI_AddressIndexFrom");
 
                     _SHI_AddressIndexFrom = value;
                     SetDataChanged(true, "SHI_AddressIndexFrom");
@@ -610,7 +667,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (SHI_AddressIndexTo != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_AddressIndexTo, value, "SHI_AddressIndexTo");
+                    RegisterChange((int)PropertyNumbers.SHI_AddressIndexTo, value, "SHI_AddressIndexTo");
 
                     _SHI_AddressIndexTo = value;
                     SetDataChanged(true, "SHI_AddressIndexTo");
@@ -624,7 +681,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_TRA_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_TRA_Id, value, "SHI_TRA_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_TRA_Id, value, "SHI_TRA_Id");
 
                     _SHI_TRA_Id = value;
                     SetDataChanged(true, "SHI_TRA_Id");
@@ -642,7 +699,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_DEL_TRA_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.DEL_TRA_Id, value, "DEL_TRA_Id");
+                    RegisterChange((int)PropertyNumbers.DEL_TRA_Id, value, "DEL_TRA_Id");
 
                     _DEL_TRA_Id = value;
                     SetDataChanged(true, "DEL_TRA_Id");
@@ -665,7 +722,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 // registered.
                 if (_SHI_OrderDate != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_OrderDate, value, "SHI_OrderDate");
+                    RegisterChange((int)PropertyNumbers.SHI_OrderDate, value, "SHI_OrderDate");
 
                     _SHI_OrderDate = value;
                     SetDataChanged(true, "SHI_OrderDate");
@@ -679,7 +736,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ShipmentDate != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ShipmentDate, value, "SHI_ShipmentDate");
+                    RegisterChange((int)PropertyNumbers.SHI_ShipmentDate, value, "SHI_ShipmentDate");
 
                     _SHI_ShipmentDate = value;
                     SetDataChanged(true, "SHI_ShipmentDate");
@@ -694,7 +751,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestPickupTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestPickupTime, value, "SHI_EarliestPickupTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestPickupTime, value, "SHI_EarliestPickupTime");
 
                     _SHI_EarliestPickupTime = value;
                     SetDataChanged(true, "SHI_EarliestPickupTime");
@@ -708,7 +765,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestPickupTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestPickupTime, value, "SHI_LatestPickupTime");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestPickupTime, value, "SHI_LatestPickupTime");
 
                     _SHI_LatestPickupTime = value;
                     SetDataChanged(true, "SHI_LatestPickupTime");
@@ -722,7 +779,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestDeliveryTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestDeliveryTime, value, "SHI_EarliestDeliveryTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestDeliveryTime, value, "SHI_EarliestDeliveryTime");
 
                     _SHI_EarliestDeliveryTime = value;
                     SetDataChanged(true, "SHI_EarliestDeliveryTime");
@@ -736,7 +793,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestDeliveryTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestDeliveryTime, value, "SHI_LatestDeliveryTime");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestDeliveryTime, value, "SHI_LatestDeliveryTime");
 
                     _SHI_LatestDeliveryTime = value;
                     SetDataChanged(true, "SHI_LatestDeliveryTime");
@@ -754,7 +811,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EstimatedPickupTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EstimatedPickupTime, value, "SHI_EstimatedPickupTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EstimatedPickupTime, value, "SHI_EstimatedPickupTime");
 
                     _SHI_EstimatedPickupTime = value;
                     SetDataChanged(true, "SHI_EstimatedPickupTime");
@@ -768,7 +825,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EstimatedDeliveryTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EstimatedDeliveryTime, value, "SHI_EstimatedDeliveryTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EstimatedDeliveryTime, value, "SHI_EstimatedDeliveryTime");
 
                     _SHI_EstimatedDeliveryTime = value;
                     SetDataChanged(true, "SHI_EstimatedDeliveryTime");
@@ -782,7 +839,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_AutomaticEstimatedPickupTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_AutomaticEstimatedPickupTime, value, "SHI_AutomaticEstimatedPickupTime");
+                    RegisterChange((int)PropertyNumbers.SHI_AutomaticEstimatedPickupTime, value, "SHI_AutomaticEstimatedPickupTime");
 
                     _SHI_AutomaticEstimatedPickupTime = value;
                     SetDataChanged(true, "SHI_AutomaticEstimatedPickupTime");
@@ -796,7 +853,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_AutomaticEstimatedDeliveryTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_AutomaticEstimatedDeliveryTime, value, "SHI_AutomaticEstimatedDeliveryTime");
+                    RegisterChange((int)PropertyNumbers.SHI_AutomaticEstimatedDeliveryTime, value, "SHI_AutomaticEstimatedDeliveryTime");
 
                     _SHI_AutomaticEstimatedDeliveryTime = value;
                     SetDataChanged(true, "SHI_AutomaticEstimatedDeliveryTime");
@@ -810,7 +867,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LastDepartureScanTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LastDepartureScanTime, value, "SHI_LastDepartureScanTime");
+                    RegisterChange((int)PropertyNumbers.SHI_LastDepartureScanTime, value, "SHI_LastDepartureScanTime");
 
                     _SHI_LastDepartureScanTime = value;
                     SetDataChanged(true, "SHI_LastDepartureScanTime");
@@ -828,7 +885,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestDeliveryDateTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestDeliveryDateTTY_Id, value, "SHI_LatestDeliveryDateTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestDeliveryDateTTY_Id, value, "SHI_LatestDeliveryDateTTY_Id");
 
                     _SHI_LatestDeliveryDateTTY_Id = value;
                     SetDataChanged(true, "SHI_LatestDeliveryDateTTY_Id");
@@ -842,7 +899,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestDeliveryTimeTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestDeliveryTimeTTY_Id, value, "SHI_LatestDeliveryTimeTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestDeliveryTimeTTY_Id, value, "SHI_LatestDeliveryTimeTTY_Id");
 
                     _SHI_LatestDeliveryTimeTTY_Id = value;
                     SetDataChanged(true, "SHI_LatestDeliveryTimeTTY_Id");
@@ -856,7 +913,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestDeliveryDateTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestDeliveryDateTime, value, "SHI_LatestDeliveryDateTime");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestDeliveryDateTime, value, "SHI_LatestDeliveryDateTime");
 
                     _SHI_LatestDeliveryDateTime = value;
                     SetDataChanged(true, "SHI_LatestDeliveryDateTime");
@@ -870,7 +927,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestDeliveryDateTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestDeliveryDateTTY_Id, value, "SHI_EarliestDeliveryDateTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestDeliveryDateTTY_Id, value, "SHI_EarliestDeliveryDateTTY_Id");
 
                     _SHI_EarliestDeliveryDateTTY_Id = value;
                     SetDataChanged(true, "SHI_EarliestDeliveryDateTTY_Id");
@@ -884,7 +941,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestDeliveryTimeTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestDeliveryTimeTTY_Id, value, "SHI_EarliestDeliveryTimeTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestDeliveryTimeTTY_Id, value, "SHI_EarliestDeliveryTimeTTY_Id");
 
                     _SHI_EarliestDeliveryTimeTTY_Id = value;
                     SetDataChanged(true, "SHI_EarliestDeliveryTimeTTY_Id");
@@ -898,7 +955,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestDeliveryDateTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestDeliveryDateTime, value, "SHI_EarliestDeliveryDateTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestDeliveryDateTime, value, "SHI_EarliestDeliveryDateTime");
 
                     _SHI_EarliestDeliveryDateTime = value;
                     SetDataChanged(true, "SHI_EarliestDeliveryDateTime");
@@ -912,7 +969,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestPickUpDateTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestPickUpDateTTY_Id, value, "SHI_LatestPickUpDateTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestPickUpDateTTY_Id, value, "SHI_LatestPickUpDateTTY_Id");
 
                     _SHI_LatestPickUpDateTTY_Id = value;
                     SetDataChanged(true, "SHI_LatestPickUpDateTTY_Id");
@@ -926,7 +983,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestPickUpTimeTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestPickUpTimeTTY_Id, value, "SHI_LatestPickUpTimeTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestPickUpTimeTTY_Id, value, "SHI_LatestPickUpTimeTTY_Id");
 
                     _SHI_LatestPickUpTimeTTY_Id = value;
                     SetDataChanged(true, "SHI_LatestPickUpTimeTTY_Id");
@@ -940,7 +997,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_LatestPickUpDateTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_LatestPickUpDateTime, value, "SHI_LatestPickUpDateTime");
+                    RegisterChange((int)PropertyNumbers.SHI_LatestPickUpDateTime, value, "SHI_LatestPickUpDateTime");
 
                     _SHI_LatestPickUpDateTime = value;
                     SetDataChanged(true, "SHI_LatestPickUpDateTime");
@@ -954,7 +1011,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestPickUpDateTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestPickUpDateTTY_Id, value, "SHI_EarliestPickUpDateTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestPickUpDateTTY_Id, value, "SHI_EarliestPickUpDateTTY_Id");
 
                     _SHI_EarliestPickUpDateTTY_Id = value;
                     SetDataChanged(true, "SHI_EarliestPickUpDateTTY_Id");
@@ -968,7 +1025,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestPickUpTimeTTY_Id != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestPickUpTimeTTY_Id, value, "SHI_EarliestPickUpTimeTTY_Id");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestPickUpTimeTTY_Id, value, "SHI_EarliestPickUpTimeTTY_Id");
 
                     _SHI_EarliestPickUpTimeTTY_Id = value;
                     SetDataChanged(true, "SHI_EarliestPickUpTimeTTY_Id");
@@ -982,7 +1039,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_EarliestPickUpDateTime != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_EarliestPickUpDateTime, value, "SHI_EarliestPickUpDateTime");
+                    RegisterChange((int)PropertyNumbers.SHI_EarliestPickUpDateTime, value, "SHI_EarliestPickUpDateTime");
 
                     _SHI_EarliestPickUpDateTime = value;
                     SetDataChanged(true, "SHI_EarliestPickUpDateTime");
@@ -1005,7 +1062,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 // change, and so does null to "", because null and an empty string are not equal.
                 if (_SHI_Customer != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_Customer, value, "SHI_Customer");
+                    RegisterChange((int)PropertyNumbers.SHI_Customer, value, "SHI_Customer");
 
                     _SHI_Customer = value;
                     SetDataChanged(true, "SHI_Customer");
@@ -1019,7 +1076,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerId != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerId, value, "SHI_CustomerId");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerId, value, "SHI_CustomerId");
 
                     _SHI_CustomerId = value;
                     SetDataChanged(true, "SHI_CustomerId");
@@ -1033,7 +1090,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerCode != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerCode, value, "SHI_CustomerCode");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerCode, value, "SHI_CustomerCode");
 
                     _SHI_CustomerCode = value;
                     SetDataChanged(true, "SHI_CustomerCode");
@@ -1047,7 +1104,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerReference != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerReference, value, "SHI_CustomerReference");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerReference, value, "SHI_CustomerReference");
 
                     _SHI_CustomerReference = value;
                     SetDataChanged(true, "SHI_CustomerReference");
@@ -1061,7 +1118,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerReferencePhone != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerReferencePhone, value, "SHI_CustomerReferencePhone");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerReferencePhone, value, "SHI_CustomerReferencePhone");
 
                     _SHI_CustomerReferencePhone = value;
                     SetDataChanged(true, "SHI_CustomerReferencePhone");
@@ -1075,7 +1132,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerReferenceMobilePhone != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerReferenceMobilePhone, value, "SHI_CustomerReferenceMobilePhone");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerReferenceMobilePhone, value, "SHI_CustomerReferenceMobilePhone");
 
                     _SHI_CustomerReferenceMobilePhone = value;
                     SetDataChanged(true, "SHI_CustomerReferenceMobilePhone");
@@ -1096,7 +1153,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ServiceType != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ServiceType, value, "SHI_ServiceType");
+                    RegisterChange((int)PropertyNumbers.SHI_ServiceType, value, "SHI_ServiceType");
 
                     _SHI_ServiceType = value;
                     SetDataChanged(true, "SHI_ServiceType");
@@ -1110,7 +1167,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ServiceTypeCode != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ServiceTypeCode, value, "SHI_ServiceTypeCode");
+                    RegisterChange((int)PropertyNumbers.SHI_ServiceTypeCode, value, "SHI_ServiceTypeCode");
 
                     _SHI_ServiceTypeCode = value;
                     SetDataChanged(true, "SHI_ServiceTypeCode");
@@ -1124,7 +1181,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_VehicleType != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_VehicleType, value, "SHI_VehicleType");
+                    RegisterChange((int)PropertyNumbers.SHI_VehicleType, value, "SHI_VehicleType");
 
                     _SHI_VehicleType = value;
                     SetDataChanged(true, "SHI_VehicleType");
@@ -1141,7 +1198,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_VehicleTypeCode != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_VehicleTypeCode, value, "SHI_VehicleTypeCode");
+                    RegisterChange((int)PropertyNumbers.SHI_VehicleTypeCode, value, "SHI_VehicleTypeCode");
 
                     _SHI_VehicleTypeCode = value;
                     SetDataChanged(true, "SHI_VehicleTypeCode");
@@ -1158,7 +1215,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ProjectCode != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ProjectCode, value, "SHI_ProjectCode");
+                    RegisterChange((int)PropertyNumbers.SHI_ProjectCode, value, "SHI_ProjectCode");
 
                     _SHI_ProjectCode = value;
                     SetDataChanged(true, "SHI_ProjectCode");
@@ -1172,7 +1229,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_Products != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_Products, value, "SHI_Products");
+                    RegisterChange((int)PropertyNumbers.SHI_Products, value, "SHI_Products");
 
                     _SHI_Products = value;
                     SetDataChanged(true, "SHI_Products");
@@ -1190,7 +1247,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_FreightBill != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_FreightBill, value, "SHI_FreightBill");
+                    RegisterChange((int)PropertyNumbers.SHI_FreightBill, value, "SHI_FreightBill");
 
                     _SHI_FreightBill = value;
                     SetDataChanged(true, "SHI_FreightBill");
@@ -1204,7 +1261,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_ProjectNumber != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_ProjectNumber, value, "SHI_ProjectNumber");
+                    RegisterChange((int)PropertyNumbers.SHI_ProjectNumber, value, "SHI_ProjectNumber");
 
                     _SHI_ProjectNumber = value;
                     SetDataChanged(true, "SHI_ProjectNumber");
@@ -1218,7 +1275,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerProject != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerProject, value, "SHI_CustomerProject");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerProject, value, "SHI_CustomerProject");
 
                     _SHI_CustomerProject = value;
                     SetDataChanged(true, "SHI_CustomerProject");
@@ -1240,7 +1297,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerProjectCode != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerProjectCode, value, "SHI_CustomerProjectCode");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerProjectCode, value, "SHI_CustomerProjectCode");
 
                     _SHI_CustomerProjectCode = value;
                     SetDataChanged(true, "SHI_CustomerProjectCode");
@@ -1262,7 +1319,7 @@ namespace Cyritia.Main.Mobile.SyncData
             {
                 if (_SHI_CustomerProjectDescr != value)
                 {
-                    RegisterChange((int)ShipmentChange.Values.SHI_CustomerProjectDescr, value, "SHI_CustomerProjectDescr");
+                    RegisterChange((int)PropertyNumbers.SHI_CustomerProjectDescr, value, "SHI_CustomerProjectDescr");
 
                     _SHI_CustomerProjectDescr = value;
                     SetDataChanged(true, "SHI_CustomerProjectDescr");

@@ -1,10 +1,8 @@
 using System.Text;
-using Cyritia.Main.DataHandling.BinaryData;
 using System.Runtime.InteropServices.Marshalling;
 using NodaTime;
 using Cyritia.Main.AdjustedTime;
 using static Cyritia.Main.Mobile.SyncData.Shipment;
-using Cyritia.Core;
 
 namespace Cyritia.Main.Mobile.SyncData
 {

@@ -1,6 +1,5 @@
 using System.Text;
 using Cyritia.Main.Utility;
-using SyncDataSerializers;
 
 namespace Cyritia.Main.Mobile.SyncData
 {

@@ -1,5 +1,4 @@
 using Cyritia.Main.Utility;
-using SyncDataSerializers;
 
 namespace Cyritia.Main.Mobile.SyncData
 {

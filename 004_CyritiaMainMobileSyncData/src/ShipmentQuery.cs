@@ -7,7 +7,7 @@ namespace Cyritia.Main.Mobile.SyncData
     /// Sync object for one question asked on a shipment; it owns its answers as a child list whose
     /// parent is this query.
     /// </summary>
-    public class ShipmentQuery : SyncBase, Interfaces.IShipmentParent
+    public class ShipmentQuery : SyncBase, IShipmentParent
     {
         public enum PropertyNumbers
         {

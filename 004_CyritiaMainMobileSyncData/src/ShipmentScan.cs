@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Cyritia.CommonBase;
 using Cyritia.Main.Mobile;
 
 namespace Cyritia.Main.Mobile.SyncData
@@ -9,7 +8,7 @@ namespace Cyritia.Main.Mobile.SyncData
     /// Sync object for one scan event on a shipment. It has both a text format (V1) and a binary
     /// format (V2).
     /// </summary>
-    public class ShipmentScan : SyncBase, Interfaces.IShipmentPodParent
+    public class ShipmentScan : SyncBase, IShipmentPodParent
     {
         public enum PropertyNumbers
         {

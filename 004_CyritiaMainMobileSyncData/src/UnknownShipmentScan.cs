@@ -1,6 +1,5 @@
 namespace Cyritia.Main.Mobile.SyncData
 {
-    using Interfaces.Synchronization.SyncData;
     using System;
     using System.Text;
 

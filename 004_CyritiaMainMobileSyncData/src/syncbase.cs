@@ -1219,9 +1219,11 @@ namespace Cyritia.Main.Mobile.SyncData
                         return value;
                     }
                 case BinaryDataTypes.Bool:
-                    var response = data[offset] == 1 ? true : false;
-                    offset += 1;
-                    return response;
+                    {
+                        var response = data[offset] == 1 ? true : false;
+                        offset += 1;
+                        return response;
+                    }
                 case BinaryDataTypes.Int32:
                     {
                         int value = BitConverter.ToInt32(data, offset);

@@ -1,3 +1,5 @@
+using System;
+
 namespace Cyritia.Main.Utility;
 
 public class TypeUtils

@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+
 namespace Cyritia.Main.Mobile.Server;
 
 public class DebugInfo {
@@ -13,7 +16,8 @@ public class DebugInfo {
         DataContainer = 128,
         SyncBase = 256,
         DispatchDataToSyncDataLoader = 512,
-        BinarySerializer = 1024
+        BinarySerializer = 1024,
+        DataDeserialization = 2048
     }
 
     /// <summary>
@@ -26,7 +30,7 @@ public class DebugInfo {
         WriteLine(Sources.General, "");
         WriteLine(Sources.General, "Debug information");
         WriteLine(Sources.General,
-            "Only General messages are shown. Add more debug output using /debug=All,General,ApplyChanges,App,AppDetailed,Routing,Transics,SMS,DataContainer,SyncBase,DispatchDataToSyncDataLoader,BinarySerializer");
+            "Only General messages are shown. Add more debug output using /debug=All,General,ApplyChanges,App,AppDetailed,Routing,Transics,SMS,DataContainer,SyncBase,DispatchDataToSyncDataLoader,BinarySerializer,DataDeserialization");
     }
 
     public static void SetOutputLevel(string str) {
@@ -77,6 +81,9 @@ public class DebugInfo {
                     break;
                 case "binaryserializer":
                     _logSources |= (int)Sources.BinarySerializer;
+                    break;
+                case "datadeserialization":
+                    _logSources |= (int)Sources.DataDeserialization;
                     break;
             }
     }
