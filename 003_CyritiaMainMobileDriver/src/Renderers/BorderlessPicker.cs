@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls;
 
-namespace Cyritia.Main.Mobile.Driver.Renderers
+namespace Cyritia.Main.Mobile.Driver.Controls
 {
     /// <summary>
     /// Subclass kept as its own type; it adds nothing to Picker.

@@ -1,6 +1,4 @@
-using Xamarin.Forms;
-
-namespace Cyritia.Main.Mobile.Driver.Renderers
+namespace Cyritia.Main.Mobile.Driver.Controls
 {
     /// <summary>
     /// A Grid that stores bindable open and close commands and a resting margin; this class only

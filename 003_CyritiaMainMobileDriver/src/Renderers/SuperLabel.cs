@@ -1,6 +1,4 @@
-using Xamarin.Forms;
-
-namespace Cyritia.Main.Mobile.Driver.Renderers
+namespace Cyritia.Main.Mobile.Driver.Controls
 {
     public class SuperLabel : Label
     {
