@@ -1,6 +1,5 @@
 using Microsoft.Maui.Devices;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.Utility;
 
 namespace Cyritia.Main.Mobile.Driver.DataMobile
 {

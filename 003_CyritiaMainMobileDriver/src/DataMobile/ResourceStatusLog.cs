@@ -1,5 +1,3 @@
-using Cyritia.Main.Mobile.Driver.Utility;
-
 namespace Cyritia.Main.Mobile.Driver.DataMobile
 {
     /// <summary>

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
-using Cyritia.Main.Mobile.Driver.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,9 @@
+namespace Cyritia.Main.Mobile.Driver.DataMobile
+{
+    /// <summary>
+    /// Subclass so ObjectCreator can hand sync this driver-side type.
+    /// </summary>
+    public class ShipmentPriceItem : SyncData.ShipmentPriceItem
+    {
+    }
+}
