@@ -14,3 +14,11 @@ global using Microsoft.Maui.Devices.Sensors;
 global using Microsoft.Maui.Media;
 global using Microsoft.Maui.Networking;
 global using Microsoft.Maui.Storage;
+
+// The app's own names that its files use without importing them: Util and its nested CyritiaColors, CyritiaFonts and
+// Enums (ScanType, ScanDirectionType, ...), StorageManager and the extension methods.
+global using Cyritia.Main.Mobile.Driver.CoreFunctionality;
+global using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
+global using Cyritia.Main.Mobile.Driver.Extensions;
+global using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+global using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums;

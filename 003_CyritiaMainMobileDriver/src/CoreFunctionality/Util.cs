@@ -8,14 +8,12 @@ using System.Text.RegularExpressions;
 using BarcodeScanning;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls.Shapes;
-using Cyritia.Main.AdjustedTime.Functionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Logging;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.MethodsSocketProxy;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.MethodsSocketProxy;
 using Cyritia.Main.Mobile.Driver.DataMobile;
-using Cyritia.Main.Mobile.Driver.Platforms.Android;
 using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.SyncData;
+using Newtonsoft.Json.Linq;
 using Sentry;
 using SkiaSharp;
 using static Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.MethodsSocketProxy.PingPongV2;
@@ -118,6 +116,98 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
         public static class Constants
         {
             public const int MessageIdBase = 100000000;
+        }
+
+        public static class Enums
+        {
+            public enum ScanResult { FoundNone, FoundOne, FoundMultiple, FoundMisplaced, Error, TimedOut, Duplicate, Empty, Pending }
+
+            public enum ScanDirectionType { Pickup, Delivery, Arrival, Departure, LoadCarrier }
+
+            public enum ScanType { Shipment, Package }
+
+            public enum Sound { Beep, Buzz, ScanAlarm }
+        }
+
+        /// <summary>
+        /// Progress texts of the sync log, which stays in English whatever the app's language.
+        /// </summary>
+        public static class EnglishResources
+        {
+            public const string ContactingServer = "Contacting server";
+            public const string ReceivingDataFromServer = "Receiving data from server";
+        }
+
+        /// <summary>
+        /// The settings shipped with the app (embedded appsettings.json), keyed "Section:Key".
+        /// </summary>
+        public static Dictionary<string, string> AppSettings { get; } = LoadAppSettings();
+
+        private static Dictionary<string, string> LoadAppSettings()
+        {
+            using var stream = typeof(Util).Assembly.GetManifestResourceStream("Cyritia.Main.Mobile.Driver.appsettings.json");
+            if (stream == null)
+                return new Dictionary<string, string>();
+            return JObject.Parse(new StreamReader(stream).ReadToEnd()).Descendants().OfType<JValue>()
+                .ToDictionary(v => v.Path.Replace('.', ':'), v => v.ToString());
+        }
+
+        /// <summary>
+        /// Dialing codes by a culture's three-letter ISO language name.
+        /// </summary>
+        public static Dictionary<string, string> ISOToDialingCode { get; } = new()
+        {
+            ["SWE"] = "+46", ["NOR"] = "+47", ["NOB"] = "+47", ["NNO"] = "+47", ["DAN"] = "+45", ["FIN"] = "+358",
+            ["ISL"] = "+354", ["EST"] = "+372", ["LAV"] = "+371", ["LIT"] = "+370", ["POL"] = "+48", ["DEU"] = "+49",
+            ["NLD"] = "+31", ["FRA"] = "+33", ["SPA"] = "+34", ["ITA"] = "+39", ["ENG"] = "+44"
+        };
+
+        public static void AddBreadcrumb(string message, string category = null, Dictionary<string, string> data = null)
+        {
+            SentrySdk.AddBreadcrumb(message, category, data: data);
+        }
+
+        public static BinaryMessage ParseBinaryHeader(byte[] data) => new BinaryMessageExtensions().ParseBinaryHeader(data);
+
+        public static bool StringEqualsNullOrEmptry(string a, string b) =>
+            string.IsNullOrEmpty(a) ? string.IsNullOrEmpty(b) : a == b;
+
+        public static bool IsNumeric(string value) => int.TryParse(value, out _);
+
+        /// <summary>
+        /// An http(s) address, or a bare tenant name that GetServerUrl expands.
+        /// </summary>
+        public static bool IsValidHttpAddressOrCloudPrefix(string value)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+                return false;
+            if (Uri.TryCreate(value, UriKind.Absolute, out var uri))
+                return uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps;
+            return Regex.IsMatch(value, "^[A-Za-z0-9-]+$") && !value.Contains("mobile", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// A setup code or configuration link carries its values as query parameters: server, port and identifier.
+        /// </summary>
+        public static (string server, string port, string identifier) GetServer(string input)
+        {
+            var query = HttpUtility.ParseQueryString(input.Contains('?') ? input[(input.IndexOf('?') + 1)..] : input);
+            return (query["server"], query["port"], query["identifier"]);
+        }
+
+        /// <summary>
+        /// Pops count modal pages (all of them when count is negative), then runs completeFunc.
+        /// </summary>
+        public static async Task PopModal(int count = 1, bool ignoreInUseBottomSheet = false, Func<Task> completeFunc = null)
+        {
+            await MainThread.InvokeOnMainThreadAsync(async () =>
+            {
+                var navigation = Shell.Current.Navigation;
+                for (var i = 0; (count < 0 || i < count) && navigation.ModalStack.Count > 0; i++)
+                    await navigation.PopModalAsync();
+            });
+            if (completeFunc != null)
+                await completeFunc();
         }
 
         /// <summary>
@@ -479,7 +569,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
         /// <summary>
         /// Gets if double value is numerical (not NaN).
         /// </summary>
-        public static (bool, double) IsNumericDouble(string value)
+        public static (bool isNumeric, double value) IsNumericDouble(string value)
         {
             // Commas become dots so that "1,5" parses as 1.5. With NumberStyles.Any, a value such
             // as "1.000,5" becomes "1.000.5" and fails.

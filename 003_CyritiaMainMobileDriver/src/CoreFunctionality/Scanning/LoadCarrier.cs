@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls.Internals;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
-using Cyritia.Main.Mobile.Driver.Util;
 using System.ComponentModel.DataAnnotations;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning

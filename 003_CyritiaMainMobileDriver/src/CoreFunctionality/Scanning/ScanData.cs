@@ -1,9 +1,8 @@
 using Microsoft.Maui.Controls.Internals;
 
 using Cyritia.Main.Mobile.Driver.DataMobile;
-using Cyritia.Main.Mobile.Driver.Util;
 
-using static Cyritia.Main.Mobile.Driver.Util.Enums;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
 

@@ -1,13 +1,10 @@
 using Microsoft.Maui.Controls.Shapes;
 
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.UI.Cells.ListCells;
-using Cyritia.Main.Mobile.Driver.Render;
-using Cyritia.Main.Mobile.Driver.Util;
 using Cyritia.Main.Mobile.SyncData;
 
-using static Cyritia.Main.Mobile.Driver.Util.Enums;
-
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
+
+public enum ConditionModifier { And, Or, None }
 
 /// <summary>
 /// Sub condition data.

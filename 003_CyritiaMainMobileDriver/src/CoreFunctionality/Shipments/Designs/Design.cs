@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Maui.Controls;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs.Lists;
-using Util;
 
 #pragma warning disable CA2211 // Non-constant fields should not be visible
 

@@ -21,6 +21,8 @@ public class Item : ItemBase
 
     public bool SaveWidth { get; set; }
 
+    public override Item Copy() => (Item)base.Copy();
+
 
     /// <summary>
     /// Any value below 1 is stored as -1, while null stays null; so -1 and null are distinct states

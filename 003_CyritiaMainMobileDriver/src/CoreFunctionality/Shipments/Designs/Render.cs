@@ -1542,8 +1542,6 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
             return binding;
         }
 
-        public enum ConditionModifier { And, Or, None }
-
         //Condition rules are within brackets - ()
         //This splits the brackets of values - finding subconditions.
         private List<string> SplitOnParentheses(string conditionGroup) {

@@ -1,5 +1,4 @@
 using Cyritia.Main.Mobile.Driver.DataMobile;
-using Cyritia.Main.Mobile.Driver.Util;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs
 {

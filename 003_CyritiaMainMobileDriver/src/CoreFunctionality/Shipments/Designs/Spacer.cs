@@ -1,5 +1,4 @@
 using Microsoft.Maui.Layouts;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.UI.Cells.ListCells;
 using static Cyritia.Main.Mobile.SyncData.ShipmentStatus;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;

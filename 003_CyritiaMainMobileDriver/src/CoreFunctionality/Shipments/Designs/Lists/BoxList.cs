@@ -1,12 +1,9 @@
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
 using Cyritia.Main.Mobile.Driver.DataMobile;
-using Cyritia.Main.Mobile.Driver.Util;
 using System.Collections.Generic;
 using System;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs.Lists;
-using Cyritia.Main.Mobile.Driver.DataMobile.SyncData;
-using Microsoft.Maui.Controls.Compatibility;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs.Lists;
 
