@@ -115,7 +115,7 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
                 .Select(hub => new
                 {
                     Hub = hub,
-                    Uses = uses.TryGetValue(hub.HUB_Id, out var count) ? count : 0,
+                    Uses = uses.TryGetValue((hub.OFF_Id, hub.HUB_Id), out var count) ? count : 0,
                     Distance = DistanceKm(position, hub)
                 })
                 .OrderByDescending(h => h.Uses)
