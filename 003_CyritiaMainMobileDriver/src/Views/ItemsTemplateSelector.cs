@@ -1,5 +1,5 @@
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
-using Cyritia.Main.Mobile.Driver.Models;
+using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 
 namespace Cyritia.Main.Mobile.Driver.Views;

@@ -1,5 +1,4 @@
 namespace Cyritia.Main.Mobile.Driver.Views {
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Views/Views/MapView.xaml")]
     public partial class MapView : global::Microsoft.Maui.Controls.ContentView, global::System.IDisposable {
         
         /// <summary>
@@ -7,18 +6,6 @@ namespace Cyritia.Main.Mobile.Driver.Views {
         /// re-centres the map nor runs ViewModel.Init a second time.
         /// </summary>
         private bool _loaded;
-        
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Cyritia.Main.Mobile.Driver.Renderers.CustomMap map;
-        
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.CheckBox DriveToggle;
-        
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.CheckBox FollowToggle;
         
         
         public global::Cyritia.Main.Mobile.Driver.ViewModels.MapViewViewModel ViewModel {
@@ -117,30 +104,6 @@ namespace Cyritia.Main.Mobile.Driver.Views {
             catch (global::System.Exception ex) {
                 Util.LogError(ex);
             }
-        }
-        
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        [global::System.Diagnostics.CodeAnalysis.MemberNotNullAttribute("map")]
-        [global::System.Diagnostics.CodeAnalysis.MemberNotNullAttribute("DriveToggle")]
-        [global::System.Diagnostics.CodeAnalysis.MemberNotNullAttribute("FollowToggle")]
-        private void InitializeComponent() {
-            global::Microsoft.Maui.Controls.Xaml.Internals.XamlLoader.Load(this);
-            Cyritia.Main.Mobile.Driver.Renderers.CustomMap NameScopeRef0 = this.FindByName<Cyritia.Main.Mobile.Driver.Renderers.CustomMap>("map");
-            if ((NameScopeRef0 is null)) {
-                throw new global::System.MissingFieldException("Cyritia.Main.Mobile.Driver.Renderers.CustomMap", "map");
-            }
-            this.map = NameScopeRef0;
-            global::Microsoft.Maui.Controls.CheckBox NameScopeRef1 = this.FindByName<global::Microsoft.Maui.Controls.CheckBox>("DriveToggle");
-            if ((NameScopeRef1 is null)) {
-                throw new global::System.MissingFieldException("Microsoft.Maui.Controls.CheckBox", "DriveToggle");
-            }
-            this.DriveToggle = NameScopeRef1;
-            global::Microsoft.Maui.Controls.CheckBox NameScopeRef2 = this.FindByName<global::Microsoft.Maui.Controls.CheckBox>("FollowToggle");
-            if ((NameScopeRef2 is null)) {
-                throw new global::System.MissingFieldException("Microsoft.Maui.Controls.CheckBox", "FollowToggle");
-            }
-            this.FollowToggle = NameScopeRef2;
         }
     }
 }
