@@ -22,26 +22,9 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
         /// </summary>
         public T GetSetting<T>(string name, T defaultValue)
         {
-            var setting = Settings.FirstOrDefault(set => set.SET_Active && set.SET_Name == name);
-            if (setting == null || setting.SET_Value == null)
-            {
-                return defaultValue;
-            }
-
-            var value = setting.SET_Value.Trim();
-            try
-            {
-                if (typeof(T) == typeof(bool) && (value == "1" || value == "0"))
-                {
-                    return (T)(object)(value == "1");
-                }
-
-                return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
-            }
-            catch (Exception)
-            {
-                return defaultValue;
-            }
+            // A copy, as the sync thread may be adding settings meanwhile.
+            var setting = Settings.ToArray().FirstOrDefault(set => set.SET_Active && set.SET_Name == name);
+            return setting == null ? defaultValue : ConvertSetting(setting.SET_Value, defaultValue);
         }
 
         /// <summary>
@@ -75,11 +58,11 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
         {
             string suffix = "." + PropertySettingType.Permission;
 
-            return Settings.Any(set => set.SET_Active
+            return Settings.ToArray().Any(set => set.SET_Active
                 && set.SET_Name != null
                 && set.SET_Name.StartsWith(prefix, StringComparison.Ordinal)
                 && set.SET_Name.EndsWith(suffix, StringComparison.Ordinal)
-                && GetSetting(set.SET_Name, false));
+                && ConvertSetting(set.SET_Value, false));
         }
 
         /// <summary>
@@ -150,6 +133,29 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
         #endregion Public Methods
 
         #region Private Methods
+
+        private static T ConvertSetting<T>(string value, T defaultValue)
+        {
+            if (value == null)
+            {
+                return defaultValue;
+            }
+
+            value = value.Trim();
+            try
+            {
+                if (typeof(T) == typeof(bool) && (value == "1" || value == "0"))
+                {
+                    return (T)(object)(value == "1");
+                }
+
+                return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
+        }
 
         private static string PropertySettingName(CET_ChangeElementType cet, PropertySettingType type)
         {

@@ -30,7 +30,7 @@ public class LocationManager
         try
         {
             Geolocation.Default.LocationChanged += OnLocationChanged;
-            _listening = await Geolocation.Default.StartListeningForegroundAsync(new GeolocationListeningRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10)));
+            _listening = await Geolocation.Default.StartListeningForegroundAsync(new GeolocationListeningRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(30)));
             if (!_listening)
                 Geolocation.Default.LocationChanged -= OnLocationChanged;
         }

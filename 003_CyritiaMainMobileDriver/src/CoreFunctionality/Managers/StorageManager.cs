@@ -212,7 +212,7 @@ public class StorageManager : INotifyPropertyChanged
     /// </summary>
     public void SendSettingsToAnalytics()
     {
-        var settings = DataContainer?.Settings.Where(set => set.SET_Active && set.SET_Name != null)
+        var settings = DataContainer?.Settings.ToArray().Where(set => set.SET_Active && set.SET_Name != null)
             .GroupBy(set => set.SET_Name)
             .ToDictionary(group => group.Key, group => group.First().SET_Value);
 
