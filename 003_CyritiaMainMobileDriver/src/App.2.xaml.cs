@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Maui.Controls;
-using Cyritia.Main.Mobile.Driver.Logic;
-using Cyritia.Main.Mobile.Driver.Logic.ExceptionHandling;
-using Cyritia.Main.Mobile.Driver.Logic.ExceptionHandling.Interceptors;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.Driver.Views;
 using Sentry;

@@ -12,7 +12,7 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Services;
-using Cyritia.Main.Mobile.Driver.ViewModels.ItemsViewModel;
+using static Cyritia.Main.Mobile.Driver.ViewModels.ItemsViewModel;
 using Cyritia.Main.Mobile.Driver.Views;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Devices;

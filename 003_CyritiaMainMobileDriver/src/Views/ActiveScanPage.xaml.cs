@@ -2,14 +2,10 @@ using BarcodeScanning;
 using CommunityToolkit.Mvvm.Messaging;
 using MvvmHelpers;
 using Cyritia.Main.Mobile.Driver.Converters;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Http;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Storage;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Work;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.ViewModels;
-using Cyritia.Main.Mobile.Driver.ViewModels.Ads;
 using System.Windows.Input;
 
 namespace Cyritia.Main.Mobile.Driver.Views;

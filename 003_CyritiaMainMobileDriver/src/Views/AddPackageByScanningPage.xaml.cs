@@ -1,7 +1,6 @@
 using BarcodeScanning;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Print;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.Driver.Views.Menus;
@@ -10,8 +9,6 @@ using System.Linq;
 using System.Timers;
 using System.Windows.Input;
 using Sentry;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Commands;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.CustomControls;
 
 namespace Cyritia.Main.Mobile.Driver.Views;
 

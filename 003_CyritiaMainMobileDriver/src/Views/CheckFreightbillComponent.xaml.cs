@@ -9,7 +9,6 @@ using Cyritia.Main.Mobile.Driver.ViewModels;
 namespace Cyritia.Main.Mobile.Driver.Views;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
-[XamlFilePath("Views/Views/CheckFreightbillComponent.xaml")]
 public partial class CheckFreightbillComponent 
     : ActionComponent, IDisposable
 {

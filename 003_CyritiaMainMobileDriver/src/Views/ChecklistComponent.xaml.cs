@@ -6,7 +6,6 @@ using Cyritia.Main.Mobile.Driver.ViewModels;
 
 namespace Cyritia.Main.Mobile.Driver.Views;
 
-[XamlFilePath("Views/Views/ChecklistComponent.xaml")]
 public partial class ChecklistComponent : ActionComponent
 {
     #region Properties

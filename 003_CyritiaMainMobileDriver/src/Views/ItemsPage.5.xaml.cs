@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.ApplicationModel;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;

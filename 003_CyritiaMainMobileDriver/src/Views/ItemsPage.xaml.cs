@@ -7,7 +7,6 @@ using Microsoft.Maui.Controls.Xaml;
 using Cyritia.Main.Mobile.Driver.Behaviors;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Settings;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs.Lists;
 using Cyritia.Main.Mobile.Driver.Messages;

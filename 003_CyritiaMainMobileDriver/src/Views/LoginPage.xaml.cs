@@ -10,7 +10,6 @@ using Microsoft.Maui.Storage;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Services;
-using Cyritia.Main.Mobile.Driver.Vault;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 
 namespace Cyritia.Main.Mobile.Driver.Views;

@@ -1,7 +1,6 @@
 using BarcodeScanning;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls.Xaml;
-using Cyritia.Main.Mobile.Driver.ContentPages;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.ViewModels;

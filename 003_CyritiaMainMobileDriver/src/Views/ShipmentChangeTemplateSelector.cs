@@ -4,7 +4,7 @@ using Microsoft.Maui.Controls;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.ViewModels;
-using Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
+using static Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 
 namespace Cyritia.Main.Mobile.Driver.Views
 {

@@ -3,13 +3,8 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Controls.Xaml;
-using Cyritia.Main.Mobile.Driver.Entities;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.MarkupExtensions;
-using Cyritia.Main.Mobile.Driver.ViewModels.Root;
-using Cyritia.Main.Mobile.Driver.ViewModels.Root.Shipment;
-using Cyritia.Main.Mobile.Driver.Views.Root.Shipment;
-using Cyritia.Main.Mobile.Driver.ViewModels.ShipmentChanges;
 using Microsoft.Maui.Primitives;
 using Microsoft.Maui.Converters;
 

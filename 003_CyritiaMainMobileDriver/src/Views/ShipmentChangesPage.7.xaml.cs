@@ -7,7 +7,7 @@ namespace Cyritia.Main.Mobile.Driver.Views;
 
 public partial class ShipmentChangesPage : ContentPage
 {
-    private sealed partial class ChangeTemplate
+    private sealed partial class DropDownChangeTemplate
     {
         /// <summary>
         /// Builds one change row in code: the field name, a tappable value box with a drop-down

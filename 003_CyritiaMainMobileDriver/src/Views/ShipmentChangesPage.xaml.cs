@@ -1,12 +1,12 @@
+#if ANDROID
 using AndroidX.AppCompat.Widget;
-using CommunityToolkit.Maui.Animations;
+#endif
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Handlers;
 using Cyritia.Main.Mobile.Driver.Extensions;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Renderers;
-using Cyritia.Main.Mobile.Driver.Utils;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 
 namespace Cyritia.Main.Mobile.Driver.Views;
@@ -111,6 +111,7 @@ public partial class ShipmentChangesPage : ContentPage
 	}
 	void OnDecimalShipmentChangeValueChanged(object sender, TextChangedEventArgs e)
 	{
+#if ANDROID
 		if (sender is Entry entry)
 		{
 			EntryHandler entryHandler = entry.Handler as EntryHandler;
@@ -120,5 +121,6 @@ public partial class ShipmentChangesPage : ContentPage
 				editText.SetTextKeepState(entry.Text);
 			}
 		}
+#endif
 	}
 }

@@ -2,7 +2,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.Controls.Shapes;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using Cyritia.Main.Mobile.Driver.Models;
 using Color = Microsoft.Maui.Graphics.Color;
 using Point = Microsoft.Maui.Graphics.Point;

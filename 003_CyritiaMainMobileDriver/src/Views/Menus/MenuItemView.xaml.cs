@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls.Shapes;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
-using Cyritia.Main.Mobile.Driver.ViewModel;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using System.Windows.Input;
 
 namespace Cyritia.Main.Mobile.Driver.Views.Menus;

@@ -1,6 +1,4 @@
 using Cyritia.Main.Mobile.Driver.ViewModels;
-using Cyritia.Main.Mobile.Driver.Views.Folders.EquipmentStatusViews;
-using Cyritia.Main.Mobile.SyncData.Models;
 
 namespace Cyritia.Main.Mobile.Driver.Views.Menus;
 

@@ -1,7 +1,6 @@
-using Cyritia.Main.AdjustedTime.Time;
+using static Cyritia.Main.AdjustedTime.Time;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.ViewModels;
-using Cyritia.Main.Mobile.Driver.Views.Menus.ResourceDetailsMenus;
 
 namespace Cyritia.Main.Mobile.Driver.Views.Menus;
 
