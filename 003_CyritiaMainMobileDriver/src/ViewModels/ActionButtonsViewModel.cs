@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Input;
-using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Devices;
@@ -15,13 +14,22 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.Resources.Strings;
 using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.Driver.Views.ContentPageExtra;
 using Cyritia.Main.Mobile.SyncData;
 using Microsoft.Maui.Platform;
 using Command = Microsoft.Maui.Controls.Command;
+#if ANDROID
 using Application = Android.App.Application;
+#endif
+using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
+using DefaultPodType = Cyritia.Main.Mobile.Driver.Models.DefaultPodType;
+using ShipmentChange = Cyritia.Main.Mobile.SyncData.ShipmentChange;
+using Lock = Cyritia.Main.Mobile.SyncData.Lock;
+using LooseItem = Cyritia.Main.Mobile.SyncData.LooseItem;
+using ShipmentChangeValue = Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
+using ShipmentDamage = Cyritia.Main.Mobile.SyncData.ShipmentDamage;
+using ShipmentPriceItem = Cyritia.Main.Mobile.SyncData.ShipmentPriceItem;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
@@ -882,6 +890,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
     {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
+#if ANDROID
             try
             {
                 Android.Content.Context context = Application.Context;
@@ -894,6 +903,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
                 await LaunchSmartLockApp();
             }
             catch (Android.Content.PM.PackageManager.NameNotFoundException)
+#endif
             {
                 // Installing is offered only when a download address is set; otherwise the user is
                 // told the app is needed.
@@ -909,6 +919,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
         });
     }
 
+#if ANDROID
     private async Task LaunchSmartLockApp()
     {
         await MainThread.InvokeOnMainThreadAsync(() =>
@@ -942,11 +953,13 @@ public class ActionButtonsViewModel : ActionComponentViewModel
             }
         });
     }
+#endif
 
     private async Task OnInstallSmartLockApp()
     {
         try
         {
+#if ANDROID
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 Android.Content.Context context = Application.Context;
@@ -955,6 +968,9 @@ public class ActionButtonsViewModel : ActionComponentViewModel
                 intent.AddFlags(Android.Content.ActivityFlags.NewTask);
                 context.StartActivity(intent);
             });
+#else
+            await Launcher.OpenAsync(_selectedLock.LOC_AppDownloadUrl);
+#endif
         }
         catch (Exception)
         {

@@ -4,13 +4,12 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Enums;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.ServerProxy;
 using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.SyncData;
 using BarcodeScanning;
@@ -21,7 +20,11 @@ using Sentry;
 using IMessenger = CommunityToolkit.Mvvm.Messaging.IMessenger;
 using Microsoft.Maui.Devices;
 using Task = System.Threading.Tasks.Task;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Exception;
+using Hub = Cyritia.Main.Mobile.SyncData.Hub;
+using ScanDamage = Cyritia.Main.Mobile.Driver.DataMobile.ScanDamage;
+using ShipmentPackageScan = Cyritia.Main.Mobile.SyncData.ShipmentPackageScan;
+using ShipmentPodType = Cyritia.Main.Mobile.SyncData.ShipmentPodType;
+using ScanResult = Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums.ScanResult;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
@@ -213,7 +216,7 @@ public class ActiveScanViewModel : BaseViewModel
     {
         if (!string.IsNullOrWhiteSpace(LCA_ReferenceId))
         {
-            var json = Cyritia.Main.Mobile.Driver.ServerProxy.SynchronizeWorker.GetActiveLoadCarrier(PersistentData.OFF_Id, LCA_ReferenceId);
+            var json = ServerProxy.SynchronizeWorker.GetActiveLoadCarrier(PersistentData.OFF_Id, LCA_ReferenceId);
             LoadCarrier = (LoadCarrier)ScanInterpreter.InterpretData(json, BinaryMessage.MessageTypes.GetActiveLoadCarrier);
 
             // The in-use menu only opens when the carrier already holds packages.
@@ -228,7 +231,7 @@ public class ActiveScanViewModel : BaseViewModel
     {
         if (!string.IsNullOrWhiteSpace(LCA_ReferenceId))
         {
-            var json = Cyritia.Main.Mobile.Driver.ServerProxy.SynchronizeWorker.ResetLoadCarrier(PersistentData.OFF_Id, LCA_ReferenceId);
+            var json = ServerProxy.SynchronizeWorker.ResetLoadCarrier(PersistentData.OFF_Id, LCA_ReferenceId);
             LoadCarrier = (LoadCarrier)ScanInterpreter.InterpretData(json, BinaryMessage.MessageTypes.ResetLoadCarrier);
             this.LoadCarrierInUseMenuOpen = false;
         }
@@ -365,7 +368,7 @@ public class ActiveScanViewModel : BaseViewModel
             // This runs even when ShipmentPod is null, in which case a null entry is added to
             // ScanPods.
             DataContainer.ScanPods.Add(shipmentPod);
-            ServerProxy.ServerProxy.NewDataToSync();
+            ServerProxy.NewDataToSync();
         }
         catch (Exception ex)
         {
@@ -388,8 +391,8 @@ public class ActiveScanViewModel : BaseViewModel
             packageScan.SPL_RES_Id = PersistentData.RES_Id;
             packageScan.SPL_VHC_OFF_Id = PersistentData.VHC_OFF_Id;
             packageScan.SPL_VHC_Id = PersistentData.VHC_Id;
-            packageScan.SPL_LogTime = ServerProxy.ServerProxy.AdjustedTime;
-            packageScan.AdjustedTimes = ServerProxy.ServerProxy.AdjustedTimeExists;
+            packageScan.SPL_LogTime = ServerProxy.AdjustedTime;
+            packageScan.AdjustedTimes = ServerProxy.AdjustedTimeExists;
             packageScan.SPL_Comment = this.ScanComment;
             packageScan.SPL_SPA_Id = pkg.PAC_Id;
 
@@ -631,7 +634,7 @@ public class ActiveScanViewModel : BaseViewModel
                 SCD_Longitude = m.Value.DAM_Longitude
             };
             DataContainer.ScanDamages.Add(scanDamage);
-            ServerProxy.ServerProxy.NewDataToSync();
+            ServerProxy.NewDataToSync();
         });
 
         var urlPath = new Dictionary<string, object>()
@@ -1237,7 +1240,7 @@ public class ActiveScanViewModel : BaseViewModel
                 .Where(si => si.ScanData?.OnlineDeliveryOrPackage != null)
                 .ToDictionary(
                     item => (item.ScanData?.OnlineDeliveryOrPackage?.DEL_Id, item.ScanData?.OnlineDeliveryOrPackage?.SHI_Id),
-                    item => ServerProxy.ServerProxy.DataContainer.Queries
+                    item => ServerProxy.DataContainer.Queries
                         .Where(query => item.ScanData?.OnlineDeliveryOrPackage?.QueryIds.Contains(query.QUE_Id) ?? false)
                         .ToList());
             if (queries != null && queries.Any())
@@ -1250,7 +1253,7 @@ public class ActiveScanViewModel : BaseViewModel
 
         try
         {
-            var current = ServerProxy.ServerProxy.AdjustedTime;
+            var current = ServerProxy.AdjustedTime;
             // Shipments whose customer requires a delay reason and whose latest delivery time has
             // passed (on the server-adjusted clock) are sent so the action page asks for a reason.
             var sentIds = this.ScanItems?.Select(si => si.ScanData).Where(sd => sd.CUS_ForceDelayReasonOnDelay && current > sd.SHI_LatestDeliveryTime).Select(sd => sd.OnlineDeliveryOrPackage.K2SHI_Id).ToList();

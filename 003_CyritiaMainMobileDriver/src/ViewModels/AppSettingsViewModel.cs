@@ -4,7 +4,7 @@ using BarcodeScanning;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.ApplicationModel;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Exceptions;
+using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Services;

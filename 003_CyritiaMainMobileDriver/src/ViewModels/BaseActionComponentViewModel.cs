@@ -6,13 +6,9 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Exceptions;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Helpers;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Services;
-using Cyritia.Main.Mobile.SyncData.FlowOrder;
-using Cyritia.Main.Mobile.SyncData.JsonClasses.ResponseSyncDetails;
 using Point = Microsoft.Maui.Devices.Sensors.Location;
 using Shell = Microsoft.Maui.Controls.Shell;
 

@@ -7,13 +7,13 @@ using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using NativeMedia;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Camera;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using CommunityToolkit.Mvvm.Input;
+using DataContainer = Cyritia.Main.Mobile.Driver.DataMobile.DataContainer;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels
 {

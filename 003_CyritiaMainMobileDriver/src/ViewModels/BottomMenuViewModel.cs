@@ -13,7 +13,7 @@ public class BottomMenuViewModel : BaseViewModel
     /// Stores the menu options as given; nothing here limits HeightRatio, so callers keep it
     /// between 0 and 1. A null ratio is left for the view to handle.
     /// </summary>
-    public BottomMenuViewModel(List<MenuListModel> contentLists, string title = "", double? heightRatio = null, Color menuColor = null, bool showSearch = true, double bottomPaddingAmount = 0, bool hideClose = false, bool isModal = true, bool keyboardHeightMargin = true, bool tabSpace = true)
+    public BottomMenuViewModel(List<MenuListModel> contentLists, string title = "", double? heightRatio = null, Color menuColor = null, bool showSearch = true, double bottomPaddingAmount = 0, bool hideClose = false, bool isModal = true, bool keyboardHeightMargin = true, bool tabSpace = true, bool closeOnParentTap = false)
     {
         MenuLists = contentLists;
         Title = title;
@@ -25,6 +25,7 @@ public class BottomMenuViewModel : BaseViewModel
         IsModal = isModal;
         KeyboardHeightMargin = keyboardHeightMargin;
         TabSpace = tabSpace;
+        CloseOnParentTap = closeOnParentTap;
         // Close is async because it awaits the modal pop; the command disables itself while that
         // pop is running.
         CloseCommand = new AsyncRelayCommand(OnCloseBottomMenuCommand);
@@ -42,6 +43,11 @@ public class BottomMenuViewModel : BaseViewModel
     private bool _tabSpace;
 
     public ICommand CloseCommand { get; set; }
+
+    /// <summary>
+    /// Whether a tap beside the menu closes it.
+    /// </summary>
+    public bool CloseOnParentTap { get; }
 
     public List<MenuListModel> MenuLists
     {

@@ -3,14 +3,10 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.ApplicationModel;
 using NodaTime.Text;
-using Cyritia.Main.Mobile.App.CoreFunctionality;
-using Cyritia.Main.Mobile.App.CoreFunctionality.SQLite;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Extensions;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
-using Cyritia.Main.Mobile.Driver.Repositories;
 using Cyritia.Main.Mobile.SyncData;
 using System;
 using System.Collections.Generic;
@@ -19,6 +15,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using NodaTime;
+using ShipmentChange = Cyritia.Main.Mobile.SyncData.ShipmentChange;
+using ShipmentChangeValue = Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 

@@ -1,11 +1,9 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyritia.Main.Mobile.App.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.Repositories;
 using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.SyncData;
 

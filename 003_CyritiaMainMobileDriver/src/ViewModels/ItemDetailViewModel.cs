@@ -18,7 +18,6 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 using Cyritia.Main.Mobile.Driver.DataMobile;
-using Cyritia.Main.Mobile.Driver.Localization;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Views;
@@ -26,6 +25,15 @@ using Cyritia.Main.Mobile.Driver.Views.ContentPageExtra;
 using Cyritia.Main.Mobile.SyncData;
 
 using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
+using ShipmentStatus = Cyritia.Main.Mobile.SyncData.ShipmentStatus;
+using Attachment = Cyritia.Main.Mobile.SyncData.Attachment;
+using FreeTextMessage = Cyritia.Main.Mobile.Driver.DataMobile.FreeTextMessage;
+using LooseItem = Cyritia.Main.Mobile.SyncData.LooseItem;
+using ShipmentChangeValue = Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
+using ShipmentDamage = Cyritia.Main.Mobile.SyncData.ShipmentDamage;
+using ShipmentPackage = Cyritia.Main.Mobile.SyncData.ShipmentPackage;
+using ShipmentPriceItem = Cyritia.Main.Mobile.SyncData.ShipmentPriceItem;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
@@ -254,7 +262,7 @@ public class ItemDetailViewModel : BaseViewModel
     /// <summary>
     /// The entry is highlighted while a reason is required and still empty.
     /// </summary>
-    public Color RejectMessageEntryBackgroundColor => Util.GetActionComponentHighlightColor(ForceReasonWhenRejectingShipment, RejectComment?.Length > 0, backgroundColor: Util.CyritiaColors.GrayNegative3);
+    public Color RejectMessageEntryBackgroundColor => Util.GetActionComponentHighlightColor(ForceReasonWhenRejectingShipment, RejectComment?.Length > 0, defaultOverride: Util.CyritiaColors.GrayNegative3);
 
     public ICommand ChangesCommand => new AsyncRelayCommand(OnChangesCommand);
     public ICommand AddPODCommand => new AsyncRelayCommand<int?>(CheckLockedShipment);
@@ -336,7 +344,7 @@ public class ItemDetailViewModel : BaseViewModel
 
         try
         {
-            await Browser.OpenAsync(Item.Shipment.GetShipmentPdfUrl(isPackageLabels));
+            await Browser.OpenAsync(Util.GetShipmentPdfUrl(Item.Shipment, isPackageLabels));
         }
         catch (Exception ex)
         {
@@ -416,7 +424,7 @@ public class ItemDetailViewModel : BaseViewModel
     public void DataUpdated(object sender, SyncBaseDataChangedEventArgs e)
     {
         // Only status-related changes refresh the screen.
-        if (e.PropertyName is nameof(Models.Item.CurrentStatus) or nameof(Models.Item.NextStatus) or nameof(DataMobile.Shipment.SHI_SHS_Id))
+        if (e.PropertyName is nameof(DataMobile.Shipment.CurrentStatus) or nameof(Models.Item.NextStatus) or nameof(DataMobile.Shipment.SHI_SHS_Id))
         {
             RefreshOnStatusChange();
         }
@@ -539,9 +547,9 @@ public class ItemDetailViewModel : BaseViewModel
 
         // A null or delivery status opens POD, a pickup status opens PickUp, and any other status
         // opens ConfirmStatus.
-        ActionPageViewModel.PageMode mode = shipmentStatus == null || shipmentStatus.SHS_Delivery ? ActionPageViewModel.PageMode.POD :
-            shipmentStatus.SHS_Pickup ? ActionPageViewModel.PageMode.PickUp :
-            ActionPageViewModel.PageMode.ConfirmStatus;
+        ActionPageViewModel.PageMode mode = shipmentStatus == null || shipmentStatus.SHS_Delivery ? ActionPageViewModel.PageMode.Delivery :
+            shipmentStatus.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup :
+            ActionPageViewModel.PageMode.None;
 
         Dictionary<string, object> navigationParameter = new()
         {
@@ -1167,7 +1175,7 @@ public class ItemDetailViewModel : BaseViewModel
         {
             parameterList.Add((nameof(ShipmentChangesViewModel.ReadOnlyFields), new List<ShipmentChangeValue.CET_ChangeElementType>()
             {
-                ShipmentChangeValue.CET_ChangeElementType.Loose_Type
+                ShipmentChangeValue.CET_ChangeElementType.LooseItemType
             }));
         }
 
@@ -1175,8 +1183,8 @@ public class ItemDetailViewModel : BaseViewModel
         {
             parameterList.Add((nameof(ShipmentChangesViewModel.AdditionalRequiredCET), new List<ShipmentChangeValue.CET_ChangeElementType>()
             {
-                ShipmentChangeValue.CET_ChangeElementType.Loose_Starting_Quantity,
-                ShipmentChangeValue.CET_ChangeElementType.Loose_Ending_Quantity
+                ShipmentChangeValue.CET_ChangeElementType.LooseItemStartingQuantity,
+                ShipmentChangeValue.CET_ChangeElementType.LooseItemEndingQuantity
             }));
         }
 
@@ -1259,10 +1267,10 @@ public class ItemDetailViewModel : BaseViewModel
 
     private void OnImageAttachmentSaved(object r, ImageAttachmentSavedMessage m)
     {
-        if (m != null && m.Value.Type == ImageAttachmentSavedMessage.ItemType.Shipment)
+        if (m != null && m.Value.Item2 == ImageAttachment.Kind.Shipment)
         {
             // Only image saves for this shipment rebuild the lists.
-            if (m.Value.ItemId == Item?.Id)
+            if (m.Value.Item1 == Item?.Id)
             {
                 SetAttachments(true);
             }

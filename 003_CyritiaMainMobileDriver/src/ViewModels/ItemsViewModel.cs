@@ -4,16 +4,12 @@ using CommunityToolkit.Mvvm.Messaging;
 using MvvmHelpers;
 using Newtonsoft.Json;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Ressources;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.PlatformSpecific;
 using Cyritia.Main.Mobile.Driver.Services;
-using Cyritia.Main.Mobile.Driver.ViewModels.Orders;
 using Cyritia.Main.Mobile.Driver.Views;
-using Cyritia.Main.Mobile.Driver.Views.Drawables;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
@@ -1424,7 +1420,7 @@ public class ItemsViewModel : BaseViewModel
         }
 
         WeakReferenceMessenger.Default.Send(new ItemTappedMessage(true));
-        return Shell.Current.GoToAsync($"{nameof(ItemDetailPage)}?{nameof(ItemDetailPage.ItemId)}={item.Id}");
+        return Shell.Current.GoToAsync($"{nameof(ItemDetailPage)}?{nameof(ItemDetailViewModel.ItemId)}={item.Id}");
     }
 
     private Task OnItemLongPress(Item item)
@@ -1442,9 +1438,9 @@ public class ItemsViewModel : BaseViewModel
         {
             var ids = consignmentViewModel.OriginalShipments.Select(x => x.Key.ToString()).ToList();
             var idsJson = JsonConvert.SerializeObject(ids);
-            return Shell.Current.GoToAsync($"{nameof(ItemsPage)}?{nameof(ItemsPage.ItemIdJsonList)}={idsJson}&{nameof(ItemsPage.ConsignmentMode)}=true");
+            return Shell.Current.GoToAsync($"{nameof(ItemsPage)}?{nameof(ItemIdJsonList)}={idsJson}&{nameof(ConsignmentMode)}=true");
         }
-        return Shell.Current.GoToAsync($"{nameof(ItemDetailPage)}?{nameof(ItemDetailPage.ItemId)}={item.Id}&{nameof(ItemDetailPage.OpenMenu)}=true");
+        return Shell.Current.GoToAsync($"{nameof(ItemDetailPage)}?{nameof(ItemDetailViewModel.ItemId)}={item.Id}&{nameof(ItemDetailViewModel.OpenMenu)}=true");
     }
 
     private Task OnConfirmNewShipments()
@@ -1622,8 +1618,8 @@ public class ItemsViewModel : BaseViewModel
                 WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
             });
         }
-        var mode = status.SHS_Delivery ? ActionPageViewModel.PageMode.Deliver : status.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.Other;
-        await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPage.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPage.NewStatusIsPickup)}={status.SHS_Pickup}&{nameof(ActionPage.NewStatusIsDelivery)}={status.SHS_Delivery}&{nameof(ActionPage.ModeStr)}={mode}");
+        var mode = status.SHS_Delivery ? ActionPageViewModel.PageMode.Delivery : status.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.None;
+        await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPageViewModel.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPageViewModel.NewStatusIsPickup)}={status.SHS_Pickup}&{nameof(ActionPageViewModel.NewStatusIsDelivery)}={status.SHS_Delivery}&{nameof(ActionPageViewModel.ModeStr)}={mode}");
     }
 
     private async Task OpenActionPageShipmentList(int statusId, List<Item> selectedItems)
@@ -1642,7 +1638,7 @@ public class ItemsViewModel : BaseViewModel
             });
         }
 
-        await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPage.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPage.ModeStr)}={ActionPageViewModel.PageMode.Pickup}");
+        await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPageViewModel.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPageViewModel.ModeStr)}={ActionPageViewModel.PageMode.Pickup}");
     }
 
     public Task OnSearch(string text, bool showCompletions = true)

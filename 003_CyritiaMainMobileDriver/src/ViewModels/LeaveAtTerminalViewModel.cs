@@ -8,6 +8,7 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
+using Hub = Cyritia.Main.Mobile.Driver.Models.Hub;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 

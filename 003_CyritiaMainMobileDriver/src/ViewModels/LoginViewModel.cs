@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyritia.Apps.Common.Extensions;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
@@ -249,7 +248,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                 // chosen.
                 if (PersistentData.MOT_VehicleDevice)
                 {
-                    var employees = JsonConvert.DeserializeObject<List<Resource>>(GetEmployees(true));
+                    var employees = JsonConvert.DeserializeObject<List<Resource>>(ServerProxy.GetEmployees(true));
                     employees?.ForEach(emp => SecondaryResources.Add(new LoginResource
                     {
                         Name = emp.RES_Name,
@@ -262,7 +261,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                 }
                 else
                 {
-                    var vehicles = JsonConvert.DeserializeObject<List<Vehicle>>(GetVehicles(true));
+                    var vehicles = JsonConvert.DeserializeObject<List<Vehicle>>(ServerProxy.GetVehicles(true));
                     vehicles?.ForEach(vhc => SecondaryResources.Add(new LoginResource
                     {
                         Name = vhc.VHC_Name,

@@ -9,10 +9,9 @@ using Cyritia.Main.Mobile.Driver.Renderers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2;
 using Cyritia.Main.Mobile.Driver.Messages;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Views;
-using Machine.Maps.Extensions;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
@@ -39,7 +38,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
         public bool HasDirections
         {
             get => Microsoft.Maui.Storage.Preferences.Get("MapHasDirections", false)
-                   || Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.ServerProxy.DataContainer.GetSetting("MapHasDirections", false);
+                   || ServerProxy.DataContainer.GetSetting("MapHasDirections", false);
         }
 
         public int AutoZoomInterval

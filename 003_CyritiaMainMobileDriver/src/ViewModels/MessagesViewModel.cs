@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Input;
-using CommunityToolkit.Maui.Alerts;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
@@ -187,7 +186,7 @@ public class MessagesViewModel : BaseViewModel
     private void ExecuteCallDispatchCommand()
     {
         if (DispatchPhoneNr != null)
-            Managers.Dialer.MakeCall(DispatchPhoneNr);
+            CoreFunctionality.Managers.Dialer.MakeCall(DispatchPhoneNr);
     }
 
     private async Task ExecuteConfirmAllMessagesCommand()

@@ -115,3 +115,11 @@ public class PinViewModel : BaseViewModel
         Status = StatusType.Initial;
     }
 }
+
+/// <summary>
+/// Display state of a map pin.
+/// </summary>
+public enum StatusType
+{
+    Initial
+}

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -13,6 +12,8 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.SyncData;
+using ResourceStatusLog = Cyritia.Main.Mobile.SyncData.ResourceStatusLog;
+using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
@@ -56,11 +57,11 @@ public class ProfileViewModel : BaseViewModel
     /// </summary>
     public bool OnBreak =>
         ServerProxy.DataContainer.LatestResourceStatusLog.RSL_RST_Id ==
-        ResourceStatusLog.RST_ResourceStatusType.Break;
+        ResourceStatusLog.RST_ResourceStatusType.StartBreak;
 
     public bool OnLunch =>
         ServerProxy.DataContainer.LatestResourceStatusLog.RSL_RST_Id ==
-        ResourceStatusLog.RST_ResourceStatusType.Lunch;
+        ResourceStatusLog.RST_ResourceStatusType.StartLunch;
 
     public bool WorkingSessionButtonsVisible => Storage.WorkingTimesPermission;
     public bool LunchButtonEnabled => !OnBreak;
@@ -159,11 +160,11 @@ public class ProfileViewModel : BaseViewModel
             // (InLunch or InBreak), otherwise it starts the pause.
             var command = isLunch
                 ? OnLunch
-                    ? ResourceStatusLog.RST_ResourceStatusType.InLunch
-                    : ResourceStatusLog.RST_ResourceStatusType.Lunch
+                    ? ResourceStatusLog.RST_ResourceStatusType.EndLunch
+                    : ResourceStatusLog.RST_ResourceStatusType.StartLunch
                 : OnBreak
-                    ? ResourceStatusLog.RST_ResourceStatusType.InBreak
-                    : ResourceStatusLog.RST_ResourceStatusType.Break;
+                    ? ResourceStatusLog.RST_ResourceStatusType.EndBreak
+                    : ResourceStatusLog.RST_ResourceStatusType.StartBreak;
 
             ServerProxy.SetResourceStatus(command, PersistentData.RES_Id,
                 PersistentData.VHC_Id, true);

@@ -11,7 +11,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Platform;
 using Newtonsoft.Json;
-using Cyritia.Main.FileProcessing.Utility;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.DataMobile;
@@ -19,7 +18,6 @@ using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.Driver.Views;
-using Cyritia.Main.Mobile.Driver.Warnings;
 using Cyritia.Main.Mobile.SyncData;
 using Application = Microsoft.Maui.Controls.Application;
 using Timer = System.Timers.Timer;
@@ -28,6 +26,8 @@ using ShipmentPod = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentPod;
 using ShipmentPackagePod = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentPackagePod;
 using ShipmentChange = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentChange;
 using TimeFailureExplanation = Cyritia.Main.Mobile.Driver.DataMobile.TimeFailureExplanation;
+using ShipmentStatus = Cyritia.Main.Mobile.SyncData.ShipmentStatus;
+using TimeFailureReason = Cyritia.Main.Mobile.SyncData.TimeFailureReason;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
@@ -529,7 +529,7 @@ public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
                     ShipmentChange change = new ShipmentChange();
                     change.AddChangedValue(SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_TimeFailureComment, 0, 0, 0, 0, DelayComment);
                     change.AddChangedValue(SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_TFR_Id, 0, 0, 0, 0, TFR_Id);
-                    await ServerProxy.SynchronizeWorker.AddShipmentChange(item.Shipment, change);
+                    await ServerProxy.SynchronizeWorker.AddShipmentChange(item.Shipment, change, false);
                 }
             }
 
@@ -593,7 +593,7 @@ public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
         string json = JsonConvert.SerializeObject(ItemIds);
 
         SignaturePage.PodVm = this;
-        await Shell.Current.GoToAsync($"{nameof(SignaturePage)}?{nameof(ItemIdJsonList)}={json}");
+        await Shell.Current.GoToAsync($"{nameof(SignaturePage)}?{nameof(SignatureViewModel.ItemIdJsonList)}={json}");
     }
 
     public override void Refresh()
@@ -874,7 +874,7 @@ public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
 
     #region BackgroundColors
 
-    public Color ImageButtonBackgroundColor => CoreFunctionality.Util.GetActionComponentHighlightColor(PictureMandatory);
+    public Color ImageButtonBackgroundColor => CoreFunctionality.Util.GetActionComponentHighlightColor(PictureMandatory, Image?.Length > 0);
 
     #endregion
 

@@ -1,11 +1,12 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Enums;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.SyncData;
+using ScanResult = Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums.ScanResult;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Enums;
+using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Services;
@@ -16,8 +16,6 @@ using System.Windows.Input;
 using Application = Microsoft.Maui.Controls.Application;
 using Command = Microsoft.Maui.Controls.Command;
 using Exception = System.Exception;
-using ServerProxy;
-using Cyritia.Main.Mobile.Driver.Data;
 using Microsoft.Maui.Graphics;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels

@@ -17,15 +17,23 @@ using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Views.ContentPageExtra;
 using Cyritia.Main.Mobile.SyncData;
-using Cyritia.Main.Mobile.SyncData.ObjectCreator;
+using static Cyritia.Main.Mobile.SyncData.ObjectCreator;
 using static Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 using Application = Microsoft.Maui.Controls.Application;
 using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 using Shipment = Cyritia.Main.Mobile.SyncData.Shipment;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Dispatching;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Controller;
-using Cyritia.Main.Mobile.SyncData.XML_Communication;
+using Address = Cyritia.Main.Mobile.SyncData.Address;
+using DamageEvent = Cyritia.Main.Mobile.SyncData.DamageEvent;
+using DamageReason = Cyritia.Main.Mobile.SyncData.DamageReason;
+using DefaultDamageType = Cyritia.Main.Mobile.SyncData.DefaultDamageType;
+using LooseItem = Cyritia.Main.Mobile.SyncData.LooseItem;
+using ShipmentAddService = Cyritia.Main.Mobile.SyncData.ShipmentAddService;
+using ShipmentChange = Cyritia.Main.Mobile.SyncData.ShipmentChange;
+using ShipmentChangeValue = Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
+using ShipmentDamage = Cyritia.Main.Mobile.SyncData.ShipmentDamage;
+using ShipmentPackage = Cyritia.Main.Mobile.SyncData.ShipmentPackage;
+using ShipmentPriceItem = Cyritia.Main.Mobile.SyncData.ShipmentPriceItem;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
@@ -505,7 +513,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
 			{ CET_ChangeElementType.Article, new FieldData(CET_ChangeElementType.Article, true) },// 68
-			{ CET_ChangeElementType.Amount, new FieldData(CET_ChangeElementType.Amount, true, ForceIncluded: ServerProxy.DataContainer.GetPropertyChangePermission(CET_ChangeElementType.Amount, viewOnly)) },  // 59
+			{ CET_ChangeElementType.Amount, new FieldData(CET_ChangeElementType.Amount, true) { ForceIncluded = ServerProxy.DataContainer.GetPropertyChangePermission(CET_ChangeElementType.Amount, viewOnly) } },  // 59
 			{ CET_ChangeElementType.Unit1, new FieldData(CET_ChangeElementType.Unit1, viewOnly) }, // 44
 			{ CET_ChangeElementType.Unit1NoAmount, new FieldData(CET_ChangeElementType.Unit1NoAmount, viewOnly) }, // 45
 			{ CET_ChangeElementType.Unit2NoAmount, new FieldData(CET_ChangeElementType.Unit2NoAmount, viewOnly) }, // 46
@@ -991,8 +999,8 @@ public class ShipmentChangesViewModel : BaseViewModel
 		Shipment.SHI_SMT_Id = 4;
 		Shipment.AddressFrom = InjectedObjectOrDefault.CreateAddressObject();
 		Shipment.AddressTo = InjectedObjectOrDefault.CreateAddressObject();
-		Shipment.AddressFrom.Type = Address.AdressType.Sender;
-		Shipment.AddressTo.Type = Address.AdressType.Receiver;
+		Shipment.AddressFrom.Type = Address.AdressType.From;
+		Shipment.AddressTo.Type = Address.AdressType.To;
 		// The delivery addresses are the same objects as the order addresses, so editing one edits
 		// the other.
 		Shipment.DeliveryAddressFrom = Shipment.AddressFrom;
@@ -1263,7 +1271,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 						})
 					}))
 				}
-			},Util.GetLocalized("Common_Choose"), bottomPadding: bottomPaddingAmount, showClose: true, showHide: false, showSetting: true)));
+			},Util.GetLocalized("Common_Choose"), bottomPaddingAmount: bottomPaddingAmount)));
 		});			
 	}
 	

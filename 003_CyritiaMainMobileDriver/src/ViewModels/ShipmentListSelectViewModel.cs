@@ -2,19 +2,13 @@ using BarcodeScanning;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.AdjustedTime;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Base;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Sockets;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.Pages;
-using Cyritia.Main.Mobile.Driver.ViewModels.items;
 using Cyritia.Main.Mobile.SyncData;
 using System.Collections.ObjectModel;
 using static Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 using System.Windows.Input;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.DeliveryStatusIcons;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.DataSender;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels
 {
@@ -46,7 +40,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
             this.DefaultVisible = defaultVisible;
             this.ForceIncluded = forceIncluded;
         }
-        public FieldData(CET_ChangeElementType CET, bool defaultValue, bool defaultVisible, Type valueType, string alternateShownValue = null)
+        public FieldData(CET_ChangeElementType CET, bool defaultValue, bool defaultVisible, Type valueType = null, string alternateShownValue = null)
         {
             this.CET = CET;
             this.DefaultValue = defaultValue;

@@ -13,6 +13,8 @@ using Cyritia.Main.Mobile.SyncData;
 using Cyritia.Main.Mobile.Driver.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
+using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
+using ShipmentCustomer = Cyritia.Main.Mobile.SyncData.ShipmentCustomer;
 
 namespace Cyritia.Main.Mobile.Driver.ViewModels;
 
