@@ -34,7 +34,7 @@ namespace Cyritia.Main.Mobile.Driver
         /// GetSortedIndexOfItem it decides before any chosen sorter. Setting TertiarySorter or
         /// FinalSorter has no effect here.
         /// </summary>
-        public ItemListManipulator[] ActiveSorters => [AvailableSorters["SourceListOrder"], PrimarySorter, SecondarySorter, AvailableSorters["SorterDispatch"], AvailableSorters["SorterDateShipment"]].Where(s => s != null).ToArray();
+        public ItemListManipulator[] ActiveSorters => new[] { AvailableSorters["SourceListOrder"], PrimarySorter, SecondarySorter, AvailableSorters["SorterDispatch"], AvailableSorters["SorterDateShipment"] }.Where(s => s != null).ToArray();
 
         private ServerProxy _serverProxy;
         private ServerProxy ServerProxy => _serverProxy ??= DependencyService.Get<ServerProxy>();

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
+using Res = Cyritia.Main.Mobile.Driver.AppResources;
 
 namespace Cyritia.Main.Mobile.Driver;
 

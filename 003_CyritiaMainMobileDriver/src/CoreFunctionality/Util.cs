@@ -19,6 +19,9 @@ using SkiaSharp;
 using static Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.MethodsSocketProxy.PingPongV2;
 using Attachment = Cyritia.Main.Mobile.SyncData.Attachment;
 using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
+using ShipmentStatus = Cyritia.Main.Mobile.SyncData.ShipmentStatus;
+using ShipmentCustomer = Cyritia.Main.Mobile.SyncData.ShipmentCustomer;
+using static Microsoft.Maui.ApplicationModel.Permissions;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
 {
@@ -347,7 +350,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                 forceCheckFreightbill = (isPickup && cus.CUS_ForceFreightBillCheckPickup) && alwaysCheck ||
                                         (isDelivery && cus.CUS_ForceFreightBillCheckDelivery);
             }
-            else if (shi.ShipmentType == Shipment.ShipmentTypes.Intravehicular)
+            else if (shi.ShipmentType == Shipment.ShipmentTypes.PointToPoint)
             {
                 checkFreightbill = (isPickup && cus.CUS_FreightBillCheckPickup) ||
                                    (isDelivery && cus.CUS_FreightBillCheckDelivery);

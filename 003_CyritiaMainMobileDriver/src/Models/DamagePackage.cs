@@ -1,7 +1,6 @@
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Base;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.SyncData;
-using Cyritia.Main.Mobile.SyncData.ObjectCreator;
+using static Cyritia.Main.Mobile.SyncData.ObjectCreator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

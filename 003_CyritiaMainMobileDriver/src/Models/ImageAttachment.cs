@@ -10,7 +10,7 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.SyncData;
-using Cyritia.Main.Mobile.SyncData.ObjectCreator;
+using static Cyritia.Main.Mobile.SyncData.ObjectCreator;
 
 namespace Cyritia.Main.Mobile.Driver.Models
 {

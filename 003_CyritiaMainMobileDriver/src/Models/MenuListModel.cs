@@ -1,4 +1,3 @@
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 using System.Collections.ObjectModel;
 
 namespace Cyritia.Main.Mobile.Driver.Models

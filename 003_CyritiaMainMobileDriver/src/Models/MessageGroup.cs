@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Message = Cyritia.Main.Mobile.Driver.DataMobile.Message;
 
 namespace Cyritia.Main.Mobile.Driver.Models
 {

@@ -31,11 +31,11 @@ namespace Cyritia.Main.Mobile.Driver.Models
             {
                 var text = "Notification_Text_Work";
 
-                if (LatestStatus?.RSL_RST_Id == RST_ResourceStatusType.WorkTimeLunch)
+                if (LatestStatus?.RSL_RST_Id == RST_ResourceStatusType.StartLunch)
                 {
                     text = "Notification_Text_Lunch";
                 }
-                else if (LatestStatus?.RSL_RST_Id == RST_ResourceStatusType.WorkTimeBreak)
+                else if (LatestStatus?.RSL_RST_Id == RST_ResourceStatusType.StartBreak)
                 {
                     text = "Notification_Text_Break";
                 }

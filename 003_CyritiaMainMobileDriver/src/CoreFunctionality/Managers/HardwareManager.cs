@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Cyritia.Main.Mobile.SyncData;
-using Cyritia.Main.Mobile.SyncData.SyncBase;
+using static Cyritia.Main.Mobile.SyncData.SyncBase;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers
 {

@@ -5,7 +5,6 @@ using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.Driver.Models;
-using Cyritia.Main.Mobile.Driver.Models.Constants;
 
 using Newtonsoft.Json;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.Data;
@@ -13,7 +12,8 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 using System.Collections.Generic;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyritia.Main.Mobile.SyncData.ResourceStatusLog;
+using static Cyritia.Main.Mobile.SyncData.ResourceStatusLog;
+using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 /// <summary>
@@ -108,9 +108,9 @@ public class SessionManager
 
     public async Task Login()
     {
-        // Status is reported before Start, so the server sees the LoggedIn state before the design
+        // Status is reported before Start, so the server sees the StartWork state before the design
         // is downloaded and syncing begins.
-        ServerProxy.SetResourceStatus(RST_ResourceStatusType.LoggedIn, PersistentData.RES_Id, PersistentData.VHC_Id, true);
+        ServerProxy.SetResourceStatus(RST_ResourceStatusType.StartWork, PersistentData.RES_Id, PersistentData.VHC_Id, true);
         await Start();
 
         if (!StorageManager.Instance.DisableGPS)
@@ -247,10 +247,10 @@ public class SessionManager
             }
 
             await LocationManager.StopListening();
-            // LoggedOut is reported only when at least one id is set; both ids are expected to be
+            // EndWork is reported only when at least one id is set; both ids are expected to be
             // zero or positive.
             if (PersistentData.RES_Id + PersistentData.VHC_Id > 0)
-                ServerProxy.SetResourceStatus(RST_ResourceStatusType.LoggedOut, PersistentData.RES_Id, PersistentData.VHC_Id, true);
+                ServerProxy.SetResourceStatus(RST_ResourceStatusType.EndWork, PersistentData.RES_Id, PersistentData.VHC_Id, true);
 
             // Items are cleared and the lists and menu are told to reset before the persistent
             // data is wiped below.
@@ -299,7 +299,7 @@ public class SessionManager
     }
 
 
-    public void Stop(bool writeDataToFile)
+    public void Stop(bool writeDataToFile = false)
     {
         // Returns at once unless Start has run; calling Stop twice is harmless.
         if (!_started)

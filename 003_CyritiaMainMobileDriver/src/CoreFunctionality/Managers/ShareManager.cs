@@ -1,4 +1,3 @@
-using Cyritia.Main.Mobile.Driver.Helpers;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;

@@ -18,7 +18,7 @@ public class ScanData
 
     private bool _online;
 
-    public ScanResult Result { get; set; }
+    public Enums.ScanResult Result { get; set; }
 
     public string ScanText { get; }
 
@@ -82,11 +82,11 @@ public class ScanData
     /// Empty for shipment scans or when no online data exists; otherwise the key built from the
     /// online owner and package id.
     /// </summary>
-    public string SPA_ExternalId { get => OnlineDeliveryOrPackage == null || ScanType == ScanType.Shipment ? "" : Util.Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.PAC_Id); }
+    public string SPA_ExternalId { get => OnlineDeliveryOrPackage == null || ScanType == ScanType.Shipment ? "" : Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.PAC_Id); }
     /// <summary>
     /// With no online data both ids fall back to 0, so a key is still built.
     /// </summary>
-    public string SHI_ExternalId { get => Util.Util.GetKeyFromId(OnlineDeliveryOrPackage?.OFF_Id ?? 0, OnlineDeliveryOrPackage?.SHI_Id ?? 0); }
+    public string SHI_ExternalId { get => Util.GetKeyFromId(OnlineDeliveryOrPackage?.OFF_Id ?? 0, OnlineDeliveryOrPackage?.SHI_Id ?? 0); }
     public bool ScanSynced { get; set; } = false;
 
     public bool PodNameAlwaysOptional { get; set; }
@@ -190,7 +190,7 @@ public class ScanData
 
         // Every scan starts pending; records are made only once a lookup sets FoundOne or
         // FoundNone.
-        Result = ScanResult.Pending;
+        Result = Enums.ScanResult.Pending;
 
         LCA_Id = lCA_Id;
 
@@ -212,22 +212,22 @@ public class ScanData
         bool res = false;
         if (ScanType == ScanType.Package)
         {
-            if (Result == ScanResult.FoundOne)
+            if (Result == Enums.ScanResult.FoundOne)
             {
                 res = AddPackageScan(scanHandler, addObjectsToDataContainerForSync, OFF_Id, rsl);
             }
-            else if (Result == ScanResult.FoundNone)
+            else if (Result == Enums.ScanResult.FoundNone)
             {
                 res = AddUnknownPackageScan(scanHandler, addObjectsToDataContainerForSync, OFF_Id, rsl);
             }
         }
         else
         {
-            if (Result == ScanResult.FoundOne)
+            if (Result == Enums.ScanResult.FoundOne)
             {
                 res = AddShipmentScan(scanHandler, addObjectsToDataContainerForSync, OFF_Id, rsl);
             }
-            else if (Result == ScanResult.FoundNone)
+            else if (Result == Enums.ScanResult.FoundNone)
             {
                 res = AddUnknownShipmentScan(scanHandler, addObjectsToDataContainerForSync, OFF_Id, rsl);
             }
@@ -275,7 +275,7 @@ public class ScanData
         {
             // Only the first online scan id goes into the external key.
             if (OnlinePackageScans != null && OnlinePackageScans.Count > 0)
-                sps.SPL_ExternalId = Util.Util.GetKeyFromId(OFF_Id, this.OnlinePackageScans[0]);
+                sps.SPL_ExternalId = Util.GetKeyFromId(OFF_Id, this.OnlinePackageScans[0]);
         }
 
         // Add package scan to package and clear its cache so that these scans are included in report
@@ -288,7 +288,7 @@ public class ScanData
         }
         else if (OnlineDeliveryOrPackage != null)
         {
-            sps.ExternalPackageId = Util.Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.PAC_Id);
+            sps.ExternalPackageId = Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.PAC_Id);
             
             // With no local package the scan is parked under the online package key until that
             // package is known locally.
@@ -338,7 +338,7 @@ public class ScanData
         ups.AdjustedTimes = ServerProxy.AdjustedTimeExists;
 
         if (_online)
-            ups.UPS_ExternalId = Util.Util.GetKeyFromId(OFF_Id, this.UPS_Id);
+            ups.UPS_ExternalId = Util.GetKeyFromId(OFF_Id, this.UPS_Id);
 
         UnknownPackageScan = ups;
 
@@ -380,7 +380,7 @@ public class ScanData
         // Only the first online freight-bill scan id goes into the external key.
         if (_online && OnlineFreightBillScans != null && OnlineFreightBillScans.Count > 0)
         {
-            shs.SHL_ExternalId = Util.Util.GetKeyFromId(OFF_Id, OnlineFreightBillScans[0]);
+            shs.SHL_ExternalId = Util.GetKeyFromId(OFF_Id, OnlineFreightBillScans[0]);
         }
 
         // Add shipment scan to shipment and clear its cache so that these scans are included in report
@@ -393,7 +393,7 @@ public class ScanData
         }
         else if (OnlineDeliveryOrPackage != null) // If this is not a pickup for a local Shipment
         {
-            shs.ExternalShipmentId = Util.Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.SHI_Id);
+            shs.ExternalShipmentId = Util.GetKeyFromId(OnlineDeliveryOrPackage.OFF_Id, OnlineDeliveryOrPackage.SHI_Id);
             ServerProxy.DataContainer.PendingShipmentScans.Add(shs);
         }
 
@@ -439,7 +439,7 @@ public class ScanData
         if (_online)
         {
             // UFS_Id must be set before this is called, since it goes into the external key.
-            uss.USS_ExternalId = Util.Util.GetKeyFromId(OFF_Id, this.UFS_Id);
+            uss.USS_ExternalId = Util.GetKeyFromId(OFF_Id, this.UFS_Id);
         }
 
         UnknownShipmentScan = uss;

@@ -11,6 +11,9 @@ using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.SyncData;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.Mobile.Driver.Messages;
+using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
+using ShipmentPackage = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentPackage;
+using DefaultStatusType = Cyritia.Main.Mobile.SyncData.DefaultStatusType;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
 {

@@ -123,7 +123,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
             // Hub 0 filters by shipment type instead of by hub.
             if (HUB_Id == 0)
             {
-                if (shipment.ShipmentType == Shipment.ShipmentTypes.Combined)
+                if (shipment.ShipmentType == Shipment.ShipmentTypes.PointToPoint)
                     return true;
 
                 if (hubScanType == Enums.ScanDirectionType.Delivery)

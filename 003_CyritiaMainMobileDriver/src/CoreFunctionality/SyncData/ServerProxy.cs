@@ -12,6 +12,7 @@ using Cyritia.Main.Mobile.SyncData;
 using Position = Cyritia.Main.Mobile.SyncData.Position;
 using Shipment = Cyritia.Main.Mobile.SyncData.Shipment;
 using ResourceStatusLog = Cyritia.Main.Mobile.SyncData.ResourceStatusLog;
+using DataContainer = Cyritia.Main.Mobile.Driver.DataMobile.DataContainer;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 /// <summary>

@@ -7,31 +7,17 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Cyritia.Main.AdjustedTime;
-using Cyritia.Main.Mobile.Driver.CoreFunctionality.Helpers;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 using Cyritia.Main.Mobile.Driver.DataMobile;
 using Cyritia.Main.Mobile.SyncData;
 using Sentry;
-using Establishment = Cyritia.Main.Mobile.Driver.DataMobile.Establishment;
-using DynamicFilterField = Cyritia.Main.Mobile.SyncData.DynamicFilterField;
-using FilterOperator = Cyritia.Main.Mobile.SyncData.FilterOperator;
-using FreightType = Cyritia.Main.Mobile.Driver.DataMobile.FreightType;
-using Hub = Cyritia.Main.Mobile.Driver.DataMobile.Hub;
-using Image = Cyritia.Main.Mobile.Driver.DataMobile.Image;
-using ImageType = Cyritia.Main.Mobile.Driver.DataMobile.ImageType;
-using Pallet = Cyritia.Main.Mobile.Driver.DataMobile.Pallet;
-using PrintFormRequest = Cyritia.Main.Mobile.Driver.DataMobile.PrintFormRequest;
 using ResourceStatusLog = Cyritia.Main.Mobile.Driver.DataMobile.ResourceStatusLog;
-using ShipmentSmall = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentSmall;
 using ShipmentStatus = Cyritia.Main.Mobile.SyncData.ShipmentStatus;
 using ShipmentStatusLog = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentStatusLog;
-using ShipmentType = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentType;
 using Time = Cyritia.Main.AdjustedTime.Time;
-using Visit = Cyritia.Main.Mobile.Driver.DataMobile.Visit;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.Data;
-using Cyritia.Main.Mobile.Driver.Helpers;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Services;
@@ -39,10 +25,10 @@ using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
 using ShipmentChange = Cyritia.Main.Mobile.Driver.DataMobile.ShipmentChange;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.Mobile.Driver.Views;
-using Barcode = Cyritia.Main.Mobile.Driver.DataMobile.Barcode;
 using DataContainer = Cyritia.Main.Mobile.Driver.DataMobile.DataContainer;
 using FreeTextMessage = Cyritia.Main.Mobile.Driver.DataMobile.FreeTextMessage;
 using Address = Cyritia.Main.Mobile.SyncData.Address;
+using DataChange = Cyritia.Main.Mobile.SyncData.DataChange;
 using Vehicle = Cyritia.Main.Mobile.SyncData.Vehicle;
 
 
@@ -250,7 +236,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				SetSyncStatus(SyncStatuses.Started);
 				_syncInProgress = true;	
 				
-				var deviceChanges = _dataContainer.GetChanges(SyncBase.TypeOfChanges.All, true);
+				var deviceChanges = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true);
 				// A change with PropertyNumber 0 makes a missing-id sync run first. If that sync
 				// fails, the whole pass is abandoned and nothing else is sent.
 				if (deviceChanges.Any(dc => dc.PropertyNumber == 0)) {
@@ -262,13 +248,13 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				}
 				
 			
-				var changes = _dataContainer.GetChanges(SyncBase.TypeOfChanges.InsertedObjects, true); 
+				var changes = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true); 
 						
 				if (changes.Count > 0)
 				{
-					// A VehicleReadyIn resource status among the inserted objects lets them be
+					// A StartWork (vehicle ready) resource status among the inserted objects lets them be
 					// sent without first fetching server time.
-					var vriOnline = changes.Where(x => x.DataObject is Cyritia.Main.Mobile.SyncData.ResourceStatusLog).Select(x => ((Cyritia.Main.Mobile.SyncData.ResourceStatusLog)x.DataObject).RSL_RST_Id).Any(x => x == ResourceStatusLog.RST_ResourceStatusType.VehicleReadyIn);
+					var vriOnline = changes.Where(x => x.DataObject is Cyritia.Main.Mobile.SyncData.ResourceStatusLog).Select(x => ((Cyritia.Main.Mobile.SyncData.ResourceStatusLog)x.DataObject).RSL_RST_Id).Any(x => x == ResourceStatusLog.RST_ResourceStatusType.StartWork);
 							
 					if (AdjustedTimeExists) {
 						AdjustTimes(changes);
@@ -292,7 +278,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 								return false;
 							}
 							
-							changes = _dataContainer.GetChanges(SyncBase.TypeOfChanges.InsertedObjects, true);
+							changes = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true);
 							AdjustTimes(changes);
 						}		
 					}
@@ -349,7 +335,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				byte[] result;
 				
 				if (syncMissingIds) {
-					bsSent = _dataContainer.SerializeV2TimesOnly(SyncBase.SerializeMethod.ForDevice, HardwareManager.DeviceInformation);
+					bsSent = _dataContainer.SerializeV2TimesOnly(SyncBase.SerializeMethod.ToServer, HardwareManager.DeviceInformation);
 					SyncDataLog.Update(SyncProgressEventArgs.ActionType.Sync, SyncProgressEventArgs.StatusType.SendingRequest);
 					
 					result = _msp.SynchronizeMissingResponse(bsSent.GetBinaryData());
@@ -357,11 +343,11 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				else {
 				
 					if (dontSendData) {
-						bsSent = _dataContainer.SerializeV2TimesOnly(SyncBase.SerializeMethod.ForDevice, HardwareManager.DeviceInformation);
+						bsSent = _dataContainer.SerializeV2TimesOnly(SyncBase.SerializeMethod.ToServer, HardwareManager.DeviceInformation);
 					}
 					else
 					{
-						bsSent = _dataContainer.SerializeV2(SyncBase.SerializeMethod.ForDevice, HardwareManager.DeviceInformation);
+						bsSent = _dataContainer.SerializeV2(SyncBase.SerializeMethod.ToServer, HardwareManager.DeviceInformation);
 					}
 					
 					SyncDataLog.Update(SyncProgressEventArgs.ActionType.Sync, SyncProgressEventArgs.StatusType.SendingRequest);
@@ -373,7 +359,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				{
 					// Inserted-object changes are cleared only after the server has answered. A
 					// null result returns false and keeps them for the next attempt.
-					_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.InsertedObjects, true);
+					_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.Default, true);
 
 					// Missing-id responses are deserialised with the flag set to false, and they
 					// skip the after-sync tasks.
@@ -405,7 +391,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				// Read before positions and log data are cleared, so the event still reports what
 				// the deserialise added.
 				var changesDuringDeserialize = 
-					_dataContainer.GetChanges(SyncBase.TypeOfChanges.InsertedDuringDeserialize, true);
+					_dataContainer.GetChanges(SyncBase.TypeOfChanges.DuringLastDeserialization, true);
 
 				// Log data is not needed. Memory management
 			
@@ -441,7 +427,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				// does not run the after-sync tasks. It also does not update the time offset or
 				// the last-success tick count.
 				var gar = _dataContainer.DeserializeV2(result, SyncBase.SerializeMethod.FromServer, changes, 0, 0, false, HardwareManager.DeviceInformation);
-				var changesDuringDeserialize = _dataContainer.GetChanges(SyncBase.TypeOfChanges.InsertedDuringDeserialize, true);
+				var changesDuringDeserialize = _dataContainer.GetChanges(SyncBase.TypeOfChanges.DuringLastDeserialization, true);
 				if (changes.Count > 0)
 				{
 					OnNewChanges(changes, changesDuringDeserialize);
