@@ -6,7 +6,6 @@ using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using SkiaSharp.Views.Maui;
-using static Android.Icu.Text.CaseMap;
 using Sentry;
 using Cyritia.Main.Mobile.Driver.Views.Menus;
 

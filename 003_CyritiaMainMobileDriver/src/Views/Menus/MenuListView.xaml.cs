@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System.Collections.ObjectModel;
+using Microsoft.Maui.Layouts;
 
 namespace Cyritia.Main.Mobile.Driver.Views.Menus;
 
