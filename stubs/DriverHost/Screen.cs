@@ -67,15 +67,28 @@ static class Screen
 		return _out.ToString();
 	}
 
-	// Lays the page out on a phone-sized screen, so views have sizes (the signature pad needs one).
+	// Lays the page out on a phone-sized screen, as the platform's layout pass does, so views have
+	// sizes (the signature pad needs one).
 	static void Layout(Page page)
 	{
 		try
 		{
 			((IView)page).Measure(Width, Height);
 			((IView)page).Arrange(new Rect(0, 0, Width, Height));
+			Layout((IView)page);
 		}
 		catch (Exception) { }
+	}
+
+	static void Layout(IView view)
+	{
+		if (view is ICrossPlatformLayout layout)
+		{
+			layout.CrossPlatformMeasure(view.Frame.Width, view.Frame.Height);
+			layout.CrossPlatformArrange(new Rect(Point.Zero, view.Frame.Size));
+		}
+		foreach (var child in ((IVisualTreeElement)view).GetVisualChildren().OfType<IView>())
+			Layout(child);
 	}
 
 	static void Line(int depth, string text) => _out.Append(new string(' ', depth * 2)).Append(text).Append('\n');
@@ -88,7 +101,7 @@ static class Screen
 
 	static void Walk(Element e, int depth)
 	{
-		if (e is VisualElement { IsVisible: false })
+		if (e == null || e is VisualElement { IsVisible: false })
 			return;
 		var off = e is VisualElement { IsEnabled: false } ? " (disabled)" : "";
 		switch (e)
@@ -143,6 +156,10 @@ static class Screen
 					else if (iv.EmptyView is string es) Line(depth, es);
 				}
 				if (iv is StructuredItemsView { Footer: View f }) Walk(f, depth);
+				return;
+			case RefreshView rv:
+				Add(depth, rv, "(pull to refresh)", tap: () => rv.IsRefreshing = true);
+				Walk(rv.Content, depth);
 				return;
 			case SwipeView sv:
 				Walk(sv.Content, depth);
