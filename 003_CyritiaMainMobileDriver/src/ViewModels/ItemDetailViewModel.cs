@@ -808,7 +808,7 @@ public class ItemDetailViewModel : BaseViewModel
 
     async Task OnStatusChangePicked(ShipmentStatus sh)
     {
-        await Util.PopModal(1, action: async () =>
+        await Util.PopModal(1, completeFunc: async () =>
         {
             if (Util.GetShouldGoToPOD(sh, Item.Shipment, Storage.ProofOfDeliveryPermission, Storage.ShowPodOnlyAtFinalDelivery))
             {

@@ -694,7 +694,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 		try
 		{
 			var value = propertyInfo?.GetValue(source) ?? string.Empty;
-			shipmentChange.Value = value.ConvertValueToType(shipmentChange.ValueType);
+			shipmentChange.Value = Util.ConvertValueToType(value, shipmentChange.ValueType);
 			
 			if (shipmentChange.Value == null && !string.IsNullOrWhiteSpace(fieldData.AlternateShownValue))
 			{
@@ -702,7 +702,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 				// The alternate property is read only when the primary property exists, and it is
 				// used only when the primary value converted to null.
 				value = propertyInfo != null ? altProp?.GetValue(source) : string.Empty;
-				shipmentChange.Value = value.ConvertValueToType(shipmentChange.ValueType);
+				shipmentChange.Value = Util.ConvertValueToType(value, shipmentChange.ValueType);
 			}
 			
 			// OriginalValue is captured before the overrides below. A new DepartureDate (today) or
@@ -727,7 +727,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 				// still differs from the current value. A zero row id in a queued value matches
 				// any row: SCV_SPA_Id 0 fits every package, while 12 fits only SPA_Id 12. Values
 				// are compared as strings after conversion to the server type.
-				shipmentChange.PendingChangeValue = Shipment?.ShipmentChange.SelectMany(x => x.ShipmentChangeValues).LastOrDefault(y => y.SCV_CET_Id == (int)fieldData.CET && (y.SCV_SPA_Id == 0 || y.SCV_SPA_Id == SPA_Id)  && (y.SCV_SPI_Id == 0 || y.SCV_SPI_Id == SPI_Id)  && (y.SCV_DAM_Id == 0 || y.SCV_DAM_Id == DAM_Id) && (y.SCV_DLB_Id == 0 || y.SCV_DLB_Id == DLB_Id) && shipmentChange.Value.ConvertValueToType(shipmentChange.ServerValueType ?? shipmentChange.ValueType)?.ToString() != y.SCV_Value?.ToString())?.SCV_Value;
+				shipmentChange.PendingChangeValue = Shipment?.ShipmentChange.SelectMany(x => x.ShipmentChangeValues).LastOrDefault(y => y.SCV_CET_Id == (int)fieldData.CET && (y.SCV_SPA_Id == 0 || y.SCV_SPA_Id == SPA_Id)  && (y.SCV_SPI_Id == 0 || y.SCV_SPI_Id == SPI_Id)  && (y.SCV_DAM_Id == 0 || y.SCV_DAM_Id == DAM_Id) && (y.SCV_DLB_Id == 0 || y.SCV_DLB_Id == DLB_Id) && Util.ConvertValueToType(shipmentChange.Value, shipmentChange.ServerValueType ?? shipmentChange.ValueType)?.ToString() != y.SCV_Value?.ToString())?.SCV_Value;
 			}
 			
 			SetFieldName(shipmentChange);
@@ -1038,7 +1038,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 					// type of the original value. A field with no original value is stored as it
 					// is.
 					change.OriginalValue = change.OriginalValue == null ? change.Value
-											: change.Value.ConvertValueToType(change.ServerValueType ?? change.OriginalValue.GetType());
+											: Util.ConvertValueToType(change.Value, change.ServerValueType ?? change.OriginalValue.GetType());
 					
 					// All changed fields go into one ShipmentChange tagged with this page's price
 					// item, package and loose item ids, using 0 where none is loaded.
@@ -1096,7 +1096,7 @@ public class ShipmentChangesViewModel : BaseViewModel
                     else
 					{
 						change.OriginalValue = change.OriginalValue == null ? change.Value
-												: change.Value.ConvertValueToType(change.OriginalValue.GetType());
+												: Util.ConvertValueToType(change.Value, change.OriginalValue.GetType());
 
 						PropertyInfo property = source.GetType().GetProperty(change.PropertyName);
 						property?.SetValue(source, change.OriginalValue);
