@@ -4,12 +4,13 @@ using BarcodeScanning;
 using CommunityToolkit.Maui;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
-using Microsoft.Maui.Controls.Compatibility;
 using Sentry;
 using Sentry.Extensions.Logging;
 using Sentry.Maui;
 using SkiaSharp.Views.Maui.Controls.Hosting;
 
+using Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
+using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 using Resx = Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
 
 namespace Cyritia.Main.Mobile.Driver
@@ -75,19 +76,28 @@ namespace Cyritia.Main.Mobile.Driver
             {
 #if ANDROID
                 handlers.AddHandler<Shell, Droid.Renderers.CustomShellRenderer>();
-#endif
 
                 handlers.AddHandler(typeof(Controls.BorderlessPicker), typeof(Handlers.BorderlessPickerHandler));
                 handlers.AddHandler(typeof(Renderers.CustomMap), typeof(Maps.CustomMapHandler));
                 handlers.AddHandler(typeof(Controls.SuperLabel), typeof(Handlers.SuperLabelHandler));
                 handlers.AddHandler(typeof(Renderers.NullableTimePicker), typeof(Handlers.NullableTimePickerHandler));
+#endif
             })
             .ConfigureEffects(effects =>
             {
+#if ANDROID
                 effects.Add<Touch.TouchEffect, Droid.TouchEffect>();
                 effects.Add<Effects.PlainEntry, Droid.AndroidPlainEntryEffect>();
+#endif
             })
             .UseSkiaSharp();
+
+            // App resolves these from the service provider; they hand on the instances App registers with
+            // DependencyService, which the rest of the app uses.
+            builder.Services.AddSingleton(_ => DependencyService.Get<Loader>());
+            builder.Services.AddSingleton(_ => DependencyService.Get<PersistentData>());
+            builder.Services.AddSingleton(_ => DependencyService.Get<SessionManager>());
+            builder.Services.AddSingleton(_ => DependencyService.Get<ServerProxy>());
 
             return builder.Build();
         }

@@ -4,13 +4,10 @@ using CommunityToolkit.Mvvm.Input;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.SyncData;
-using Cyritia.Main.Mobile.SyncData.Converter;
 using System.Collections.ObjectModel;
 using System.Timers;
 using static Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 using static Cyritia.Main.Mobile.Driver.CoreFunctionality.Util;
-using Cyritia.Main.Mobile.Driver.Enums;
-using Cyritia.Main.Mobile.Driver.Components;
 
 namespace Cyritia.Main.Mobile.Driver.Models;
 
@@ -249,8 +246,8 @@ public class Change : BaseViewModel
                                                                 {
                                                                     new(this, CET_ChangeElementType.Csk, sro.OFF_Id, sro.SAR_Descr, ""),
                                                                 };
-                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cun,  sro.OFF_Id,  Unit1IdName: sro.SAR_Unit1Name));
-                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cu2, sro.OFF_Id,  Unit1IdName: sro.SAR_Unit2Name));
+                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cun,  sro.OFF_Id,  sro.SAR_Unit1Name, sro.SAR_Unit1Name));
+                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cu2, sro.OFF_Id,  sro.SAR_Unit2Name, sro.SAR_Unit2Name));
 
                             Options.Add(articleOption);
                         }

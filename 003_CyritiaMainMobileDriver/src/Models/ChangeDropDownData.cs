@@ -30,7 +30,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
         /// </summary>
         ServerProxy ServerProxy => _serverProxy ?? (_serverProxy = DependencyService.Get<ServerProxy>());
 
-        public ChangeDropDownData(Change change, ShipmentChangeValue.CET_ChangeElementType cet, int OFF_Id, object value, string shownValue, string name = null, object sourceObject = null)
+        public ChangeDropDownData(Change change, ShipmentChangeValue.CET_ChangeElementType cet, int OFF_Id, object value, string shownValue, string name = null, object ObjectContext = null)
         {
             Change = change;
             this.changeElementType = cet;
@@ -40,7 +40,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
             // Without a given name, the label comes from the data container, with the localized
             // element type passed as the fallback.
             Name = !string.IsNullOrWhiteSpace(name) ? name : ServerProxy.DataContainer.GetPropertyChangeName(cet, cet.ToString().GetLocalized());
-            SourceObject = sourceObject;
+            SourceObject = ObjectContext;
         }
 
         /// <summary>

@@ -9,7 +9,9 @@ using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.SyncData;
-using ServerProxy = Cyritia.Main.Mobile.Driver.ServerProxy.ServerProxy;
+using ServerProxy = Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.ServerProxy;
+using ShipmentStatus = Cyritia.Main.Mobile.SyncData.ShipmentStatus;
+using ShipmentCustomer = Cyritia.Main.Mobile.SyncData.ShipmentCustomer;
 using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
 using Color = Microsoft.Maui.Graphics.Color;
 

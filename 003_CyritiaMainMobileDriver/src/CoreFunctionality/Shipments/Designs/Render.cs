@@ -24,6 +24,9 @@ using Grid = Microsoft.Maui.Controls.Grid;
 using Label = Microsoft.Maui.Controls.Label;
 using StackLayout = Microsoft.Maui.Controls.StackLayout;
 using TextAlignment = Microsoft.Maui.TextAlignment;
+using DataContainer = Cyritia.Main.Mobile.Driver.DataMobile.DataContainer;
+using Address = Cyritia.Main.Mobile.SyncData.Address;
+using Image = Microsoft.Maui.Controls.Image;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
     public partial class Render {
