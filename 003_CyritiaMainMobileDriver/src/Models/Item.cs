@@ -328,7 +328,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
             var thisItem = this;
 
             // Delivery wins over pickup when a status has both flags.
-            ActionPageViewModel.PageMode mode = st.SHS_Delivery ? ActionPageViewModel.PageMode.Delivery : st.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.Other;
+            ActionPageViewModel.PageMode mode = st.SHS_Delivery ? ActionPageViewModel.PageMode.Delivery : st.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.None;
             var goToActionPage = true;
             // ReSharper disable once VariableHidesOuterVariable
             var isOnActionPage = Shell.Current.CurrentPage.Navigation.NavigationStack.Any(x => x is ActionPage);
