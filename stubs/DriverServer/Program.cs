@@ -4,50 +4,60 @@
 //   POST /shipments?user=NAME    body: one shipment in the seed's format; added for that user, who is told to sync
 //   POST /messages?user=NAME     body: {"Text": "...", "From": "..."}; a dispatch chat message for that user
 //   GET  /dump                   everything the server holds, as JSON
-using System.Linq;
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using DriverServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 
-if (args.Length < 2 || !int.TryParse(args[0], out int port))
+namespace DriverServer
 {
-    System.Console.Error.WriteLine("usage: DriverServer <port> <seed.json>");
-    return 1;
+    public static class ServerHost
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2 || !int.TryParse(args[0], out int port))
+            {
+                System.Console.Error.WriteLine("usage: DriverServer <port> <seed.json>");
+                return 1;
+            }
+            Build(port, args[1]).Run();
+            return 0;
+        }
+
+        public static WebApplication Build(int port, string seedPath)
+        {
+            var store = new Store(seedPath);
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
+            builder.Services.AddSingleton(store);
+            builder.Services.AddSignalR(o => o.MaximumReceiveMessageSize = null)
+                .AddJsonProtocol(o => o.PayloadSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
+            var app = builder.Build();
+
+            var hub = app.Services.GetRequiredService<IHubContext<MobileHub>>();
+            store.Push = ids => hub.Clients.Clients(ids).SendAsync("ServerNotificationPush");
+
+            app.MapHub<MobileHub>("/mobile");
+            app.MapPost("/shipments", async (HttpRequest req, string user) =>
+            {
+                using var doc = await JsonDocument.ParseAsync(req.Body);
+                var shi = store.AddShipment(user, doc.RootElement);
+                return shi == null ? Results.NotFound() : Results.Ok(new { shi.SHI_Id, shi.SHI_DEL_Id });
+            });
+            app.MapPost("/messages", async (HttpRequest req, string user) =>
+            {
+                using var doc = await JsonDocument.ParseAsync(req.Body);
+                var text = doc.RootElement.GetProperty("Text").GetString();
+                var from = doc.RootElement.TryGetProperty("From", out var f) ? f.GetString() : null;
+                var ftm = store.AddMessage(user, text, from);
+                return ftm == null ? Results.NotFound() : Results.Ok(new { ftm.FTM_Id });
+            });
+            app.MapGet("/dump", () => Results.Json(store.Dump(), new JsonSerializerOptions { WriteIndented = true }));
+            return app;
+        }
+    }
 }
-
-var store = new Store(args[1]);
-var builder = WebApplication.CreateBuilder();
-builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
-builder.Services.AddSingleton(store);
-builder.Services.AddSignalR(o => o.MaximumReceiveMessageSize = null)
-    .AddJsonProtocol(o => o.PayloadSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
-var app = builder.Build();
-
-var hub = app.Services.GetRequiredService<IHubContext<MobileHub>>();
-store.Push = ids => hub.Clients.Clients(ids).SendAsync("ServerNotificationPush");
-
-app.MapHub<MobileHub>("/mobile");
-app.MapPost("/shipments", async (HttpRequest req, string user) =>
-{
-    using var doc = await JsonDocument.ParseAsync(req.Body);
-    var shi = store.AddShipment(user, doc.RootElement);
-    return shi == null ? Results.NotFound() : Results.Ok(new { shi.SHI_Id, shi.SHI_DEL_Id });
-});
-app.MapPost("/messages", async (HttpRequest req, string user) =>
-{
-    using var doc = await JsonDocument.ParseAsync(req.Body);
-    var text = doc.RootElement.GetProperty("Text").GetString();
-    var from = doc.RootElement.TryGetProperty("From", out var f) ? f.GetString() : null;
-    var ftm = store.AddMessage(user, text, from);
-    return ftm == null ? Results.NotFound() : Results.Ok(new { ftm.FTM_Id });
-});
-app.MapGet("/dump", () => Results.Json(store.Dump(), new JsonSerializerOptions { WriteIndented = true }));
-
-app.Run();
-return 0;
