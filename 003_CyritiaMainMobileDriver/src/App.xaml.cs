@@ -22,6 +22,9 @@ using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using Application = Microsoft.Maui.Controls.Application;
+using ObjectCreator = Cyritia.Main.Mobile.SyncData.ObjectCreator;
+using ResourceStatusLog = Cyritia.Main.Mobile.SyncData.ResourceStatusLog;
+using Cyritia.Main.Mobile.Driver.ViewModels;
 
 namespace Cyritia.Main.Mobile.Driver;
 
@@ -45,7 +48,7 @@ public partial class App : Microsoft.Maui.Controls.Application
 
     public App(System.IServiceProvider serviceProvider, ILogger<App> logger)
     {
-        ObjectCreator.InjectedObjectOrDefault = new ObjectCreator();
+        ObjectCreator.InjectedObjectOrDefault = new DataMobile.ObjectCreator();
 
         InitializeComponent();
 

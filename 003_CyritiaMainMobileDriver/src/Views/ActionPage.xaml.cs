@@ -54,6 +54,19 @@ namespace Cyritia.Main.Mobile.Driver.Views
             }
         }
 
+        /// <summary>
+        /// Going back from the page with unsaved input is held and the save warning is shown, whose
+        /// buttons save or leave.
+        /// </summary>
+        private void Current_Navigating(object sender, ShellNavigatingEventArgs e)
+        {
+            if (VM?.IsDirty == true && e.CanCancel && e.Source is ShellNavigationSource.Pop or ShellNavigationSource.PopToRoot)
+            {
+                e.Cancel();
+                VM.WarningMessage = Util.GetLocalized("ShipmentChanges_Text_UnsavedChanges");
+            }
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -196,19 +196,6 @@ public partial class ItemsPage
         _viewModel.OnPropertyChanged(nameof(_viewModel.SetMultipleStatusPermission));
     }
 
-    async void SearchEntry_OnTextChanged(object sender, TextChangedEventArgs e)
-    {
-        // Skip while loading or manual sorting is in progress
-        if (_viewModel.ManualSortingOn || _viewModel.IsLoading)
-            return;
-        // Filtering sets the search text and then refreshes. The view then jumps to the top,
-        // because the old scroll position no longer matches the filtered results.
-        _viewModel.SearchIndex = e.NewTextValue;
-        _viewModel.RefreshItems.Execute(true);
-        _viewModel.ShowNoResults = false;
-        ActiveShipmentList?.ScrollTo(0);
-    }
-
     void ClearSearch_OnPressed(object sender, EventArgs e)
     {
         SoundManager.HapticOrVibrate(true);

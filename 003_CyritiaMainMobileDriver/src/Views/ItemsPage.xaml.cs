@@ -270,7 +270,7 @@ public partial class ItemsPage : ContentPage
 			{
 				CreateSwipeItems = CreateSwipeItems,
 				TappedCommand = new AsyncRelayCommand<object?>(async _ => await OnTappedTemplateAsync(renderedGrid)),
-				LongPressCommand = new AsyncRelayCommand<object?>(async _ => OnLongPressTemplateAsync()),
+				LongPressCommand = new AsyncRelayCommand<object?>(async _ => await OnLongPressTemplateAsync(renderedGrid)),
 			};
 			
 			d.BindingContextChanged += SwipeBoxOnBindingContextChanged;
@@ -292,6 +292,19 @@ public partial class ItemsPage : ContentPage
 			return new Grid();
 		}
 	}
+
+	/// <summary>
+	/// A tap opens the item's detail page, or toggles its selection while selecting.
+	/// </summary>
+	private Task OnTappedTemplateAsync(Grid renderedGrid) =>
+		(_viewModel.ItemTapped as IAsyncRelayCommand)?.ExecuteAsync(renderedGrid.BindingContext as Models.Item) ?? Task.CompletedTask;
+
+	/// <summary>
+	/// A long press opens the item with its menu (a consignment opens its shipments), or toggles
+	/// its selection while selecting.
+	/// </summary>
+	private Task OnLongPressTemplateAsync(Grid renderedGrid) =>
+		(_viewModel.ItemLongPress as IAsyncRelayCommand)?.ExecuteAsync(renderedGrid.BindingContext as Models.Item) ?? Task.CompletedTask;
 
 	private void SwipeBoxOnChildRemoved(object sender, ElementEventArgs e)
 	{

@@ -12,6 +12,8 @@ using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Services;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 
+using Animation = Microsoft.Maui.Controls.Animation;
+
 namespace Cyritia.Main.Mobile.Driver.Views;
 
 public partial class LoginPage : ContentPage

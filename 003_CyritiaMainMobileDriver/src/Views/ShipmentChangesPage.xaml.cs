@@ -18,6 +18,7 @@ public partial class ShipmentChangesPage : ContentPage
 	public ShipmentChangesPage()
 	{
 		InitializeComponent();
+		SetCodeTemplates();
 		BindingContext = new ShipmentChangesViewModel();
 		_vm = (ShipmentChangesViewModel)BindingContext;
 
@@ -33,6 +34,23 @@ public partial class ShipmentChangesPage : ContentPage
 		});
 
 		WeakReferenceMessenger.Default.Register<UpdateBarsVisibilityMessage>(this, (r, m) => { OnUpdateBarsVisibility(m.Value); });
+	}
+
+	public DataTemplate CheckboxOptionTemplate => CreateCheckboxOptionTemplate();
+
+	/// <summary>
+	/// The row templates written in code go into the XAML's template selector.
+	/// </summary>
+	void SetCodeTemplates()
+	{
+		var selector = (ShipmentChangeTemplateSelector)Resources["ChangeTemplateSelector"];
+		selector.StringEntryShipmentChangeTemplate = new DataTemplate(new hn().LoadDataTemplate);
+		selector.StringEditorShipmentChangeTemplate = new DataTemplate(new ShipmentChangeTemplate().LoadDataTemplate);
+		selector.DateShipmentChangeTemplate = new DataTemplate(new hq().LoadDataTemplate);
+		selector.TimeShipmentChangeTemplate = new DataTemplate(new ChangeTemplate().LoadDataTemplate);
+		selector.DropDownShipmentChangeTemplate = new DataTemplate(new DropDownChangeTemplate().LoadDataTemplate);
+		selector.DropDownAndEntryShipmentChangeTemplate = CreateChangeTemplate();
+		selector.DeleteButtonTemplate = new DataTemplate(new DeleteChangeTemplate().LoadDataTemplate);
 	}
 
 	void InputBoxTapped(object sender, EventArgs e)

@@ -12,6 +12,9 @@ namespace Cyritia.Main.Mobile.Driver.Views.Menus;
 
 public partial class ItemDetailMenu : BottomMenuView, IDisposable {
 
+	private PhoneEmailButton PodEmailButton;
+	private List<string> CustomerEmails;
+
 	/// <summary>
 	/// Builds the menu in code; each group is visible while any of its buttons' flags is true, so
 	/// it never shows empty.
@@ -296,6 +299,10 @@ public partial class ItemDetailMenu : BottomMenuView, IDisposable {
 		AddPODButton.SetBinding(MenuItemView.IsVisibleProperty, new Binding("ProofOfDeliveryPermission"));
 		AddPODButton.SetBinding(MenuItemView.IsEnabledProperty, new Binding("IsNotRevokedAndAccepted"));
 		StatusMenu.MenuItems.Add(AddPODButton);
+
+		PodEmailButton = new PhoneEmailButton();
+		PodEmailButton.SetBinding(PhoneEmailButton.IsVisibleProperty, new Binding("ProofOfDeliveryPermission"));
+		StatusMenu.MenuItems.Add(PodEmailButton);
 
 
 		MenuLists.Add(StatusMenu);

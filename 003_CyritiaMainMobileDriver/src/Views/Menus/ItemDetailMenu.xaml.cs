@@ -41,7 +41,7 @@ public partial class ItemDetailMenu : BottomMenuView, IDisposable
             // The proof-of-delivery email setting is held as text; only "true", ignoring case and
             // surrounding spaces, preselects the first address. Any other value leaves nothing
             // selected.
-            PodEmailButton.SelectedItem = Driver.Managers.StorageManager.Instance.ProofOfDeliveryEmail
+            PodEmailButton.SelectedItem = StorageManager.Instance.ProofOfDeliveryEmail
                                               .ToLower().Trim() is "true"
                                               ? CustomerEmails[0]
                                               : null;
