@@ -14,6 +14,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using Designs = Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs;
 using Point = Microsoft.Maui.Graphics.Point;
+using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 
 namespace Cyritia.Main.Mobile.Driver.Views;
 

@@ -80,7 +80,7 @@ public partial class SwipeBox : SwipeView
                 _swipeStopwatch.Restart();
                 var isLeft = ev.SwipeDirection == SwipeDirection.Left;
                 // A left swipe reveals RightItems and a right swipe reveals LeftItems.
-                var siwList = (isLeft ? RightItems : LeftItems).ToList();
+                var siwList = (isLeft ? RightItems : LeftItems).OfType<SwipeItemView>().ToList();
 
                 foreach (var siw in siwList)
                 {
@@ -131,7 +131,7 @@ public partial class SwipeBox : SwipeView
 
             var siwList = ev.SwipeDirection == SwipeDirection.Left ? RightItems : LeftItems;
             
-            foreach (var swipeItemView in siwList.ToList())
+            foreach (var swipeItemView in siwList.OfType<SwipeItemView>().ToList())
             {
                 // The scale shrinks linearly with the drag distance and never goes below 0.75,
                 // e.g. an offset of 180 gives 1 - 0.5 = 0.5, clamped to 0.75.
@@ -175,7 +175,7 @@ public partial class SwipeBox : SwipeView
 
             var siwList = ev.SwipeDirection == SwipeDirection.Left ? RightItems : LeftItems;
 
-            foreach (var siw in siwList.ToList())
+            foreach (var siw in siwList.OfType<SwipeItemView>().ToList())
             {
                 siw.CancelAnimations();
                 // Past 90 in either direction the item counts as executed: the label fades and the
