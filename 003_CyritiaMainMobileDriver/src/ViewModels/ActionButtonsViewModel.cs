@@ -462,17 +462,17 @@ public class ActionButtonsViewModel : ActionComponentViewModel
 
         if (PodType?.POT_DAT_Id > 0)
         {
-            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.PodTypeDefaultDamageType, PodType.POT_DAT_Id);
+            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.DAM_DAT_Id, PodType.POT_DAT_Id);
         }
 
         if (PodType?.POT_DAE_Id > 0)
         {
-            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.PodTypeDefaultDamageExplanation, PodType.POT_DAE_Id);
+            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.DAM_DAE_Id, PodType.POT_DAE_Id);
         }
 
         if (PodType?.POT_DAR_Id > 0)
         {
-            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.PodTypeDefaultDamageResponsibility, PodType.POT_DAR_Id);
+            suggestedValues.Add(Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.DAM_DAR_Id, PodType.POT_DAR_Id);
         }
 
         var navigationParameter = new Dictionary<string, object>()
@@ -711,15 +711,15 @@ public class ActionButtonsViewModel : ActionComponentViewModel
         if (loadLooseItem != null)
         {
             readOnlyFields = new List<ShipmentChangeValue.CET_ChangeElementType>();
-            readOnlyFields.Add(ShipmentChangeValue.CET_ChangeElementType.LooseItemType);
+            readOnlyFields.Add(ShipmentChangeValue.CET_ChangeElementType.DLB_LIT_Id);
         }
 
         List<ShipmentChangeValue.CET_ChangeElementType>? requiredCETs = null;
         if (loadLooseItem != null)
         {
             requiredCETs = new List<ShipmentChangeValue.CET_ChangeElementType>();
-            requiredCETs.Add(ShipmentChangeValue.CET_ChangeElementType.LooseItemStartingQuantity);
-            requiredCETs.Add(ShipmentChangeValue.CET_ChangeElementType.LooseItemEndingQuantity);
+            requiredCETs.Add(ShipmentChangeValue.CET_ChangeElementType.DLB_StartingQuantity);
+            requiredCETs.Add(ShipmentChangeValue.CET_ChangeElementType.DLB_EndingQuantity);
         }
 
         async Task GoToLooseItemChanges()

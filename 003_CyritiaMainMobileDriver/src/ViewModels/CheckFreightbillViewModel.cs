@@ -172,7 +172,7 @@ public class CheckFreightbillViewModel : ActionComponentViewModel
         if (!string.IsNullOrWhiteSpace(Settings.Freightbill) && Settings.Freightbill != Settings.OriginalFreightbill)
         {
             var shipmentChange = new ShipmentChange();
-            shipmentChange.AddChangedValue(ShipmentChangeValue.CET_ChangeElementType._030_Freight_bill_number, 0, 0, 0, 0, Settings.Freightbill);
+            shipmentChange.AddChangedValue(ShipmentChangeValue.CET_ChangeElementType.SHI_FreightBill, 0, 0, 0, 0, Settings.Freightbill);
             // Assumes Items holds at least one entry; OnItemsLoaded builds settings only when it
             // holds exactly one.
             await ServerProxy.SynchronizeWorker.AddShipmentChange(Items[0].Shipment, shipmentChange, true);

@@ -1175,7 +1175,7 @@ public class ItemDetailViewModel : BaseViewModel
         {
             parameterList.Add((nameof(ShipmentChangesViewModel.ReadOnlyFields), new List<ShipmentChangeValue.CET_ChangeElementType>()
             {
-                ShipmentChangeValue.CET_ChangeElementType.LooseItemType
+                ShipmentChangeValue.CET_ChangeElementType.DLB_LIT_Id
             }));
         }
 
@@ -1183,8 +1183,8 @@ public class ItemDetailViewModel : BaseViewModel
         {
             parameterList.Add((nameof(ShipmentChangesViewModel.AdditionalRequiredCET), new List<ShipmentChangeValue.CET_ChangeElementType>()
             {
-                ShipmentChangeValue.CET_ChangeElementType.LooseItemStartingQuantity,
-                ShipmentChangeValue.CET_ChangeElementType.LooseItemEndingQuantity
+                ShipmentChangeValue.CET_ChangeElementType.DLB_StartingQuantity,
+                ShipmentChangeValue.CET_ChangeElementType.DLB_EndingQuantity
             }));
         }
 

@@ -1713,9 +1713,9 @@ public class ItemsViewModel : BaseViewModel
                     var change = new Cyritia.Main.Mobile.SyncData.ShipmentChange();
                     // Address type 0 writes the from-index, any other value the to-index.
                     var valueType = item.NextShipment.CurrentStatusAddressType == 0
-                        ? Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.AiFrom
-                        : Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.AiTo;
-                    change.AddChangedValue(valueType, value: addressIndex);
+                        ? Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_AddressIndexFrom
+                        : Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_AddressIndexTo;
+                    change.AddChangedValue(valueType, 0, 0, 0, 0, addressIndex);
                     await ServerProxy.SynchronizeWorker.AddShipmentChange(item.NextShipment, change, true);
                 }
 

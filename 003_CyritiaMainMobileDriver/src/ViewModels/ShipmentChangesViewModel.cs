@@ -111,7 +111,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 	/// These fields are required by default. CheckNewValueSettings adds and removes entries as
 	/// damage selections change.
 	/// </summary>
-	public List<CET_ChangeElementType> RequiredCET = new List<CET_ChangeElementType>() { CET_ChangeElementType.Article, CET_ChangeElementType.AddServiceSite1, CET_ChangeElementType.DamageType, CET_ChangeElementType.LooseItemCommentDelete};
+	public List<CET_ChangeElementType> RequiredCET = new List<CET_ChangeElementType>() { CET_ChangeElementType.SPI_SAR_Id, CET_ChangeElementType.SHA_SAT_Id, CET_ChangeElementType.DAM_DAT_Id, CET_ChangeElementType.DLB_LIT_Id};
 	
 	public List<Item> ShipmentItems { get; set; } = new List<Item>();
 	
@@ -406,7 +406,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 			CreateNew = true;
 		}
 		else
-			CheckNewValueSettings(CET_ChangeElementType.DamageType, Damage);
+			CheckNewValueSettings(CET_ChangeElementType.DAM_DAT_Id, Damage);
 	}
 	
 	private void LoadDLB_Id(int DLB_Id)
@@ -433,35 +433,35 @@ public class ShipmentChangesViewModel : BaseViewModel
 
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.CalculatedWeight, new FieldData(CET_ChangeElementType.CalculatedWeight, viewOnly, true, alternateShownValue: "SHI_CalculatedWeight") },
-			{ CET_ChangeElementType.CalculatedVolume, new FieldData(CET_ChangeElementType.CalculatedVolume, viewOnly, true, alternateShownValue: "SHI_CalculatedVolume") },
-			{ CET_ChangeElementType.CalculatedArea, new FieldData(CET_ChangeElementType.CalculatedArea, viewOnly, true, alternateShownValue: "SHI_CalculatedArea") },
-			{ CET_ChangeElementType.CalculatedLoadMeter, new FieldData(CET_ChangeElementType.CalculatedLoadMeter, viewOnly, true, alternateShownValue: "SHI_CalculatedLoadMeter") },
-			{ CET_ChangeElementType.PackagesSummary, new FieldData(CET_ChangeElementType.PackagesSummary, viewOnly, true, alternateShownValue: "SHI_CalculatedPackages") },
-			{ CET_ChangeElementType.LegTime, new FieldData(CET_ChangeElementType.LegTime, viewOnly, true, typeof(TimeSpan?), typeof(decimal)) },
+			{ CET_ChangeElementType.SHI_Weight, new FieldData(CET_ChangeElementType.SHI_Weight, viewOnly, true, alternateShownValue: "SHI_CalculatedWeight") },
+			{ CET_ChangeElementType.SHI_Volume, new FieldData(CET_ChangeElementType.SHI_Volume, viewOnly, true, alternateShownValue: "SHI_CalculatedVolume") },
+			{ CET_ChangeElementType.SHI_Area, new FieldData(CET_ChangeElementType.SHI_Area, viewOnly, true, alternateShownValue: "SHI_CalculatedArea") },
+			{ CET_ChangeElementType.SHI_LoadMeter, new FieldData(CET_ChangeElementType.SHI_LoadMeter, viewOnly, true, alternateShownValue: "SHI_CalculatedLoadMeter") },
+			{ CET_ChangeElementType.SHI_Packages, new FieldData(CET_ChangeElementType.SHI_Packages, viewOnly, true, alternateShownValue: "SHI_CalculatedPackages") },
+			{ CET_ChangeElementType.SHI_TimeMinutes, new FieldData(CET_ChangeElementType.SHI_TimeMinutes, viewOnly, true, typeof(TimeSpan?), typeof(decimal)) },
 			{ CET_ChangeElementType.AgencyAccount, new FieldData(CET_ChangeElementType.AgencyAccount, viewOnly) },
-			{ CET_ChangeElementType.Summary, new FieldData(CET_ChangeElementType.Summary, viewOnly) },
+			{ CET_ChangeElementType.SHI_FreightBill, new FieldData(CET_ChangeElementType.SHI_FreightBill, viewOnly) },
 			{ CET_ChangeElementType.PrimaryAccount, new FieldData(CET_ChangeElementType.PrimaryAccount, viewOnly) },
-			{ CET_ChangeElementType.TypeOfRoute, new FieldData(CET_ChangeElementType.TypeOfRoute, viewOnly) },
+			{ CET_ChangeElementType.SHI_ProjectNumber, new FieldData(CET_ChangeElementType.SHI_ProjectNumber, viewOnly) },
 			{ CET_ChangeElementType.Main1, new FieldData(CET_ChangeElementType.Main1, viewOnly) },
 			{ CET_ChangeElementType.Main2, new FieldData(CET_ChangeElementType.Main2, viewOnly) },
-			{ CET_ChangeElementType.MarkingBooking, new FieldData(CET_ChangeElementType.MarkingBooking, viewOnly) },
+			{ CET_ChangeElementType.SHI_Message, new FieldData(CET_ChangeElementType.SHI_Message, viewOnly) },
 			{ CET_ChangeElementType.Flow, new FieldData(CET_ChangeElementType.Flow, viewOnly) },
-			{ CET_ChangeElementType.DepartureDate, new FieldData(CET_ChangeElementType.DepartureDate, false, true, typeof(DateTime?)) },
-			{ CET_ChangeElementType.DeliveryDate, new FieldData(CET_ChangeElementType.DeliveryDate, false, true, typeof(DateTime?)) },
+			{ CET_ChangeElementType.SHI_OrderDate, new FieldData(CET_ChangeElementType.SHI_OrderDate, false, true, typeof(DateTime?)) },
+			{ CET_ChangeElementType.SHI_ShipmentDate, new FieldData(CET_ChangeElementType.SHI_ShipmentDate, false, true, typeof(DateTime?)) },
 			{ CET_ChangeElementType.Ean128NoCarCode, new FieldData(CET_ChangeElementType.Ean128NoCarCode, viewOnly) },
 		    { CET_ChangeElementType.POD, new FieldData(CET_ChangeElementType.POD, false) },
 			{ CET_ChangeElementType.Ean128wCarCode, new FieldData(CET_ChangeElementType.Ean128wCarCode, false) },
-			{ CET_ChangeElementType.ExtraInfo1, new FieldData(CET_ChangeElementType.ExtraInfo1, viewOnly) },
-			{ CET_ChangeElementType.ExtraInfo2, new FieldData(CET_ChangeElementType.ExtraInfo2, viewOnly) },
-			{ CET_ChangeElementType.ExtraInfo3, new FieldData(CET_ChangeElementType.ExtraInfo3, viewOnly) },
-			{ CET_ChangeElementType.ExtraInfo4, new FieldData(CET_ChangeElementType.ExtraInfo4, viewOnly) },
-			{ CET_ChangeElementType.ExtraInfo5, new FieldData(CET_ChangeElementType.ExtraInfo5, viewOnly) },
-			{ CET_ChangeElementType.ExtraDimension1, new FieldData(CET_ChangeElementType.ExtraDimension1, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension1") },
-			{ CET_ChangeElementType.ExtraDimension2, new FieldData(CET_ChangeElementType.ExtraDimension2, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension2") },
-			{ CET_ChangeElementType.ExtraDimension3, new FieldData(CET_ChangeElementType.ExtraDimension3, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension3") },
-			{ CET_ChangeElementType.ExtraDimension4, new FieldData(CET_ChangeElementType.ExtraDimension4, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension4") },
-			{ CET_ChangeElementType.ExtraDimension5, new FieldData(CET_ChangeElementType.ExtraDimension5, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension5") },
+			{ CET_ChangeElementType.SHI_ExtraId1, new FieldData(CET_ChangeElementType.SHI_ExtraId1, viewOnly) },
+			{ CET_ChangeElementType.SHI_ExtraId2, new FieldData(CET_ChangeElementType.SHI_ExtraId2, viewOnly) },
+			{ CET_ChangeElementType.SHI_ExtraId3, new FieldData(CET_ChangeElementType.SHI_ExtraId3, viewOnly) },
+			{ CET_ChangeElementType.SHI_ExtraId4, new FieldData(CET_ChangeElementType.SHI_ExtraId4, viewOnly) },
+			{ CET_ChangeElementType.SHI_ExtraId5, new FieldData(CET_ChangeElementType.SHI_ExtraId5, viewOnly) },
+			{ CET_ChangeElementType.SHI_ExtraDimension1, new FieldData(CET_ChangeElementType.SHI_ExtraDimension1, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension1") },
+			{ CET_ChangeElementType.SHI_ExtraDimension2, new FieldData(CET_ChangeElementType.SHI_ExtraDimension2, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension2") },
+			{ CET_ChangeElementType.SHI_ExtraDimension3, new FieldData(CET_ChangeElementType.SHI_ExtraDimension3, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension3") },
+			{ CET_ChangeElementType.SHI_ExtraDimension4, new FieldData(CET_ChangeElementType.SHI_ExtraDimension4, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension4") },
+			{ CET_ChangeElementType.SHI_ExtraDimension5, new FieldData(CET_ChangeElementType.SHI_ExtraDimension5, viewOnly, true, alternateShownValue: "SHI_CalculatedExtraDimension5") },
 		};
 
 		CreateAndSortChangeItems(properties, Shipment);
@@ -475,15 +475,15 @@ public class ShipmentChangesViewModel : BaseViewModel
 		
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.PackageArticle, new FieldData(CET_ChangeElementType.PackageArticle, viewOnly) }, // 71
-			{ CET_ChangeElementType.MaterialGroup, new FieldData(CET_ChangeElementType.MaterialGroup, viewOnly) }, // 85
-			{ CET_ChangeElementType.SupplierNr, new FieldData(CET_ChangeElementType.SupplierNr, viewOnly) },  // 83
-			{ CET_ChangeElementType.LOTSerialNr, new FieldData(CET_ChangeElementType.LOTSerialNr, viewOnly) }, // 84
-			{ CET_ChangeElementType.MHUType, new FieldData(CET_ChangeElementType.MHUType, viewOnly) }, // 86
+			{ CET_ChangeElementType.SPA_Quantity, new FieldData(CET_ChangeElementType.SPA_Quantity, viewOnly) }, // 71
+			{ CET_ChangeElementType.SPA_GoodsType, new FieldData(CET_ChangeElementType.SPA_GoodsType, viewOnly) }, // 85
+			{ CET_ChangeElementType.SPA_Text, new FieldData(CET_ChangeElementType.SPA_Text, viewOnly) },  // 83
+			{ CET_ChangeElementType.SPA_PackageType, new FieldData(CET_ChangeElementType.SPA_PackageType, viewOnly) }, // 84
+			{ CET_ChangeElementType.SPA_PackageId, new FieldData(CET_ChangeElementType.SPA_PackageId, viewOnly) }, // 86
 			{ CET_ChangeElementType.PackageEvent, new FieldData(CET_ChangeElementType.PackageEvent, viewOnly) },
 			{ CET_ChangeElementType.PackageStatus, new FieldData(CET_ChangeElementType.PackageStatus, viewOnly) },
 			{ CET_ChangeElementType.PackageReason, new FieldData(CET_ChangeElementType.PackageReason, viewOnly) },
-			{ CET_ChangeElementType.PackageType, new FieldData(CET_ChangeElementType.PackageType, viewOnly) },   // 74
+			{ CET_ChangeElementType.SPA_LoadMeter, new FieldData(CET_ChangeElementType.SPA_LoadMeter, viewOnly) },   // 74
 			{ CET_ChangeElementType.PackageQuantity, new FieldData(CET_ChangeElementType.PackageQuantity, viewOnly) },
 			{ CET_ChangeElementType.PackageLineNumber, new FieldData(CET_ChangeElementType.PackageLineNumber, viewOnly) },
 			{ CET_ChangeElementType.PackageSite, new FieldData(CET_ChangeElementType.PackageSite, viewOnly) },
@@ -492,10 +492,10 @@ public class ShipmentChangesViewModel : BaseViewModel
 			{ CET_ChangeElementType.StartArea3, new FieldData(CET_ChangeElementType.StartArea3, viewOnly) },
 			{ CET_ChangeElementType.StartArea4, new FieldData(CET_ChangeElementType.StartArea4, viewOnly) },
 			{ CET_ChangeElementType.StartArea5, new FieldData(CET_ChangeElementType.StartArea5, viewOnly) },
-			{ CET_ChangeElementType.PackageMeasurement1, new FieldData(CET_ChangeElementType.PackageMeasurement1, viewOnly) },
-			{ CET_ChangeElementType.PackageMeasurement2, new FieldData(CET_ChangeElementType.PackageMeasurement2, viewOnly) },
-			{ CET_ChangeElementType.PackageMeasurement3, new FieldData(CET_ChangeElementType.PackageMeasurement3, viewOnly) },
-			{ CET_ChangeElementType.WeightPerPackage, new FieldData(CET_ChangeElementType.WeightPerPackage, viewOnly) },
+			{ CET_ChangeElementType.SPA_Width, new FieldData(CET_ChangeElementType.SPA_Width, viewOnly) },
+			{ CET_ChangeElementType.SPA_Height, new FieldData(CET_ChangeElementType.SPA_Height, viewOnly) },
+			{ CET_ChangeElementType.SPA_Depth, new FieldData(CET_ChangeElementType.SPA_Depth, viewOnly) },
+			{ CET_ChangeElementType.SPA_Weight, new FieldData(CET_ChangeElementType.SPA_Weight, viewOnly) },
 			{ CET_ChangeElementType.LoadMeterPerPackage, new FieldData(CET_ChangeElementType.LoadMeterPerPackage, viewOnly) },
 		};
 
@@ -512,21 +512,21 @@ public class ShipmentChangesViewModel : BaseViewModel
 
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.Article, new FieldData(CET_ChangeElementType.Article, true) },// 68
-			{ CET_ChangeElementType.Amount, new FieldData(CET_ChangeElementType.Amount, true) { ForceIncluded = ServerProxy.DataContainer.GetPropertyChangePermission(CET_ChangeElementType.Amount, viewOnly) } },  // 59
-			{ CET_ChangeElementType.Unit1, new FieldData(CET_ChangeElementType.Unit1, viewOnly) }, // 44
-			{ CET_ChangeElementType.Unit1NoAmount, new FieldData(CET_ChangeElementType.Unit1NoAmount, viewOnly) }, // 45
-			{ CET_ChangeElementType.Unit2NoAmount, new FieldData(CET_ChangeElementType.Unit2NoAmount, viewOnly) }, // 46
-			{ CET_ChangeElementType.Combi, new FieldData(CET_ChangeElementType.Combi, viewOnly) }, //96
-			{ CET_ChangeElementType.Cost, new FieldData(CET_ChangeElementType.Cost, viewOnly) },  // 49
-			{ CET_ChangeElementType.CostCurrency, new FieldData(CET_ChangeElementType.CostCurrency, viewOnly) },  // 50
-			{ CET_ChangeElementType.CostInvType, new FieldData(CET_ChangeElementType.CostInvType, viewOnly) },  // 51
-			{ CET_ChangeElementType.CostOverride, new FieldData(CET_ChangeElementType.CostOverride, viewOnly) },  // 52
-			{ CET_ChangeElementType.Sale, new FieldData(CET_ChangeElementType.Sale, viewOnly) },  // 53
-			{ CET_ChangeElementType.SaleCurrency, new FieldData(CET_ChangeElementType.SaleCurrency, viewOnly) },  // 54
-			{ CET_ChangeElementType.SaleInvType, new FieldData(CET_ChangeElementType.SaleInvType, viewOnly) },  // 55
-			{ CET_ChangeElementType.SaleOverride, new FieldData(CET_ChangeElementType.SaleOverride, viewOnly) },  // 56
-			{ CET_ChangeElementType.PriceItemCommentDelete, new FieldData(CET_ChangeElementType.PriceItemCommentDelete, StorageManager.Instance.DeletePriceItemPermission && !CreateNew) },  // 97
+			{ CET_ChangeElementType.SPI_SAR_Id, new FieldData(CET_ChangeElementType.SPI_SAR_Id, true) },// 68
+			{ CET_ChangeElementType.SPI_Descr, new FieldData(CET_ChangeElementType.SPI_Descr, true) { ForceIncluded = ServerProxy.DataContainer.GetPropertyChangePermission(CET_ChangeElementType.SPI_Descr, viewOnly) } },  // 59
+			{ CET_ChangeElementType.SPI_Quantity, new FieldData(CET_ChangeElementType.SPI_Quantity, viewOnly) }, // 44
+			{ CET_ChangeElementType.SPI_Unit1Quantity, new FieldData(CET_ChangeElementType.SPI_Unit1Quantity, viewOnly) }, // 45
+			{ CET_ChangeElementType.SPI_Unit2Quantity, new FieldData(CET_ChangeElementType.SPI_Unit2Quantity, viewOnly) }, // 46
+			{ CET_ChangeElementType.SPI_MAS_Id, new FieldData(CET_ChangeElementType.SPI_MAS_Id, viewOnly) }, //96
+			{ CET_ChangeElementType.SPI_ExtraId1, new FieldData(CET_ChangeElementType.SPI_ExtraId1, viewOnly) },  // 49
+			{ CET_ChangeElementType.SPI_ExtraId2, new FieldData(CET_ChangeElementType.SPI_ExtraId2, viewOnly) },  // 50
+			{ CET_ChangeElementType.SPI_ExtraId3, new FieldData(CET_ChangeElementType.SPI_ExtraId3, viewOnly) },  // 51
+			{ CET_ChangeElementType.SPI_ExtraId4, new FieldData(CET_ChangeElementType.SPI_ExtraId4, viewOnly) },  // 52
+			{ CET_ChangeElementType.SPI_ExtraId5, new FieldData(CET_ChangeElementType.SPI_ExtraId5, viewOnly) },  // 53
+			{ CET_ChangeElementType.SPI_ExtraId6, new FieldData(CET_ChangeElementType.SPI_ExtraId6, viewOnly) },  // 54
+			{ CET_ChangeElementType.SPI_ExtraId7, new FieldData(CET_ChangeElementType.SPI_ExtraId7, viewOnly) },  // 55
+			{ CET_ChangeElementType.SPI_ExtraId8, new FieldData(CET_ChangeElementType.SPI_ExtraId8, viewOnly) },  // 56
+			{ CET_ChangeElementType.SPI_Remove, new FieldData(CET_ChangeElementType.SPI_Remove, StorageManager.Instance.DeletePriceItemPermission && !CreateNew) },  // 97
 		};
 		
 		CreateAndSortChangeItems(properties, PriceItem);
@@ -539,9 +539,9 @@ public class ShipmentChangesViewModel : BaseViewModel
 		var viewOnly = !ServerProxy.DataContainer.AnyChangeElementPermissionExists($"SHA");
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.AddServiceSite1, new FieldData(CET_ChangeElementType.AddServiceSite1, true) }, // 115
-			{ CET_ChangeElementType.AddServiceSite2, new FieldData(CET_ChangeElementType.AddServiceSite2, true) }, // 116
-			{ CET_ChangeElementType.AddServiceAddService, new FieldData(CET_ChangeElementType.AddServiceAddService, viewOnly) }, // 117
+			{ CET_ChangeElementType.SHA_SAT_Id, new FieldData(CET_ChangeElementType.SHA_SAT_Id, true) }, // 115
+			{ CET_ChangeElementType.SHA_Number, new FieldData(CET_ChangeElementType.SHA_Number, true) }, // 116
+			{ CET_ChangeElementType.SHA_Descr, new FieldData(CET_ChangeElementType.SHA_Descr, viewOnly) }, // 117
 		};
 
 		CreateNew  = true;
@@ -556,12 +556,12 @@ public class ShipmentChangesViewModel : BaseViewModel
 	{
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.DamageType, new FieldData(CET_ChangeElementType.DamageType, true) }, // 101
-			{ CET_ChangeElementType.DamageEvent, new FieldData(CET_ChangeElementType.DamageEvent, true, false, typeof(int?)) }, // 102
-			{ CET_ChangeElementType.DamageReason, new FieldData(CET_ChangeElementType.DamageReason, true, false, typeof(int?)) }, // 103
-			{ CET_ChangeElementType.Comment, new FieldData(CET_ChangeElementType.Comment, true) }, // 105
-			{ CET_ChangeElementType.Attachments, new FieldData(CET_ChangeElementType.Attachments, true, true, typeof(ObservableCollection<DamageAttachmentViewModel>)) },// 104
-			{ CET_ChangeElementType.AffectedPackages, new FieldData(CET_ChangeElementType.AffectedPackages, true, true, typeof(ObservableCollection<DamagePackage>)) }, // 120
+			{ CET_ChangeElementType.DAM_DAT_Id, new FieldData(CET_ChangeElementType.DAM_DAT_Id, true) }, // 101
+			{ CET_ChangeElementType.DAM_DAE_Id, new FieldData(CET_ChangeElementType.DAM_DAE_Id, true, false, typeof(int?)) }, // 102
+			{ CET_ChangeElementType.DAM_DAR_Id, new FieldData(CET_ChangeElementType.DAM_DAR_Id, true, false, typeof(int?)) }, // 103
+			{ CET_ChangeElementType.DAM_Comment, new FieldData(CET_ChangeElementType.DAM_Comment, true) }, // 105
+			{ CET_ChangeElementType.DAM_DEA_Id, new FieldData(CET_ChangeElementType.DAM_DEA_Id, true, true, typeof(ObservableCollection<DamageAttachmentViewModel>)) },// 104
+			{ CET_ChangeElementType.DAM_SPA_Ids, new FieldData(CET_ChangeElementType.DAM_SPA_Ids, true, true, typeof(ObservableCollection<DamagePackage>)) }, // 120
 			
 		};
 
@@ -575,9 +575,9 @@ public class ShipmentChangesViewModel : BaseViewModel
 		var viewOnly = !ServerProxy.DataContainer.AnyChangeElementPermissionExists($"DLB");
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.LooseItemCommentDelete, new FieldData(CET_ChangeElementType.LooseItemCommentDelete, true) }, // 98
-			{ CET_ChangeElementType.LooseItemType, new FieldData(CET_ChangeElementType.LooseItemType, viewOnly, true, typeof(int?)) }, // 99
-			{ CET_ChangeElementType.LooseItemStatus, new FieldData(CET_ChangeElementType.LooseItemStatus, viewOnly, true, typeof(int?)) }, // 100
+			{ CET_ChangeElementType.DLB_LIT_Id, new FieldData(CET_ChangeElementType.DLB_LIT_Id, true) }, // 98
+			{ CET_ChangeElementType.DLB_StartingQuantity, new FieldData(CET_ChangeElementType.DLB_StartingQuantity, viewOnly, true, typeof(int?)) }, // 99
+			{ CET_ChangeElementType.DLB_EndingQuantity, new FieldData(CET_ChangeElementType.DLB_EndingQuantity, viewOnly, true, typeof(int?)) }, // 100
 		};
 		
 		CreateAndSortChangeItems(properties, LooseItem);
@@ -590,24 +590,24 @@ public class ShipmentChangesViewModel : BaseViewModel
 		var viewOnly = !ServerProxy.DataContainer.AnyChangeElementPermissionExists($"SHI");
 
 		// The package summary opens the package menu instead of a plain editor.
-		var addPackagesData = new FieldData(CET_ChangeElementType.PackagesSummary, Storage.AddNewPackagePermission)
+		var addPackagesData = new FieldData(CET_ChangeElementType.SHI_Packages, Storage.AddNewPackagePermission)
 		{
 			CustomCommand = new AsyncRelayCommand<Change>(OnOpenPackageMenu),
 		};
 		
 		var properties = new Dictionary<CET_ChangeElementType, FieldData>()
 		{
-			{ CET_ChangeElementType.SenderName, new FieldData(CET_ChangeElementType.SenderName, viewOnly) },      // 22
-			{ CET_ChangeElementType.ReceiverName, new FieldData(CET_ChangeElementType.ReceiverName, viewOnly) },  // 23
-			{ CET_ChangeElementType.FixedCost, new FieldData(CET_ChangeElementType.FixedCost, true) },     // 118
-			{ CET_ChangeElementType.DynamicCost, new FieldData(CET_ChangeElementType.DynamicCost, true) }, // 119
-			{ CET_ChangeElementType.Summary, new FieldData(CET_ChangeElementType.Summary, viewOnly) },      // 30
-			{ CET_ChangeElementType.TypeOfRoute, new FieldData(CET_ChangeElementType.TypeOfRoute, viewOnly) },      // 31
-			{ CET_ChangeElementType.Consignment, new FieldData(CET_ChangeElementType.Consignment, viewOnly) },      // 29
-			{ CET_ChangeElementType.MarkingBooking, new FieldData(CET_ChangeElementType.MarkingBooking, viewOnly) },      // 42
-			{ CET_ChangeElementType.PackagesSummary, addPackagesData }, // 40
-			{ CET_ChangeElementType.Reference, new FieldData(CET_ChangeElementType.Reference, viewOnly) },   // 25
-			{ CET_ChangeElementType.DepartureDate, new FieldData(CET_ChangeElementType.DepartureDate, viewOnly, true, typeof(DateTime)) },   // 17
+			{ CET_ChangeElementType.SHI_CustomerCode, new FieldData(CET_ChangeElementType.SHI_CustomerCode, viewOnly) },      // 22
+			{ CET_ChangeElementType.SHI_CustomerReference, new FieldData(CET_ChangeElementType.SHI_CustomerReference, viewOnly) },  // 23
+			{ CET_ChangeElementType.ADR_AddrLine1_From, new FieldData(CET_ChangeElementType.ADR_AddrLine1_From, true) },     // 118
+			{ CET_ChangeElementType.ADR_AddrLine1_To, new FieldData(CET_ChangeElementType.ADR_AddrLine1_To, true) }, // 119
+			{ CET_ChangeElementType.SHI_FreightBill, new FieldData(CET_ChangeElementType.SHI_FreightBill, viewOnly) },      // 30
+			{ CET_ChangeElementType.SHI_ProjectNumber, new FieldData(CET_ChangeElementType.SHI_ProjectNumber, viewOnly) },      // 31
+			{ CET_ChangeElementType.SHI_Products, new FieldData(CET_ChangeElementType.SHI_Products, viewOnly) },      // 29
+			{ CET_ChangeElementType.SHI_Message, new FieldData(CET_ChangeElementType.SHI_Message, viewOnly) },      // 42
+			{ CET_ChangeElementType.SHI_Packages, addPackagesData }, // 40
+			{ CET_ChangeElementType.SHI_ServiceTypeCode, new FieldData(CET_ChangeElementType.SHI_ServiceTypeCode, viewOnly) },   // 25
+			{ CET_ChangeElementType.SHI_OrderDate, new FieldData(CET_ChangeElementType.SHI_OrderDate, viewOnly, true, typeof(DateTime)) },   // 17
 		};
 		
 		CreateAndSortChangeItems(properties, Shipment);
@@ -710,16 +710,16 @@ public class ShipmentChangesViewModel : BaseViewModel
 			shipmentChange.OriginalValue = shipmentChange.Value;
 			shipmentChange.Value = fieldData.CET switch
 			{
-				CET_ChangeElementType.Attachments  => new ObservableCollection<DamageAttachmentViewModel>(),
-				CET_ChangeElementType.AffectedPackages => LoadPotentialDamagePackages(shipmentChange),
-				CET_ChangeElementType.DepartureDate => CreateNew ?Time.Today : shipmentChange.Value,
+				CET_ChangeElementType.DAM_DEA_Id  => new ObservableCollection<DamageAttachmentViewModel>(),
+				CET_ChangeElementType.DAM_SPA_Ids => LoadPotentialDamagePackages(shipmentChange),
+				CET_ChangeElementType.SHI_OrderDate => CreateNew ?Time.Today : shipmentChange.Value,
 				_ => shipmentChange.Value
 			};
 			
 			shipmentChange.ShownValue = GetShownValue(shipmentChange);
 			// IsChanged is cleared for every field except AffectedPackages, which keeps whatever
 			// state it has at this point.
-			shipmentChange.IsChanged = shipmentChange.ChangeElementType == CET_ChangeElementType.AffectedPackages && shipmentChange.IsChanged;
+			shipmentChange.IsChanged = shipmentChange.ChangeElementType == CET_ChangeElementType.DAM_SPA_Ids && shipmentChange.IsChanged;
 			
 			if (!CreateNew)
 			{
@@ -780,9 +780,9 @@ public class ShipmentChangesViewModel : BaseViewModel
 			int suggestedValue = SuggestedValues[change.ChangeElementType];
 			var data = change.ChangeElementType switch
 			{
-				CET_ChangeElementType.DamageType   => change.PossibleOptions.FirstOrDefault(x => ((DefaultDamageType)x.SourceObject).DAT_Id == suggestedValue),
-				CET_ChangeElementType.DamageEvent  => change.PossibleOptions.FirstOrDefault(x => ((DamageEvent)x.SourceObject).DAE_Id == suggestedValue),
-				CET_ChangeElementType.DamageReason => change.PossibleOptions.FirstOrDefault(x => ((DamageReason)x.SourceObject).DAR_Id == suggestedValue),
+				CET_ChangeElementType.DAM_DAT_Id   => change.PossibleOptions.FirstOrDefault(x => ((DefaultDamageType)x.SourceObject).DAT_Id == suggestedValue),
+				CET_ChangeElementType.DAM_DAE_Id  => change.PossibleOptions.FirstOrDefault(x => ((DamageEvent)x.SourceObject).DAE_Id == suggestedValue),
+				CET_ChangeElementType.DAM_DAR_Id => change.PossibleOptions.FirstOrDefault(x => ((DamageReason)x.SourceObject).DAR_Id == suggestedValue),
 				_                                  => null
 			};
 
@@ -794,14 +794,14 @@ public class ShipmentChangesViewModel : BaseViewModel
 	{
 		switch (change.ChangeElementType)
 		{
-			case CET_ChangeElementType.Unit1NoAmount:
-			case CET_ChangeElementType.Unit2NoAmount:
+			case CET_ChangeElementType.SPI_Unit1Quantity:
+			case CET_ChangeElementType.SPI_Unit2Quantity:
 				// Unit fields are named after the price item's unit names when those are set. This
 				// case is reached only in price item mode, where PriceItem is loaded.
-				string unitName = change.ChangeElementType == CET_ChangeElementType.Unit1NoAmount ? PriceItem.SPI_Unit1Name : PriceItem.SPI_Unit2Name;
+				string unitName = change.ChangeElementType == CET_ChangeElementType.SPI_Unit1Quantity ? PriceItem.SPI_Unit1Name : PriceItem.SPI_Unit2Name;
 				change.Name = !string.IsNullOrWhiteSpace(unitName) ? unitName : ServerProxy.DataContainer.GetPropertyChangeName(change.ChangeElementType, Util.GetLocalized(change.ChangeElementType.ToString()));
 				break;
-			case CET_ChangeElementType.PriceItemCommentDelete:
+			case CET_ChangeElementType.SPI_Remove:
 				change.Name = Util.GetLocalized("ShipmentChanges_Text_Delete");
 				break;
 			default:
@@ -822,17 +822,17 @@ public class ShipmentChangesViewModel : BaseViewModel
 		// DamageReason. With reset, the dependent field is cleared as well.
 		switch (cet)
 		{
-			case CET_ChangeElementType.DamageType:
+			case CET_ChangeElementType.DAM_DAT_Id:
 			{
 				Change changeItem = null;
 				FieldData fieldData = null;
-				if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DamageEvent, out Change dae))
+				if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAE_Id, out Change dae))
 				{
 					changeItem = dae;
 				}
-				else if (potentialChangeItems is {} && potentialChangeItems.ContainsKey(CET_ChangeElementType.Attachments))
+				else if (potentialChangeItems is {} && potentialChangeItems.ContainsKey(CET_ChangeElementType.DAM_DEA_Id))
 				{
-					fieldData = potentialChangeItems[CET_ChangeElementType.DamageEvent];
+					fieldData = potentialChangeItems[CET_ChangeElementType.DAM_DAE_Id];
 				}
 
 				if (changeItem != null)
@@ -848,15 +848,15 @@ public class ShipmentChangesViewModel : BaseViewModel
 				
 				break;
 			}
-			case CET_ChangeElementType.DamageEvent:
+			case CET_ChangeElementType.DAM_DAE_Id:
 			{
 				Change changeItem = null;
 				FieldData fieldData = null;
-				if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DamageReason, out Change dar))
+				if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAR_Id, out Change dar))
 				{
 					changeItem = dar;
 				}
-				else if (potentialChangeItems is {} && potentialChangeItems.TryGetValue(CET_ChangeElementType.DamageReason, out var fd))
+				else if (potentialChangeItems is {} && potentialChangeItems.TryGetValue(CET_ChangeElementType.DAM_DAR_Id, out var fd))
 				{
 					fieldData = fd;
 				}
@@ -897,12 +897,12 @@ public class ShipmentChangesViewModel : BaseViewModel
 		
 		return change.ChangeElementType switch
 		{
-			CET_ChangeElementType.Article          => Shipment.ShipmentArticle.FirstOrDefault(x => x.SAR_Id.Equals(change.Value))?.SAR_Name,
-			CET_ChangeElementType.Combi            => cache.MaterialSites.FirstOrDefault(x => x.MAS_Id.Equals(change.Value))?.MAS_Name,
-			CET_ChangeElementType.DamageType   => cache.DefaultDamageTypes.FirstOrDefault(x => x.DAT_Id.Equals(change.Value))?.DAT_Name,
-			CET_ChangeElementType.DamageEvent  => cache.DamageEvents.FirstOrDefault(x => x.DAE_Id.ToString().Equals(change.Value?.ToString()))?.DAE_Name,
-			CET_ChangeElementType.DamageReason => cache.DamageReasons.FirstOrDefault(x => x.DAR_Id.ToString().Equals(change.Value?.ToString()))?.DAR_Name,
-			CET_ChangeElementType.LooseItemCommentDelete => cache.LooseItemTypes.FirstOrDefault(x => x.LIT_Id.ToString().Equals(change.Value?.ToString()))?.LIT_Name,
+			CET_ChangeElementType.SPI_SAR_Id          => Shipment.ShipmentArticle.FirstOrDefault(x => x.SAR_Id.Equals(change.Value))?.SAR_Name,
+			CET_ChangeElementType.SPI_MAS_Id            => cache.MaterialSites.FirstOrDefault(x => x.MAS_Id.Equals(change.Value))?.MAS_Name,
+			CET_ChangeElementType.DAM_DAT_Id   => cache.DefaultDamageTypes.FirstOrDefault(x => x.DAT_Id.Equals(change.Value))?.DAT_Name,
+			CET_ChangeElementType.DAM_DAE_Id  => cache.DamageEvents.FirstOrDefault(x => x.DAE_Id.ToString().Equals(change.Value?.ToString()))?.DAE_Name,
+			CET_ChangeElementType.DAM_DAR_Id => cache.DamageReasons.FirstOrDefault(x => x.DAR_Id.ToString().Equals(change.Value?.ToString()))?.DAR_Name,
+			CET_ChangeElementType.DLB_LIT_Id => cache.LooseItemTypes.FirstOrDefault(x => x.LIT_Id.ToString().Equals(change.Value?.ToString()))?.LIT_Name,
 			_                                      => null
 		};
 	}
@@ -913,8 +913,8 @@ public class ShipmentChangesViewModel : BaseViewModel
 		
 		switch (cet)
 		{
-		case CET_ChangeElementType.DamageType: // Check if change event comment pictures are required
-			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DamageEvent, out var change))
+		case CET_ChangeElementType.DAM_DAT_Id: // Check if change event comment pictures are required
+			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAE_Id, out var change))
 			{
 				// This marks the dependent field's options as stale after a new selection.
 				change.OptionsDirty = true;
@@ -922,24 +922,24 @@ public class ShipmentChangesViewModel : BaseViewModel
 				{
 					// A damage type's force flags make Comment, DamageEvent and Attachments
 					// required or optional. This runs only when a DamageEvent field exists.
-					requiredValues.Add((CET_ChangeElementType.Comment, damageType.DAT_ForceComment));
-					requiredValues.Add((CET_ChangeElementType.DamageEvent, damageType.DAT_ForceEvent));
-					requiredValues.Add((CET_ChangeElementType.Attachments, damageType.DAT_ForcePicture));
+					requiredValues.Add((CET_ChangeElementType.DAM_Comment, damageType.DAT_ForceComment));
+					requiredValues.Add((CET_ChangeElementType.DAM_DAE_Id, damageType.DAT_ForceEvent));
+					requiredValues.Add((CET_ChangeElementType.DAM_DEA_Id, damageType.DAT_ForcePicture));
                 }
 			}
 			break;
-		case CET_ChangeElementType.DamageEvent: // Check if select damage reason is required
-			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DamageReason, out var change2))
+		case CET_ChangeElementType.DAM_DAE_Id: // Check if select damage reason is required
+			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAR_Id, out var change2))
 			{
 				change2.OptionsDirty = true;
-				requiredValues.Add((CET_ChangeElementType.DamageReason, source is DamageEvent { DAE_ForceReason: true }));
+				requiredValues.Add((CET_ChangeElementType.DAM_DAR_Id, source is DamageEvent { DAE_ForceReason: true }));
 			}
 			break;
-		case CET_ChangeElementType.Article:
-		case CET_ChangeElementType.Combi:
-			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.Article, out var change3))
+		case CET_ChangeElementType.SPI_SAR_Id:
+		case CET_ChangeElementType.SPI_MAS_Id:
+			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.SPI_SAR_Id, out var change3))
 				change3.OptionsDirty = true;
-			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.Combi, out var change4))
+			if (ChangeDictionary.TryGetValue(CET_ChangeElementType.SPI_MAS_Id, out var change4))
 				change4.OptionsDirty = true;
 			break;
 		}
@@ -1080,13 +1080,13 @@ public class ShipmentChangesViewModel : BaseViewModel
 					// Attachments are appended to the damage's own collection, and affected
 					// packages are appended only when checked. Every other field is written to the
 					// same-named property of the new object.
-					if (change.ChangeElementType == CET_ChangeElementType.Attachments)
+					if (change.ChangeElementType == CET_ChangeElementType.DAM_DEA_Id)
 					{
 						if (change.Value is ObservableCollection<DamageAttachmentViewModel> attachments)
 							attachments.Select(x => x.DamageAttachment)
 									   .ForEach(dea => Damage.DamageAttachments.Add(dea));
                     }
-                    else if (change.ChangeElementType == CET_ChangeElementType.AffectedPackages)
+                    else if (change.ChangeElementType == CET_ChangeElementType.DAM_SPA_Ids)
                     {
                         if (change.Value is ObservableCollection<DamagePackage> packages)
 	                        packages.Where(y => y.Checked)
@@ -1211,7 +1211,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 			
 			// Deletion is queued as a PriceItemCommentDelete change for the row SPI_Id, carrying
 			// the price item's name. PriceItem must be loaded.
-			shipmentChange.AddChangedValue(CET_ChangeElementType.PriceItemCommentDelete, 0, SPI_Id, 0, 0, PriceItem.SPI_Name);
+			shipmentChange.AddChangedValue(CET_ChangeElementType.SPI_Remove, 0, SPI_Id, 0, 0, PriceItem.SPI_Name);
 			
 			bool changed = false;
 			
