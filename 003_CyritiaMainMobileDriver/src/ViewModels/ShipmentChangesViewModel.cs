@@ -1209,7 +1209,7 @@ public class ShipmentChangesViewModel : BaseViewModel
 			
 			ShipmentChange shipmentChange = new ShipmentChange();
 			
-			// Deletion is queued as a PriceItemCommentDelete change for the row SPI_Id, carrying
+			// Deletion is queued as an SPI_Remove change for the row SPI_Id, carrying
 			// the price item's name. PriceItem must be loaded.
 			shipmentChange.AddChangedValue(CET_ChangeElementType.SPI_Remove, 0, SPI_Id, 0, 0, PriceItem.SPI_Name);
 			
