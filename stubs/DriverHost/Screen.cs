@@ -234,61 +234,79 @@ static class Screen
 	public static void Tap(Target t)
 	{
 		if (t.OnTap != null) { t.OnTap(); return; }
-		if (t.Item != null) { Select(t.Owner, t.Item); return; }
+		if (t.Item != null)
+		{
+			// A row: a tap gesture on the row's view wins, else the list selects, else what the row holds.
+			var view = _itemViews.GetValueOrDefault((t.Owner, t.Item));
+			var root = view is ViewCell vc ? vc.View : view;
+			if (root != null && TapOne(root)) return;
+			if (Select(t.Owner, t.Item)) return;
+			if (root != null && Descendants(root).FirstOrDefault(TapOne) != null) return;
+			Host.Say("(nothing happens)");
+			return;
+		}
 		for (var e = t.Thing as Element; e != null; e = e.Parent)
 		{
 			if (e is VisualElement { IsEnabled: false }) { Host.Say("(disabled)"); return; }
-			switch (e)
-			{
-				case IButton b: b.Pressed(); b.Released(); b.Clicked(); return;
-				case CheckBox cb: cb.IsChecked = !cb.IsChecked; return;
-				case Switch sw: sw.IsToggled = !sw.IsToggled; return;
-				case RadioButton rb: rb.IsChecked = true; return;
-				case InputView or Picker or DatePicker: Host.Say("(use type/pick on it)"); return;
-			}
-			if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.NumberOfTapsRequired == 1) is { } tap)
-			{
-				typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(tap, [v, null]);
-				return;
-			}
-			if (e.GetType().GetMethod("OnClicked", BindingFlags.Instance | BindingFlags.Public, System.Type.EmptyTypes) is { } clicked)
-			{
-				clicked.Invoke(e, null);
-				return;
-			}
-			if (e is VisualElement ve && ve.Behaviors.Select(x => x.GetType().GetProperty("Command")?.GetValue(x)).OfType<System.Windows.Input.ICommand>().FirstOrDefault() is { } command)
-			{
-				command.Execute(null);
-				return;
-			}
+			if (TapOne(e)) return;
 			if (_itemViews.FirstOrDefault(p => p.Value == e) is { Value: not null } owned)
 			{
 				var (owner, key) = owned.Key;
-				if (key is not (string, object)) Select((Element)owner, key);
-				return;
+				if (key is not (string, object) && Select((Element)owner, key)) return;
+				break;
 			}
 		}
 		Host.Say("(nothing happens)");
 	}
 
-	static void Select(Element owner, object item)
+	static IEnumerable<Element> Descendants(Element e) =>
+		((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().Where(c => c is not VisualElement { IsVisible: false }).SelectMany(c => Descendants(c).Prepend(c));
+
+	// Does what a tap on this very element does; false when it takes no taps.
+	static bool TapOne(Element e)
+	{
+		switch (e)
+		{
+			case IButton b: b.Pressed(); b.Released(); b.Clicked(); return true;
+			case CheckBox cb: cb.IsChecked = !cb.IsChecked; return true;
+			case Switch sw: sw.IsToggled = !sw.IsToggled; return true;
+			case RadioButton rb: rb.IsChecked = true; return true;
+			case InputView or Picker or DatePicker: Host.Say("(use type/pick on it)"); return true;
+		}
+		if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.NumberOfTapsRequired == 1) is { } tap)
+		{
+			typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(tap, [v, null]);
+			return true;
+		}
+		if (e.GetType().GetMethod("OnClicked", BindingFlags.Instance | BindingFlags.Public, System.Type.EmptyTypes) is { } clicked)
+		{
+			clicked.Invoke(e, null);
+			return true;
+		}
+		if (e is VisualElement ve && ve.Behaviors.Select(x => x.GetType().GetProperty("Command")?.GetValue(x)).OfType<System.Windows.Input.ICommand>().FirstOrDefault() is { } command)
+		{
+			command.Execute(null);
+			return true;
+		}
+		return false;
+	}
+
+	static bool Select(Element owner, object item)
 	{
 		switch (owner)
 		{
 			case SelectableItemsView { SelectionMode: SelectionMode.Multiple } m:
 				if (!m.SelectedItems.Remove(item)) m.SelectedItems.Add(item);
-				break;
+				return true;
 			case SelectableItemsView { SelectionMode: SelectionMode.Single } s:
 				s.SelectedItem = item;
-				break;
+				return true;
 			case ListView lv:
 				var index = lv.ItemsSource.Cast<object>().ToList().IndexOf(item);
-				var cell = _itemViews.TryGetValue((lv, item), out var c) ? c as Cell : null;
-				lv.NotifyRowTapped(index, cell);
-				break;
+				lv.NotifyRowTapped(index, _itemViews.GetValueOrDefault((lv, item)) as Cell);
+				return true;
 			default:
-				Host.Say("(the list does not select)");
-				break;
+				return false;
 		}
 	}
 
