@@ -111,7 +111,7 @@ namespace Cyritia.Main.Mobile.Driver.Services
                         UseAsConsignmentHeader = consignmentHeader,
                         Shipment = shipment,
                         Id = key,
-                        Customer = dataContainer.ShipmentCustomers.FirstOrDefault(cus => cus.CUS_Id == CUS_Id)
+                        Customer = dataContainer.ShipmentCustomers.OfType<DataMobile.ShipmentCustomer>().FirstOrDefault(cus => cus.CUS_Id == CUS_Id)
                     };
                 }
 
