@@ -62,7 +62,8 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
             PointToPoint,
             Pickup,
             LineHaul,
-            Delivery
+            Delivery,
+            Consignment
         }
 
         public enum ShipmentFilterTypes
