@@ -1482,7 +1482,7 @@ public class ShipmentViewModel : BaseViewModel
 
   public ImageSource CUSTOMERLOGOTYPE
   {
-    get => Customer?.Source;
+    get => (Customer as DataMobile.ShipmentCustomer)?.Source;
   }
 
   public Microsoft.Maui.Graphics.Color ShipmentFromWidgetColor
