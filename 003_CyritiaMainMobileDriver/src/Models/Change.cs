@@ -150,13 +150,13 @@ public class Change : BaseViewModel
                     // make sure updated properties are send to UI
                     OnPropertyChanged(nameof(Value));
 
-                    // Cca is excluded here, so changing that element never updates IsChanged. For
+                    // None is excluded here, so changing that element never updates IsChanged. For
                     // every other type the rule is this: with no original value and a non-null new
                     // value, the field counts as changed. With an original value, the new value is
                     // converted to the original's runtime type and compared by Equals. Clearing to
                     // null counts as a change only when the original differs from DefaultValue as
                     // text.
-                    if (ChangeElementType != CET_ChangeElementType.Cca)
+                    if (ChangeElementType != CET_ChangeElementType.None)
                         IsChanged = OriginalValue != null || _value == null ?
                                     OriginalValue          != null &&
                                     !OriginalValue.Equals(Util.ConvertValueToType(_value, OriginalValue?.GetType()))
@@ -217,10 +217,10 @@ public class Change : BaseViewModel
                 Change type;
                 switch (ChangeElementType)
                 {
-                    case CET_ChangeElementType.Cet:
+                    case CET_ChangeElementType.SPI_SAR_Id:
                         var sros              = ChangesViewModel.Shipment.ShipmentArticle.ToList();
-                        ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Cem, out var mas);
-                        // If no Cem value is selected, or it is not a positive int, all shipment
+                        ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.SPI_MAS_Id, out var mas);
+                        // If no SPI_MAS_Id value is selected, or it is not a positive int, all shipment
                         // articles are offered unfiltered.
                         var selectedMasId = mas?.Value is int masId ? masId : 0;
                         if (selectedMasId > 0)
@@ -241,22 +241,22 @@ public class Change : BaseViewModel
 
                         foreach (var sro in sros)
                         {
-                            var articleOption = new ChangeDropDownData(this, CET_ChangeElementType.Cet, sro.OFF_Id, sro.SAR_Id, sro.SAR_Name);
+                            var articleOption = new ChangeDropDownData(this, CET_ChangeElementType.SPI_SAR_Id, sro.OFF_Id, sro.SAR_Id, sro.SAR_Name);
                             articleOption.AdditionalData = new()
                                                                 {
-                                                                    new(this, CET_ChangeElementType.Csk, sro.OFF_Id, sro.SAR_Descr, ""),
+                                                                    new(this, CET_ChangeElementType.SPI_Descr, sro.OFF_Id, sro.SAR_Descr, ""),
                                                                 };
-                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cun,  sro.OFF_Id,  sro.SAR_Unit1Name, sro.SAR_Unit1Name));
-                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.Cu2, sro.OFF_Id,  sro.SAR_Unit2Name, sro.SAR_Unit2Name));
+                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.SPI_Unit1Name,  sro.OFF_Id,  sro.SAR_Unit1Name, sro.SAR_Unit1Name));
+                            articleOption.AdditionalData.Add(new (this, CET_ChangeElementType.SPI_Unit2Name, sro.OFF_Id,  sro.SAR_Unit2Name, sro.SAR_Unit2Name));
 
                             Options.Add(articleOption);
                         }
                         break;
-                    case CET_ChangeElementType.Cem:
-                        // Without a Cet entry in the dictionary, no sites are offered at all. With
+                    case CET_ChangeElementType.SPI_MAS_Id:
+                        // Without a SPI_SAR_Id entry in the dictionary, no sites are offered at all. With
                         // the entry present but no article selected (parsed as 0), every site that
                         // has price rows is offered.
-                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Cet, out type))
+                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.SPI_SAR_Id, out type))
                         {
                             var validPliIds = new []{ChangesViewModel.Shipment.SHI_PLI_Id, ChangesViewModel.Shipment.SHI_PLI_Id_Parent};
                             var sarToMasMap = ServerProxy.DataContainer.MaterialSitePriceCollectionCalculations
@@ -275,20 +275,20 @@ public class Change : BaseViewModel
 
                                     if (selectedSarId == 0 || allowedSarIds.Contains(selectedSarId))
                                     {
-                                        Options.Add(new (this, CET_ChangeElementType.Cem, masOption.OFF_Id, masOption.MAS_Id, masOption.MAS_Name));
+                                        Options.Add(new (this, CET_ChangeElementType.SPI_MAS_Id, masOption.OFF_Id, masOption.MAS_Id, masOption.MAS_Name));
                                     }
                                 }
                             }
                         }
                         break;
-                    case CET_ChangeElementType.Ced:
+                    case CET_ChangeElementType.DAM_DAT_Id:
                         foreach (var damageType in ServerProxy.DataContainer.DefaultDamageTypes)
                         {
-                            Options.Add(new (this, CET_ChangeElementType.Ced, damageType.OFF_Id, damageType.DAT_Id, damageType.DAT_Name, ObjectContext: damageType));
+                            Options.Add(new (this, CET_ChangeElementType.DAM_DAT_Id, damageType.OFF_Id, damageType.DAT_Id, damageType.DAT_Name, ObjectContext: damageType));
                         }
                         break;
-                    case CET_ChangeElementType.Cde:
-                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Ced, out type))
+                    case CET_ChangeElementType.DAM_DAE_Id:
+                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAT_Id, out type))
                         {
                             // Equals on the boxed value matches only when the selected value has
                             // the same runtime type as DTE_DAT_Id.
@@ -296,30 +296,30 @@ public class Change : BaseViewModel
                             {
                                 var damageEvent = ServerProxy.DataContainer.DamageEvents.FirstOrDefault(x => x.DAE_Id == damageTypeEvent.DTE_DAE_Id);
                                 if(damageEvent != null)
-                                    Options.Add(new (this, CET_ChangeElementType.Cde, damageEvent.OFF_Id, damageEvent.DAE_Id, damageEvent.DAE_Name, ObjectContext: damageEvent));
+                                    Options.Add(new (this, CET_ChangeElementType.DAM_DAE_Id, damageEvent.OFF_Id, damageEvent.DAE_Id, damageEvent.DAE_Name, ObjectContext: damageEvent));
                             }
                         }
                         break;
-                    case CET_ChangeElementType.Cdr:
-                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Cde, out type))
+                    case CET_ChangeElementType.DAM_DAR_Id:
+                        if (ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAE_Id, out type))
                         {
                             // This comparison is done as strings, so it works whatever numeric
-                            // type the Cde value holds.
+                            // type the DAM_DAE_Id value holds.
                             foreach (var damageEventReasons in ServerProxy.DataContainer.DamageEventReasons.Where(x => x.DER_DAE_Id.ToString().Equals(type?.Value?.ToString())))
                             {
                                 var damageReason = ServerProxy.DataContainer.DamageReasons.FirstOrDefault(x => x.DAR_Id == damageEventReasons.DER_DAR_Id);
                                 if(damageReason != null)
-                                    Options.Add(new (this, CET_ChangeElementType.Cdr, damageReason.OFF_Id, damageReason.DAR_Id, damageReason.DAR_Name, ObjectContext: damageReason));
+                                    Options.Add(new (this, CET_ChangeElementType.DAM_DAR_Id, damageReason.OFF_Id, damageReason.DAR_Id, damageReason.DAR_Name, ObjectContext: damageReason));
                             }
                         }
                         break;
-                    case CET_ChangeElementType.Cas:
+                    case CET_ChangeElementType.SHA_SAT_Id:
                         foreach (var addServ in ChangesViewModel.Shipment.ShipmentAddServiceType)
                         {
-                            Options.Add(new (this, CET_ChangeElementType.Cas, addServ.OFF_Id, addServ.SAT_Id, addServ.SAT_Name));
+                            Options.Add(new (this, CET_ChangeElementType.SHA_SAT_Id, addServ.OFF_Id, addServ.SAT_Id, addServ.SAT_Name));
                         }
                         break;
-                    case CET_ChangeElementType.Cli:
+                    case CET_ChangeElementType.DLB_LIT_Id:
                         foreach (var looseItemType in ServerProxy.DataContainer.LooseItemTypes)
                         {
                             // A loose item type is offered only if the shipment does not already
@@ -328,15 +328,15 @@ public class Change : BaseViewModel
                             if (ChangesViewModel.Shipment?.ShipmentLooseItem.Any(x => x.DLB_LIT_Id == looseItemType.LIT_Id) != true)
                             {
                                 if (ChangesViewModel.UsedTypes?.ContainsKey("DLB_LIT_Id") != true || !ChangesViewModel.UsedTypes["DLB_LIT_Id"].Contains(looseItemType.LIT_Id))
-                                    Options.Add(new (this, CET_ChangeElementType.Cli, looseItemType.OFF_Id, looseItemType.LIT_Id, looseItemType.LIT_Name, ObjectContext: looseItemType));
+                                    Options.Add(new (this, CET_ChangeElementType.DLB_LIT_Id, looseItemType.OFF_Id, looseItemType.LIT_Id, looseItemType.LIT_Name, ObjectContext: looseItemType));
                             }
                         }
                         break;
-                    case CET_ChangeElementType.Cis:
+                    case CET_ChangeElementType.SHI_ProjectNumber:
                         foreach (var project in ChangesViewModel.Shipment.ShipmentProject)
                         {
                             // Projects use their name both as the id and as the display text.
-                            Options.Add(new (this, CET_ChangeElementType.Cis, project.OFF_Id, project.SPR_Name, project.SPR_Name));
+                            Options.Add(new (this, CET_ChangeElementType.SHI_ProjectNumber, project.OFF_Id, project.SPR_Name, project.SPR_Name));
                         }
                         break;
                 }
@@ -418,13 +418,13 @@ public class Change : BaseViewModel
 
         if(ChangesViewModel.RequiredCET.Contains(ChangeElementType))
         {
-            // When creating new, Cdt and Cat satisfy each other. Either one having a value makes
+            // When creating new, DAM_DAT_Id and SPI_SAR_Id satisfy each other. Either one having a value makes
             // both valid.
             if(  ChangesViewModel.CreateNew &&
-               ( ChangeElementType.Equals(CET_ChangeElementType.Cdt) || ChangeElementType.Equals(CET_ChangeElementType.Cat)) )
+               ( ChangeElementType.Equals(CET_ChangeElementType.DAM_DAT_Id) || ChangeElementType.Equals(CET_ChangeElementType.SPI_SAR_Id)) )
             {
-                ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Cdt, out Change damageType);
-                ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.Cat, out Change articleType);
+                ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.DAM_DAT_Id, out Change damageType);
+                ChangesViewModel.ChangeDictionary.TryGetValue(CET_ChangeElementType.SPI_SAR_Id, out Change articleType);
                 isValid = damageType?.Value != null || articleType?.Value != null;
             }
             else if(Value == null)
@@ -432,7 +432,7 @@ public class Change : BaseViewModel
             else if(ValueType.IsValueType)
                 isValid = !Util.ConvertValueToType(Value, ValueType).Equals(
                     Activator.CreateInstance(ValueType));
-            else if(ChangeElementType.Equals(CET_ChangeElementType.Cda) && Value is ObservableCollection<DamageAttachmentViewModel>)
+            else if(ChangeElementType.Equals(CET_ChangeElementType.DAM_DEA_Id) && Value is ObservableCollection<DamageAttachmentViewModel>)
             {
                 var attachmentCollection = Value as ObservableCollection<DamageAttachmentViewModel>;
 
