@@ -480,23 +480,23 @@ public class ShipmentChangesViewModel : BaseViewModel
 			{ CET_ChangeElementType.SPA_Text, new FieldData(CET_ChangeElementType.SPA_Text, viewOnly) },  // 83
 			{ CET_ChangeElementType.SPA_PackageType, new FieldData(CET_ChangeElementType.SPA_PackageType, viewOnly) }, // 84
 			{ CET_ChangeElementType.SPA_PackageId, new FieldData(CET_ChangeElementType.SPA_PackageId, viewOnly) }, // 86
-			{ CET_ChangeElementType.PackageEvent, new FieldData(CET_ChangeElementType.PackageEvent, viewOnly) },
-			{ CET_ChangeElementType.PackageStatus, new FieldData(CET_ChangeElementType.PackageStatus, viewOnly) },
-			{ CET_ChangeElementType.PackageReason, new FieldData(CET_ChangeElementType.PackageReason, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraId1, new FieldData(CET_ChangeElementType.SPA_ExtraId1, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraId2, new FieldData(CET_ChangeElementType.SPA_ExtraId2, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraId3, new FieldData(CET_ChangeElementType.SPA_ExtraId3, viewOnly) },
 			{ CET_ChangeElementType.SPA_LoadMeter, new FieldData(CET_ChangeElementType.SPA_LoadMeter, viewOnly) },   // 74
-			{ CET_ChangeElementType.PackageQuantity, new FieldData(CET_ChangeElementType.PackageQuantity, viewOnly) },
-			{ CET_ChangeElementType.PackageLineNumber, new FieldData(CET_ChangeElementType.PackageLineNumber, viewOnly) },
-			{ CET_ChangeElementType.PackageSite, new FieldData(CET_ChangeElementType.PackageSite, viewOnly) },
-			{ CET_ChangeElementType.StartArea1, new FieldData(CET_ChangeElementType.StartArea1, viewOnly) },
-			{ CET_ChangeElementType.StartArea2, new FieldData(CET_ChangeElementType.StartArea2, viewOnly) },
-			{ CET_ChangeElementType.StartArea3, new FieldData(CET_ChangeElementType.StartArea3, viewOnly) },
-			{ CET_ChangeElementType.StartArea4, new FieldData(CET_ChangeElementType.StartArea4, viewOnly) },
-			{ CET_ChangeElementType.StartArea5, new FieldData(CET_ChangeElementType.StartArea5, viewOnly) },
+			{ CET_ChangeElementType.SPA_Volume, new FieldData(CET_ChangeElementType.SPA_Volume, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraId4, new FieldData(CET_ChangeElementType.SPA_ExtraId4, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraId5, new FieldData(CET_ChangeElementType.SPA_ExtraId5, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraDimension1, new FieldData(CET_ChangeElementType.SPA_ExtraDimension1, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraDimension2, new FieldData(CET_ChangeElementType.SPA_ExtraDimension2, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraDimension3, new FieldData(CET_ChangeElementType.SPA_ExtraDimension3, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraDimension4, new FieldData(CET_ChangeElementType.SPA_ExtraDimension4, viewOnly) },
+			{ CET_ChangeElementType.SPA_ExtraDimension5, new FieldData(CET_ChangeElementType.SPA_ExtraDimension5, viewOnly) },
 			{ CET_ChangeElementType.SPA_Width, new FieldData(CET_ChangeElementType.SPA_Width, viewOnly) },
 			{ CET_ChangeElementType.SPA_Height, new FieldData(CET_ChangeElementType.SPA_Height, viewOnly) },
 			{ CET_ChangeElementType.SPA_Depth, new FieldData(CET_ChangeElementType.SPA_Depth, viewOnly) },
 			{ CET_ChangeElementType.SPA_Weight, new FieldData(CET_ChangeElementType.SPA_Weight, viewOnly) },
-			{ CET_ChangeElementType.LoadMeterPerPackage, new FieldData(CET_ChangeElementType.LoadMeterPerPackage, viewOnly) },
+			{ CET_ChangeElementType.SPA_Area, new FieldData(CET_ChangeElementType.SPA_Area, viewOnly) },
 		};
 
 		CreateAndSortChangeItems(properties, Package);
