@@ -7,8 +7,8 @@ namespace Cyritia.Main.Mobile.Driver.Messages
     /// </summary>
     public sealed class RecreateViewsMessage : ValueChangedMessage<bool>
     {
-        public RecreateViewsMessage(bool value)
-            : base(value)
+        public RecreateViewsMessage(bool recreateMenus)
+            : base(recreateMenus)
         {
         }
     }
