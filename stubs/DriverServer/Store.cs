@@ -306,7 +306,6 @@ namespace DriverServer
                 var changes = new List<SyncBase>();
                 Data.DeserializeV2CreateObjects(td, SerializeMethod.ToServer, changes, Office.OFF_Id, s.Id, Os);
                 var touched = new HashSet<SyncBase>(changes, ReferenceEqualityComparer.Instance);
-                var before = Data.Shipments.Where(x => x.XXX_Id > 0).ToDictionary(x => x.SHI_Id, x => (x.SHI_RES_Id, x.SHI_VHC_Id));
                 foreach (var node in Records.Walk(Data).Where(n => n.Record.XXX_Id == 0))
                 {
                     AcceptNew(s, node);
