@@ -155,7 +155,17 @@ namespace Cyritia.Main.Mobile.SyncData
             ADR_AddrLine1_From = 118,
             ADR_AddrLine1_To = 119,
 
-            DAM_SPA_Ids = 120
+            DAM_SPA_Ids = 120,
+
+            // Shipment elements the driver's change page offers that have no SHI_ column here
+            AgencyAccount = 121,
+            PrimaryAccount = 122,
+            Main1 = 123,
+            Main2 = 124,
+            Flow = 125,
+            Ean128NoCarCode = 126,
+            POD = 127,
+            Ean128wCarCode = 128
         }
 
         protected int _SCV_ACD_OFF_Id;
