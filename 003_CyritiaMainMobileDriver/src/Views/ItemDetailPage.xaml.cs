@@ -256,7 +256,7 @@ public partial class ItemDetailPage : ContentPage, IDisposable
             _viewModel?.ViewModel?.VEHICLETYPECODE ?? "",
             Loader.DesignSection.Expanded);
         var renderSettings = new RenderSettings(
-            false, true, showLabels: true, "ViewModel.", _viewModel)
+            false, true, true, "ViewModel.", _viewModel)
         {
             DynamicShadowColor = true,
             Spacing = new(0, 2.5, 0, 2),

@@ -52,7 +52,7 @@ public partial class ScanDetailPage : ContentPage
     {
         base.OnAppearing();
 
-        var settings = new RenderSettings(reverseLabels: false, enabled: true, handleErrors: true, parentFolder: "", firstElement: _viewModel) { BoxSpacing = 12 };
+        var settings = new RenderSettings(false, true, true, "", _viewModel) { BoxSpacing = 12 };
         var loader = new CoreFunctionality.Shipments.Designs.Render();
         // Builds the layout from the ScanDetails entry of the default design, with the view model
         // passed as its first element.

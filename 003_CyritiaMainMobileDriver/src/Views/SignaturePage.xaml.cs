@@ -70,14 +70,14 @@ public partial class SignaturePage
             {
                 //Render settings
                 RenderSettings settings = new RenderSettings(
-                    boxEnabled: false,
-                    opacityOnDisable: true,
-                    hasCheckbox: false,
-                    labelVPodFormName: "",
+                    false,
+                    true,
+                    false,
+                    "",
                     item.ShipmentViewModel,
-                    labelColSpan: null,
-                    inshipmentdescription: true,
-                    margin: default)
+                    null,
+                    true,
+                    default)
                 {
                     BoxBackgroundColor = CyritiaColors.GrayNegative3 //OK color for that screen
                 };
