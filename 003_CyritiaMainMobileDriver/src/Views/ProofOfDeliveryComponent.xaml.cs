@@ -29,6 +29,7 @@ public partial class ProofOfDeliveryComponent : ActionComponent, IDisposable
         InitializeComponent();
 
         Loaded += OnLoaded;
+        WeakReferenceMessenger.Default.Register<ScanResultMessage>(this, OnScanResultReceived);
     }
 
     private void CanvasView_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
