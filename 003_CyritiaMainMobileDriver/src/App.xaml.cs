@@ -106,7 +106,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         // a logout that clears persisted data.
         if (!string.IsNullOrEmpty(_persistentData.ACD_Guid))
         {
-            _serverProxy.SetResourceStatus(ResourceStatusLog.RST_ResourceStatusType.SignedIn, Preferences.Get("RES_Id", 0), Preferences.Get("VHC_Id", 0), confirmedByUser: true); // call this when going into the app without fiddling with the vehicle selection. Specify confirmedByUser: true, otherwise the LST will reject the car
+            _serverProxy.SetResourceStatus(ResourceStatusLog.RST_ResourceStatusType.StartWork, Preferences.Get("RES_Id", 0), Preferences.Get("VHC_Id", 0), true); // call this when going into the app without fiddling with the vehicle selection
             // With ConfigureAwait(false) the rest of OnStart may continue off the UI thread. That
             // is why the safe-area read and the login navigation below are dispatched explicitly.
             await Task.Run(() => _sessionManager.LogoutAndClearPersistentData()).ConfigureAwait(false);
