@@ -51,6 +51,7 @@ public class MethodsSocketProxy
     private readonly object _connectLock = new object();
     private ConnectionStatusType _connectionStatus = ConnectionStatusType.None;
     private bool _loggedOn;
+    private bool _stopped;
 
     public event EventHandler<ConnectionStatusEventArgs> ConnectionStatusChanged;
     public event EventHandler ServerPush;
@@ -123,6 +124,7 @@ public class MethodsSocketProxy
     /// </summary>
     public bool VerifyConnection(bool requireLogon)
     {
+        _stopped = false;
         lock (_connectLock)
         {
             if (_connection.State == HubConnectionState.Disconnected)
@@ -247,21 +249,28 @@ public class MethodsSocketProxy
     /// </summary>
     public void Disconnect()
     {
+        _stopped = true;
         Task.Run(() => _connection.StopAsync()).Wait(PingPongV2.CallTimeout);
     }
 
     public async Task DisconnectSignalR()
     {
+        _stopped = true;
         await _connection.StopAsync().ConfigureAwait(false);
         await _connection.DisposeAsync().ConfigureAwait(false);
     }
 
     /// <summary>
-    /// Calls a hub method and waits for its answer. A closed connection, an error or a timeout
-    /// gives the type's default.
+    /// Calls a hub method and waits for its answer. A connection that closed by itself (the
+    /// automatic reconnect gave up) is opened again first, with its logon. A closed connection, an
+    /// error or a timeout gives the type's default.
     /// </summary>
     private T Invoke<T>(string method, params object[] args)
     {
+        if (_connection.State == HubConnectionState.Disconnected && !_stopped)
+        {
+            VerifyConnection(!string.IsNullOrEmpty(ACD_Guid));
+        }
         if (_connection.State != HubConnectionState.Connected)
         {
             return default;
