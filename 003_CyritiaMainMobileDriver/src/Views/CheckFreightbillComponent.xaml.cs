@@ -45,9 +45,9 @@ public partial class CheckFreightbillComponent
     {
         await VM.Init();
 
-        // In OptionalReady mode, scans from the hardware scanner are not taken, so no handler is
-        // registered.
-        if (FBVM.Settings.Mode == ChecklistModes.OptionalReady) 
+        // With no freight-bill check to do, scans from the hardware scanner are not taken, so no
+        // handler is registered.
+        if (FBVM.Settings.Mode == FreightbillSettings.CheckMode.None) 
             return;
         
         // Loaded can fire again after re-attaching; the check keeps a second registration from

@@ -103,7 +103,7 @@ public partial class ProofOfDeliveryComponent : ActionComponent, IDisposable
     private async void OnLoaded(object sender, EventArgs e)
     {
         // async void: an exception here is not observed by the caller.
-        await PODVM.LoadDataAsync();
+        await PODVM.Init();
     }
 
     private void PickerPodType_Swiped(object sender, SwipedEventArgs e)
