@@ -7,7 +7,6 @@ using Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 using DataContainer = Cyritia.Main.Mobile.Driver.DataMobile.DataContainer;
-using ScanType = Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums.ScanType;
 
 namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
 /// <summary>
