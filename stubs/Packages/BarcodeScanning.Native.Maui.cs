@@ -67,6 +67,8 @@ namespace BarcodeScanning
 
 		public bool AimMode { get; set; }
 
+		public bool CameraExpanded { get; set; }
+
 		public int PoolingInterval { get; set; }
 
 		public event EventHandler<OnDetectionFinishedEventArg> OnDetectionFinished;
