@@ -114,6 +114,13 @@ sealed class HostDispatcher(UiThread ui) : IDispatcher, IDispatcherProvider
 	}
 }
 
+// The window's platform part: MAUI's own window handler with no native window behind it, so that
+// the window's elements find the app's services (MauiContext) as on the phone.
+sealed class HostWindowHandler : Microsoft.Maui.Handlers.WindowHandler
+{
+	protected override object CreatePlatformElement() => new();
+}
+
 static class Platform
 {
 	public static string DataDir, AppDir;
