@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
+using Microsoft.Maui.Animations;
 using Microsoft.Maui.Dispatching;
 
 namespace DriverHost;
@@ -114,11 +115,35 @@ sealed class HostDispatcher(UiThread ui) : IDispatcher, IDispatcherProvider
 	}
 }
 
-// The window's platform part: MAUI's own window handler with no native window behind it, so that
-// the window's elements find the app's services (MauiContext) as on the phone.
+// The application's and the window's platform parts: MAUI's own handlers with no native object
+// behind them, so that elements find the app's services (MauiContext) as on the phone.
+sealed class HostApplicationHandler : Microsoft.Maui.Handlers.ApplicationHandler
+{
+	protected override object CreatePlatformElement() => new();
+}
+
 sealed class HostWindowHandler : Microsoft.Maui.Handlers.WindowHandler
 {
 	protected override object CreatePlatformElement() => new();
+}
+
+// The app's services, with animations ticking on the UI thread (as the phone's frame clock does).
+sealed class HostServices(IServiceProvider services, UiThread ui) : IServiceProvider
+{
+	readonly IAnimationManager _animations = new AnimationManager(new Ticker(ui));
+
+	public object GetService(Type serviceType) => serviceType == typeof(IAnimationManager) ? _animations : services.GetService(serviceType);
+
+	sealed class Ticker(UiThread ui) : ITicker
+	{
+		readonly Microsoft.Maui.Animations.Ticker _timer = new();
+		public bool IsRunning => _timer.IsRunning;
+		public bool SystemEnabled => true;
+		public Action Fire { get; set; }
+		public int MaxFps { get => _timer.MaxFps; set => _timer.MaxFps = value; }
+		public void Start() { _timer.Fire = () => ui.Post(() => Fire?.Invoke()); _timer.Start(); }
+		public void Stop() => _timer.Stop();
+	}
 }
 
 static class Platform
@@ -159,6 +184,7 @@ static class Platform
 		Hook(typeof(HapticFeedback), "SetDefault", Printer.Create<IHapticFeedback>("HapticFeedback"));
 		Hook(typeof(Vibration), "SetDefault", Printer.Create<IVibration>("Vibration"));
 		// VersionTracking is MAUI's own, kept in the Preferences above.
+		DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, FontNamedSizeService>();
 	}
 
 	static void Hook(Type type, string name, params object[] args) =>

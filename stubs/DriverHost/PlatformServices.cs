@@ -1,6 +1,7 @@
 // Stand-ins for the platform services the Android head (003 src/Droid/MainActivity.cs) registers
 // with DependencyService; each tells what it would do instead of doing it on a device.
 using Cyritia.Main.Mobile.Driver.Services;
+using Microsoft.Maui.Controls.Internals;
 
 namespace DriverHost;
 
@@ -19,6 +20,24 @@ static class PlatformServices
 		DependencyService.Register<IExternalStoragePath, ExternalStoragePath>();
 		DependencyService.Register<IFontScaleService, FontScaleService>();
 	}
+}
+
+// Stands in for MAUI's Android font-size service (named sizes such as FontSize="Small" in XAML):
+// Android's sizes, in device-independent units. MAUI's platform part registers it before the app starts.
+sealed class FontNamedSizeService : IFontNamedSizeService
+{
+	public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+	{
+		NamedSize.Micro => 10,
+		NamedSize.Small or NamedSize.Default => 14,
+		NamedSize.Medium => 17,
+		NamedSize.Large => 22,
+		NamedSize.Body or NamedSize.Subtitle => 16,
+		NamedSize.Caption => 12,
+		NamedSize.Header => 96,
+		NamedSize.Title => 24,
+		_ => 14
+	};
 }
 
 // Stands in for Droid.Services.AudioPlayService (plays a sound file from the app package).

@@ -157,6 +157,11 @@ static class Screen
 				}
 				if (iv is StructuredItemsView { Footer: View f }) Walk(f, depth);
 				return;
+			case Cyritia.Main.Mobile.Driver.Renderers.CustomMap map:
+				Line(depth, "(map)");
+				foreach (var pin in map.CustomPins.ToList())
+					Add(depth + 1, pin, $"(pin) {pin.Label}: {pin.Address}", tap: () => MapPart.Tap(map, pin));
+				return;
 			case RefreshView rv:
 				Add(depth, rv, "(pull to refresh)", tap: () => rv.IsRefreshing = true);
 				Walk(rv.Content, depth);
@@ -259,8 +264,17 @@ static class Screen
 		Host.Say("(nothing happens)");
 	}
 
-	static IEnumerable<Element> Descendants(Element e) =>
-		((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().Where(c => c is not VisualElement { IsVisible: false }).SelectMany(c => Descendants(c).Prepend(c));
+	// Breadth first: a tap on a row's background reaches the outermost view that takes taps.
+	static IEnumerable<Element> Descendants(Element e)
+	{
+		var queue = new Queue<Element>([e]);
+		while (queue.TryDequeue(out var next))
+			foreach (var child in ((IVisualTreeElement)next).GetVisualChildren().OfType<Element>().Where(c => c is not VisualElement { IsVisible: false }))
+			{
+				yield return child;
+				queue.Enqueue(child);
+			}
+	}
 
 	// Does what a tap on this very element does; false when it takes no taps.
 	static bool TapOne(Element e)
