@@ -49,6 +49,11 @@ namespace Cyritia.Main.Mobile.SyncData
         /// </summary>
         public int CUS_Id { get { return XXX_Id; } set { XXX_Id = value; } }
 
+        /// <summary>
+        /// The customer's e-mail addresses (the POD e-mail shortcuts read it); no sync column carries it.
+        /// </summary>
+        public string Email { get; set; } = "";
+
         protected string _CUS_CustomerCode = "";
         /// <summary>
         /// Every tracked setter follows the same order: compare, register the change with the new
