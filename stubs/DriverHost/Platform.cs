@@ -383,7 +383,7 @@ class Printer : DispatchProxy
 
 	static string Describe(object arg)
 	{
-		if (arg is null or string or Uri || arg.GetType().IsPrimitive || arg.GetType().IsEnum) return arg?.ToString() ?? "null";
+		if (arg is null or string or Uri or IFormattable) return arg?.ToString() ?? "null";
 		try { return JsonSerializer.Serialize(arg); } catch { return arg.ToString(); }
 	}
 }
