@@ -4,6 +4,7 @@
 using System.Collections;
 using System.Reflection;
 using System.Text;
+using Cyritia.Main.Mobile.Driver.Touch;
 using Microsoft.Maui.Controls.Internals;
 
 namespace DriverHost;
@@ -178,15 +179,8 @@ static class Screen
 			Walk(child, depth);
 	}
 
-	public static List<string> Choices(Picker p) =>
-		(p.ItemsSource ?? (IList)p.Items).Cast<object>().Select(i => p.ItemDisplayBinding == null ? i?.ToString() : Display(p, i)).ToList();
-
-	static string Display(Picker p, object item)
-	{
-		var probe = new Label { BindingContext = item };
-		probe.SetBinding(Label.TextProperty, p.ItemDisplayBinding);
-		return probe.Text;
-	}
+	// The picker keeps its choices' display texts in Items, also when they come from ItemsSource.
+	public static List<string> Choices(Picker p) => p.Items.ToList();
 
 	// Items of a list drawn from their item templates, each numbered; a tap on one selects it.
 	static bool Items(Element owner, IEnumerable source, bool grouped, DataTemplate template, DataTemplate headerTemplate, int depth)
@@ -232,7 +226,7 @@ static class Screen
 		}
 	}
 
-	static bool HasTouch(Element e) => e is VisualElement ve && ve.Effects.Any(x => x.GetType().Name == "TouchEffect");
+	static bool HasTouch(Element e) => e is VisualElement ve && ve.Effects.OfType<TouchEffect>().Any();
 
 	// ---- what a finger does ----
 
@@ -364,21 +358,13 @@ static class Screen
 	public static void Draw(Target t, List<Point> points)
 	{
 		var element = t.Thing as VisualElement;
-		var effect = element?.Effects.FirstOrDefault(x => x.GetType().Name == "TouchEffect");
-		if (effect == null) { Host.Say("(not a signature pad)"); return; }
-		var handler = effect.GetType().GetEvent("TouchAction")!;
-		var argsType = handler.EventHandlerType!.GetMethod("Invoke")!.GetParameters()[1].ParameterType;
-		var ctor = argsType.GetConstructors()[0];
-		var kinds = ctor.GetParameters().First(p => p.ParameterType.IsEnum).ParameterType;
+		if (element?.Effects.OfType<TouchEffect>().FirstOrDefault() is not { } effect) { Host.Say("(not a signature pad)"); return; }
+		if (points.Count == 1) points.Add(points[0]);
 		var id = ++_touchId;
 		for (var i = 0; i < points.Count; i++)
 		{
-			var kind = Enum.Parse(kinds, i == 0 ? "Pressed" : i == points.Count - 1 ? "Released" : "Moved");
-			var args = ctor.Invoke(ctor.GetParameters().Select(p =>
-				p.ParameterType == typeof(long) ? id : p.ParameterType.IsEnum ? kind : p.ParameterType == typeof(Point) ? points[i] : (object)(i < points.Count - 1)).ToArray());
-			var raise = effect.GetType().GetMethod("OnTouchAction");
-			if (raise != null) raise.Invoke(effect, [element, args]);
-			else (effect.GetType().GetField("TouchAction", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(effect) as Delegate)?.DynamicInvoke(element, args);
+			var type = i == 0 ? TouchActionType.Pressed : i == points.Count - 1 ? TouchActionType.Released : TouchActionType.Moved;
+			effect.OnTouchAction(element, new TouchActionEventArgs(id, type, points[i], i < points.Count - 1));
 		}
 	}
 
