@@ -301,7 +301,6 @@ public partial class ItemDetailMenu : BottomMenuView, IDisposable {
 		StatusMenu.MenuItems.Add(AddPODButton);
 
 		PodEmailButton = new PhoneEmailButton();
-		PodEmailButton.SetBinding(PhoneEmailButton.IsVisibleProperty, new Binding("ProofOfDeliveryPermission"));
 		StatusMenu.MenuItems.Add(PodEmailButton);
 
 
