@@ -26,14 +26,7 @@ static class Screen
 		get
 		{
 			var window = Application.Current?.Windows.FirstOrDefault();
-			var page = window?.Navigation.ModalStack.LastOrDefault() ?? (window?.Page is Shell shell ? ShellPage(shell) : window?.Page);
-			while (true)
-			{
-				if (page is NavigationPage n && n.CurrentPage != null) page = n.CurrentPage;
-				else if (page is TabbedPage t && t.CurrentPage != null) page = t.CurrentPage;
-				else if (page is FlyoutPage f) page = f.Detail;
-				else return page;
-			}
+			return window?.Navigation.ModalStack.LastOrDefault() ?? (window?.Page is Shell shell ? ShellPage(shell) : window?.Page);
 		}
 	}
 
