@@ -357,9 +357,11 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 
 				if (result != null)
 				{
-					// Inserted-object changes are cleared only after the server has answered. A
-					// null result returns false and keeps them for the next attempt.
-					_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.Default, true);
+					// Inserted-object changes are cleared only after the server has answered what
+					// was sent. A null result returns false and keeps them for the next attempt;
+					// a times-only call sent none, so it keeps them for the upload that follows.
+					if (!syncMissingIds && !dontSendData)
+						_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.Default, true);
 
 					// Missing-id responses are deserialised with the flag set to false, and they
 					// skip the after-sync tasks.
