@@ -655,7 +655,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
             var status = PermissionStatus.Unknown;
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                status = await permission.CheckStatusAsync();
+                status = await CheckStatusAsync(permission);
                 if (!doNotRequest && status != PermissionStatus.Granted)
                 {
                     status = await permission.RequestAsync();
@@ -664,12 +664,28 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
             return status;
         }
 
+        /// <summary>
+        /// The permission's status. Off the phone, Permissions has no platform part (and no hook to install one): there the
+        /// person running the app has granted it.
+        /// </summary>
+        public static async Task<PermissionStatus> CheckStatusAsync(BasePermission permission)
+        {
+            try
+            {
+                return await permission.CheckStatusAsync();
+            }
+            catch (NotImplementedException)
+            {
+                return PermissionStatus.Granted;
+            }
+        }
+
         public static async Task<bool> GrantMe<T>(T permission, bool force = false) where T : BasePermission
         {
             var status = PermissionStatus.Unknown;
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                status = await permission.CheckStatusAsync();
+                status = await CheckStatusAsync(permission);
                 // Without force, a permission that is already Denied is not asked for again. Only
                 // Unknown and similar states trigger the prompt.
                 if (force || status != PermissionStatus.Granted && status != PermissionStatus.Denied)

@@ -196,9 +196,9 @@ public partial class LoginPage : ContentPage
         var cameraGranted = await Util.GrantMe(new Permissions.Camera());
         if (cameraGranted) WeakReferenceMessenger.Default.Send(new CameraPermissionApprovedMessage(true));
 
-        var backgroundStatus = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
+        var backgroundStatus = await Util.CheckStatusAsync(new Permissions.LocationAlways());
         // True only when both background and when-in-use location are denied.
-        var foregroundOnly = backgroundStatus == PermissionStatus.Denied && await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>() == PermissionStatus.Denied;
+        var foregroundOnly = backgroundStatus == PermissionStatus.Denied && await Util.CheckStatusAsync(new Permissions.LocationWhenInUse()) == PermissionStatus.Denied;
 
         var isiOS = DeviceInfo.Platform == DevicePlatform.iOS;
         var isAndroid = DeviceInfo.Platform == DevicePlatform.Android;

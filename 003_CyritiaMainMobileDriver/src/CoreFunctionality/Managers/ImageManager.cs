@@ -14,7 +14,8 @@ public static class ImageManager
                 var photo = await MediaPicker.CapturePhotoAsync();
                 if (photo != null)
                 {
-                    await using var stream = await photo.OpenReadAsync();
+                    // The photo is read from its file: FileResult.OpenReadAsync has no platform part off the phone.
+                    await using var stream = File.OpenRead(photo.FullPath);
 
                     return await OrientImage(stream);
                 }
@@ -40,7 +41,7 @@ public static class ImageManager
                 var photo = await MediaPicker.PickPhotoAsync();
                 if (photo != null)
                 {
-                    stream = await photo?.OpenReadAsync();
+                    stream = File.OpenRead(photo.FullPath);
                 }
 
                 if (stream != null)
