@@ -2,8 +2,11 @@
 // Usage: DriverServer <port> <seed.json>. Binds to 127.0.0.1 only.
 //   /mobile                      SignalR hub (MobileHub), the app's server address is http://127.0.0.1:<port>/mobile
 //   POST /shipments?user=NAME    body: one shipment in the seed's format; added for that user, who is told to sync
+//   POST /shipments/ID/assign?user=NAME  the shipment goes to that user; its former holder's devices see it revoked
 //   POST /messages?user=NAME     body: {"Text": "...", "From": "..."}; a dispatch chat message for that user
 //   GET  /dump                   everything the server holds, as JSON
+using System;
+using System.Linq;
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -47,6 +50,14 @@ namespace DriverServer
                 using var doc = await JsonDocument.ParseAsync(req.Body);
                 var shi = store.AddShipment(user, doc.RootElement);
                 return shi == null ? Results.NotFound() : Results.Ok(new { shi.SHI_Id, shi.SHI_DEL_Id });
+            });
+            // Dispatch gives a shipment to another user: the devices of the one who had it see it revoked.
+            app.MapPost("/shipments/{id}/assign", (int id, string user) =>
+            {
+                var res = store.Data.Resources.FirstOrDefault(r => string.Equals(r.RES_Username, user, StringComparison.OrdinalIgnoreCase));
+                var vhc = res == null ? store.Data.Vehicles.FirstOrDefault(v => string.Equals(v.VHC_Username, user, StringComparison.OrdinalIgnoreCase)) : null;
+                bool done = (res != null || vhc != null) && store.AssignShipmentToAnotherResource(store.Office.OFF_Id, id, vhc?.OFF_Id ?? 0, vhc?.VHC_Id ?? 0, res?.OFF_Id ?? 0, res?.RES_Id ?? 0);
+                return done ? Results.Ok() : Results.NotFound();
             });
             app.MapPost("/messages", async (HttpRequest req, string user) =>
             {
