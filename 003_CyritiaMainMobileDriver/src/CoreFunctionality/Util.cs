@@ -658,14 +658,14 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                 status = await CheckStatusAsync(permission);
                 if (!doNotRequest && status != PermissionStatus.Granted)
                 {
-                    status = await permission.RequestAsync();
+                    status = await RequestAsync(permission);
                 }
             });
             return status;
         }
 
         /// <summary>
-        /// The permission's status. Off the phone, Permissions has no platform part (and no hook to install one): there the
+        /// The permission's status (and, below, the answer to asking for it). Off the phone, Permissions has no platform part (and no hook to install one): there the
         /// person running the app has granted it.
         /// </summary>
         public static async Task<PermissionStatus> CheckStatusAsync(BasePermission permission)
@@ -673,6 +673,18 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
             try
             {
                 return await permission.CheckStatusAsync();
+            }
+            catch (NotImplementedException)
+            {
+                return PermissionStatus.Granted;
+            }
+        }
+
+        static async Task<PermissionStatus> RequestAsync(BasePermission permission)
+        {
+            try
+            {
+                return await permission.RequestAsync();
             }
             catch (NotImplementedException)
             {
@@ -690,7 +702,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                 // Unknown and similar states trigger the prompt.
                 if (force || status != PermissionStatus.Granted && status != PermissionStatus.Denied)
                 {
-                    status = await permission.RequestAsync();
+                    status = await RequestAsync(permission);
                 }
             });
 
