@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using Cyritia.Main.Mobile.Driver;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers;
@@ -19,10 +20,11 @@ namespace Cyritia.Main.Mobile.Tests;
 public class AppCollection : ICollectionFixture<AppHarness> { }
 
 /// <summary>
-/// One app per test process, started as stubs/DriverHost starts it (its own platform code:
-/// UI thread, Essentials, DependencyService stand-ins, window), against the replacement server
-/// (stubs/DriverServer, seed.json) on a free loopback port. Tests in [Collection("App")] get it
-/// through their constructor; the app is left as the last test left it (ResetToLogin goes back).
+/// One app per test process, started as stubs/DriverHost starts it (its own platform code: the UI
+/// thread, the Essentials, the DependencyService stand-ins, the window, App.OnStart), against the
+/// replacement server (stubs/DriverServer with its seed.json) on a free loopback port. Tests in
+/// [Collection("App")] take it in their constructor. The app stays as the last test left it:
+/// ResetToLogin brings it back to a settled login page, Login logs in through that page.
 /// </summary>
 public sealed class AppHarness : IDisposable
 {
@@ -30,24 +32,31 @@ public sealed class AppHarness : IDisposable
 
     readonly WebApplication _server;
     readonly LogWriter _log = new();
+    Page _settledLogin;
 
     public string ServerUrl { get; }
     public string DataDir { get; }
     public Window Window => Host._window;
-    public App App => (App)Application.Current;
+    /// <summary>The page on top once the app had started, and what the host printed until then.</summary>
+    public Page StartPage { get; }
+    public string StartLog { get; }
 
     public AppHarness()
     {
         // Test classes that set process-wide stand-ins (Preferences) in a static constructor run
-        // it now, so the platform installed below is the one that stays.
+        // it now, so that the platform installed below is the one that stays.
         foreach (var type in typeof(AppHarness).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.ContainsGenericParameters && t != typeof(AppHarness)))
             RuntimeHelpers.RunClassConstructor(type.TypeHandle);
 
-        var port = FreePort();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
         _server = DriverServer.ServerHost.Build(port, Path.Combine(AppContext.BaseDirectory, "seed.json"));
         _server.StartAsync().GetAwaiter().GetResult();
         ServerUrl = $"http://127.0.0.1:{port}/mobile";
 
+        // As DriverHost's Main: the host prints to the console; here that goes to Log.
         Console.SetOut(_log);
         var meta = typeof(Host).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().ToDictionary(a => a.Key, a => a.Value);
         DataDir = Directory.CreateTempSubdirectory("cyritia-app-").FullName;
@@ -56,66 +65,94 @@ public sealed class AppHarness : IDisposable
         Host._ui = new DriverHost.UiThread();
         DriverHost.Platform.Install(Host._ui, typeof(MauiProgram).Assembly);
         OnUi(Host.Start);
-        Assert.True(WaitFor(() => CurrentPage is LoginPage), "the app shows no login page:\n" + Log);
+        WaitFor(() => CurrentPage is LoginPage);
+        StartPage = CurrentPage;
+        StartLog = Log;
+        SettleLoginPage();
     }
 
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    /// <summary>Everything the host printed (platform calls, notifications, "! error" lines for UI-thread exceptions).</summary>
+    /// <summary>Everything the host printed: sync traces, platform calls, notifications, and a "! " line for each exception on the UI thread.</summary>
     public string Log => _log.ToString();
 
-    /// <summary>Runs the action on the app's UI thread and waits; its exception is thrown here.</summary>
-    public void OnUi(Action action) => OnUi<object>(() => { action(); return null; });
+    /// <summary>The "! " lines (exceptions on the UI thread) printed after the mark (a Log.Length taken earlier).</summary>
+    public string[] Errors(int mark = 0) => Log[mark..].Split('\n').Where(l => l.StartsWith("! ")).ToArray();
 
+    /// <summary>Runs the function on the app's UI thread and waits for it; its exception is thrown here.</summary>
     public T OnUi<T>(Func<T> func)
     {
         if (Host._ui.IsCurrent) return func();
         T result = default;
         Exception error = null;
         Host._ui.Invoke(() => { try { result = func(); } catch (Exception e) { error = e; } });
-        if (error != null) ExceptionDispatchInfoThrow(error);
+        if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         return result;
     }
 
-    static void ExceptionDispatchInfoThrow(Exception e) => System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
+    public void OnUi(Action action) => OnUi<object>(() => { action(); return null; });
+
+    /// <summary>Starts the async work on the UI thread (as a command's ExecuteAsync) and waits until it ends.</summary>
+    public void OnUiAsync(Func<Task> work, double seconds = 20)
+    {
+        var task = OnUi(work);
+        Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "still running after " + seconds + " s");
+    }
 
     /// <summary>Checks the condition on the UI thread until it holds (true) or the time is up (false).</summary>
     public bool WaitFor(Func<bool> condition, double seconds = 20)
     {
         var end = DateTime.UtcNow.AddSeconds(seconds);
-        while (true)
+        while (!OnUi(condition))
         {
-            if (OnUi(condition)) return true;
             if (DateTime.UtcNow > end) return false;
             Thread.Sleep(25);
         }
+        return true;
     }
 
-    /// <summary>Waits until the UI thread has had no work for a quarter second.</summary>
+    /// <summary>Waits until the UI thread has had no work for a quarter second (at most the given time).</summary>
     public void Settle(double seconds = 5) => Host._ui.WaitIdle(TimeSpan.FromSeconds(seconds));
 
     /// <summary>The page a person sees: the top modal page, else the shell's current page.</summary>
     public Page CurrentPage => OnUi(() => Screen.CurrentPage);
 
-    /// <summary>The current page (with any dialog on top) as the host draws it.</summary>
+    /// <summary>The screen as the host draws it: an open dialog, else the current page; "[N] text" per element.</summary>
     public string Render() => OnUi(() => { DriverHost.Dialogs.Install(Window); return Screen.Render(); });
 
-    /// <summary>Elements of type T on the current page (call on the UI thread, e.g. inside OnUi).</summary>
+    /// <summary>
+    /// As the host's "tap N" / "type N TEXT", on the first element of the screen whose line holds the
+    /// label (an open dialog's buttons are the screen while it is open); then lets the app settle.
+    /// </summary>
+    public void Tap(string label) => OnTarget(label, Screen.Tap);
+    public void Type(string label, string text) => OnTarget(label, t => Screen.Type(t, text));
+
+    void OnTarget(string label, Action<DriverHost.Target> action)
+    {
+        OnUi(() =>
+        {
+            var lines = Render().Split('\n').Select(l => l.TrimStart()).ToList();
+            var line = lines.FirstOrDefault(l => l.StartsWith('[') && l.Contains(label, StringComparison.OrdinalIgnoreCase))
+                ?? throw new Xunit.Sdk.XunitException($"no \"{label}\" on the screen:\n{string.Join('\n', lines)}");
+            action(Screen.Targets[int.Parse(line[1..line.IndexOf(']')]) - 1]);
+        });
+        Settle();
+    }
+
+    /// <summary>Elements of type T under the element, as laid out (call on the UI thread, e.g. inside OnUi).</summary>
     public static IEnumerable<T> Find<T>(Element root) where T : Element =>
         ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>();
 
-    /// <summary>What a finger does on the element / typing into an entry (and pressing enter), as the host does.</summary>
+    /// <summary>What a finger does on the element / typing into an entry and pressing enter, as the host does them (UI thread).</summary>
     public static void Tap(Element element) => Screen.Tap(new DriverHost.Target(element));
     public static void Type(Element element, string text) => Screen.Type(new DriverHost.Target(element), text);
 
-    /// <summary>Answers the top dialog (DisplayAlert/ActionSheet) with the button whose label contains the text.</summary>
+    /// <summary>Switches the shell's tab (route items, map, scan or chat) as the host's "tab NAME" does.</summary>
+    public void Tab(string route) => OnUi(() =>
+    {
+        var item = Shell.Current.CurrentItem;
+        ((IShellItemController)item).ProposeSection(item.Items.First(s => s.Route == route));
+    });
+
+    /// <summary>Answers the open dialog with the button whose label holds the text (null: the first); false when none is open.</summary>
     public bool AnswerDialog(string button = null) => OnUi(() =>
     {
         DriverHost.Dialogs.Install(Window);
@@ -126,30 +163,33 @@ public sealed class AppHarness : IDisposable
     });
 
     /// <summary>
-    /// Logs in on the login page as a driver does: the server setting, user and password typed
-    /// into the page's entries, the login button, then the vehicle from the menu (null: no vehicle
-    /// menu expected). Returns once the shell's work list shows; false when it doesn't.
+    /// Logs in on the login page as a driver does (see TypeCredentials), then picks the vehicle from
+    /// the menu the app opens. True once the shell's work list (ItemsPage) shows.
     /// </summary>
     public bool Login(string user = User, string password = Password, string vehicle = Vehicle)
     {
         TypeCredentials(user, password);
-        if (!WaitFor(() => CurrentPage is not LoginPage || ((LoginViewModel)CurrentPage.BindingContext).SecondaryResourceMenuOpen))
+        if (!WaitFor(() => CurrentPage is not LoginPage { BindingContext: LoginViewModel vm } || vm.SecondaryResourceMenuOpen
+            || !vm.LoginRunning && (vm.ErrorMessage ?? vm.WarningMessage2) != null) || CurrentPage is LoginPage { BindingContext: LoginViewModel { SecondaryResourceMenuOpen: false } })
             return false;
-        if (vehicle != null)
-            OnUi(() =>
+        OnUi(() =>
+        {
+            if (CurrentPage.BindingContext is LoginViewModel { SecondaryResourceMenuOpen: true } vm)
             {
-                var vm = (LoginViewModel)CurrentPage.BindingContext;
                 var item = vm.SecondaryResourceMenuItems.SelectMany(g => g.MenuItems).Last(m => m.PrimaryText == vehicle);
                 item.Command.Execute(item.CommandParameter);
-            });
+            }
+        });
         return WaitFor(() => CurrentPage is ItemsPage);
     }
 
-    /// <summary>Types the server, user and password on the login page and taps Login; returns at once.</summary>
+    /// <summary>
+    /// On the login page: the server setting (StorageManager.Server) points at the replacement
+    /// server, user and password go into the page's entries, and its Login button is tapped. Returns at once.
+    /// </summary>
     public void TypeCredentials(string user, string password)
     {
-        Assert.True(WaitFor(() => CurrentPage is LoginPage), "no login page");
-        AnswerDialog();
+        Assert.True(WaitFor(() => CurrentPage is LoginPage), "no login page:\n" + Render());
         OnUi(() =>
         {
             StorageManager.Instance.Server = ServerUrl;
@@ -161,15 +201,47 @@ public sealed class AppHarness : IDisposable
         });
     }
 
-    /// <summary>Back to a fresh login page: a logged-in driver logs out as the work list's menu does.</summary>
+    /// <summary>
+    /// Back to a settled login page: open dialogs answered, pages over the work list closed and its
+    /// tab shown (an open scan session's navigation block lifted), a
+    /// logged-in driver logged out through the work list's Logout command; a login page's error cleared.
+    /// </summary>
     public void ResetToLogin()
     {
-        AnswerDialog();
-        if (CurrentPage is LoginPage page)
-            OnUi(() => ((LoginViewModel)page.BindingContext).ConfirmErrorCommand.Execute(null));
-        else
-            OnUi(() => ItemsViewModel.StaticItemsViewModel.Logout.Execute(null));
-        Assert.True(WaitFor(() => CurrentPage is LoginPage { BindingContext: LoginViewModel { LoginRunning: false } }), "no login page after reset:\n" + Log);
+        while (AnswerDialog()) { }
+        if (CurrentPage is not LoginPage)
+        {
+            OnUiAsync(async () =>
+            {
+                // A scan session left open blocks every shell navigation until it is finished.
+                App.BlockNavigation = false;
+                while (Window.Navigation.ModalStack.LastOrDefault() is { } modal and not LoginPage)
+                    await Window.Navigation.PopModalAsync(false);
+                if (Window.Navigation.ModalStack.Count == 0)
+                {
+                    // Each tab back at its root, the work list's tab shown, as after the start.
+                    var tabs = Shell.Current.CurrentItem;
+                    foreach (var tab in tabs.Items.Where(t => t.Navigation.NavigationStack.Count > 1))
+                        await tab.Navigation.PopToRootAsync(false);
+                    tabs.CurrentItem = tabs.Items[0];
+                    await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)ItemsViewModel.StaticItemsViewModel.Logout).ExecuteAsync(null);
+                }
+            });
+        }
+        Assert.True(WaitFor(() => CurrentPage is LoginPage { BindingContext: LoginViewModel { LoginRunning: false } }), "no login page after reset:\n" + Render());
+        OnUi(() => ((LoginViewModel)CurrentPage.BindingContext).ConfirmErrorCommand.Execute(null));
+        SettleLoginPage();
+    }
+
+    // A login page that appears asks about location use once its form is shown: the person accepts.
+    void SettleLoginPage()
+    {
+        var page = CurrentPage;
+        if (page == _settledLogin) return;
+        if (WaitFor(() => { DriverHost.Dialogs.Install(Window); return Screen.Dialogs.Count > 0; }, 10))
+            AnswerDialog("Accept");
+        _settledLogin = page;
+        Settle();
     }
 
     public void Dispose()
@@ -178,7 +250,7 @@ public sealed class AppHarness : IDisposable
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 
-    // Keeps what the host prints (it writes to the console).
+    // Keeps what the host prints.
     sealed class LogWriter : TextWriter
     {
         readonly StringBuilder _text = new();
