@@ -152,7 +152,9 @@ namespace DriverServer
                 {
                     var shs = new ShipmentStatus { IdentityId = 0 };
                     shs.OFF_Id = shi.OFF_Id;
-                    shs.SHS_Id = NextId();
+                    // A shipment's status is numbered as its status type: the app picks a status
+                    // for several shipments by that one number (ItemsViewModel.SetStatusShipmentList).
+                    shs.SHS_Id = d.DST_Id;
                     shs.SHS_SHI_Id = shi.SHI_Id;
                     shs.SHS_DST_Id = d.DST_Id;
                     shs.SHS_Arrived = d.DST_Arrived;
