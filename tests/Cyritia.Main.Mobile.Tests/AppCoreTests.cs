@@ -14,20 +14,30 @@ using Shipment = Cyritia.Main.Mobile.Driver.DataMobile.Shipment;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
+/// Runs alone: AppCoreTests swap the process-wide Preferences and use the Application that
+/// the app tests' harness also holds.
+/// </summary>
+[CollectionDefinition("AppCore", DisableParallelization = true)]
+public class AppCoreCollection { }
+
+/// <summary>
 /// The app's non-UI jobs: the server address from a typed entry or a configuration link, and the
 /// work list's search, filters and sort order, through the classes ItemsViewModel and the settings
 /// page use.
 /// </summary>
-public class AppCoreTests
+[Collection("AppCore")]
+public class AppCoreTests : IDisposable
 {
     static readonly IObjectCreator Create = new Driver.DataMobile.ObjectCreator();
 
-    static AppCoreTests()
-    {
-        // Preferences throw on plain net10.0; the work-list classes keep sorters and switches there.
-        typeof(Preferences).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)!
-            .Invoke(null, new object[] { new MemoryPreferences() });
-    }
+    static readonly MethodInfo SetPreferences = typeof(Preferences).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)!;
+    readonly IPreferences _processPreferences = Preferences.Default;
+
+    // Preferences throw on plain net10.0; the work-list classes and StorageManager keep settings
+    // there. Each test gets its own, and the process's are put back after it.
+    public AppCoreTests() => SetPreferences.Invoke(null, new object[] { new MemoryPreferences() });
+
+    public void Dispose() => SetPreferences.Invoke(null, new object[] { _processPreferences });
 
     sealed class MemoryPreferences : IPreferences
     {
@@ -63,7 +73,7 @@ public class AppCoreTests
     {
         Application.Current ??= new Application();
         foreach (var size in new[] { "LargeFontSize", "MediumFontSize", "SmallFontSize" })
-            Application.Current.Resources[size] = 14.0;
+            Application.Current.Resources.TryAdd(size, 14.0);
         return new AppSettingsViewModel();
     }
 
@@ -204,16 +214,9 @@ public class AppCoreTests
     public void LockedShipments_AreHiddenOnlyWhileTheSwitchIsOn(bool hide)
     {
         Preferences.Set("HideLockedShipments", hide);
-        try
-        {
-            var items = new[] { NewItem(1), NewItem(2, s => s.SHI_Locked = true) };
+        var items = new[] { NewItem(1), NewItem(2, s => s.SHI_Locked = true) };
 
-            Assert.Equal(hide ? new[] { 1 } : new[] { 1, 2 }, Ids(new ItemListManipulators().Apply(items)));
-        }
-        finally
-        {
-            Preferences.Set("HideLockedShipments", false);
-        }
+        Assert.Equal(hide ? new[] { 1 } : new[] { 1, 2 }, Ids(new ItemListManipulators().Apply(items)));
     }
 
     /// <summary>Each sorter's key, set to a value; tests set the sorter's own key in one order and every other key in the opposite one.</summary>
