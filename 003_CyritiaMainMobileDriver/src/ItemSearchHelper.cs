@@ -84,7 +84,7 @@ namespace Cyritia.Main.Mobile.Driver
                             .Concat(Tokenize(CleanString(GetTerm("ZIPCODEFROM")) + ":" + item.ViewModel.ZIPCODEFROM))
                             .Concat(Tokenize(CleanString(GetTerm("STREETCOMPLETEFROM")) + ":" + item.ViewModel.STREETCOMPLETEFROM))
                             .Concat(Tokenize(CleanString(GetTerm("PHONEFROM")) + ":" + item.ViewModel.PHONEFROM))
-                            .Concat(Tokenize(CleanString(GetTerm("COMPANYFROM")) + ":" + item.ViewModel.PHONEFROM))
+                            .Concat(Tokenize(CleanString(GetTerm("COMPANYFROM")) + ":" + item.ViewModel.COMPANYFROM))
                             .Concat(Tokenize(CleanString(GetTerm("RECEIVERREFERENCE")) + ":" + item.ViewModel.RECEIVERREFERENCE))
                             .Concat(Tokenize(CleanString(GetTerm("ADDRESSINFOTO")) + ":" + item.ViewModel.ADDRESSINFOTO))
                             .Concat(Tokenize(CleanString(GetTerm("ADDRESSTO")) + ":" + item.ViewModel.ADDRESSTO))
@@ -94,7 +94,7 @@ namespace Cyritia.Main.Mobile.Driver
                             .Concat(Tokenize(CleanString(GetTerm("ZIPCODETO")) + ":" + item.ViewModel.ZIPCODETO))
                             .Concat(Tokenize(CleanString(GetTerm("STREETCOMPLETETO")) + ":" + item.ViewModel.STREETCOMPLETETO))
                             .Concat(Tokenize(CleanString(GetTerm("PHONETO")) + ":" + item.ViewModel.PHONETO))
-                            .Concat(Tokenize(CleanString(GetTerm("COMPANYTO")) + ":" + item.ViewModel.PHONETO))
+                            .Concat(Tokenize(CleanString(GetTerm("COMPANYTO")) + ":" + item.ViewModel.COMPANYTO))
                             .Concat(Tokenize(CleanString("PACKAGEID") + ":" + string.Join(" ", item.ViewModel.PACKAGE.Select(p => p.PACKAGEID))))
                             .Concat(Tokenize(CleanString("PACKAGETYPE") + ":" + string.Join(" ", item.ViewModel.PACKAGE.Select(p => p.PACKAGETYPE))))
                             .ToList();

@@ -154,7 +154,7 @@ public class AppCoreTests : IDisposable
         Assert.Equal(new[] { north }, searcher.Search("nort"));
     }
 
-    [Theory(Skip = "Fault: ItemSearchHelper.cs:87/97 index COMPANYFROM/COMPANYTO with the PHONEFROM/PHONETO values; unskip with the fix")]
+    [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public async Task Search_FindsTheItemByItsAddressCompany(bool from)
