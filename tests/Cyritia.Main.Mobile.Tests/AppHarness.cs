@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using Cyritia.Main.Mobile.Driver;
@@ -30,11 +29,16 @@ public sealed class AppHarness : IDisposable
 {
     public const string User = "driver1", Password = "pass1", Vehicle = "Truck 1";
 
-    readonly WebApplication _server;
+    readonly int _port;
+    WebApplication _server;
     readonly LogWriter _log = new();
     Page _settledLogin;
 
+    /// <summary>The app's server setting, and a client for the server's loopback endpoints (POST shipments, messages; GET dump).</summary>
     public string ServerUrl { get; }
+    public HttpClient Http { get; }
+    /// <summary>What the server holds (thread-safe as its hub uses it).</summary>
+    public DriverServer.Store Store => (DriverServer.Store)_server.Services.GetService(typeof(DriverServer.Store));
     public string DataDir { get; }
     public Window Window => Host._window;
     /// <summary>The page on top once the app had started, and what the host printed until then.</summary>
@@ -43,18 +47,15 @@ public sealed class AppHarness : IDisposable
 
     public AppHarness()
     {
-        // Test classes that set process-wide stand-ins (Preferences) in a static constructor run
-        // it now, so that the platform installed below is the one that stays.
-        foreach (var type in typeof(AppHarness).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.ContainsGenericParameters && t != typeof(AppHarness)))
-            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
-
+        // The server's request log stays out of the test output.
+        Environment.SetEnvironmentVariable("Logging__LogLevel__Default", "Warning");
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        _port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        _server = DriverServer.ServerHost.Build(port, Path.Combine(AppContext.BaseDirectory, "seed.json"));
-        _server.StartAsync().GetAwaiter().GetResult();
-        ServerUrl = $"http://127.0.0.1:{port}/mobile";
+        StartServer();
+        ServerUrl = $"http://127.0.0.1:{_port}/mobile";
+        Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{_port}/") };
 
         // As DriverHost's Main: the host prints to the console; here that goes to Log.
         Console.SetOut(_log);
@@ -69,6 +70,12 @@ public sealed class AppHarness : IDisposable
         StartPage = CurrentPage;
         StartLog = Log;
         SettleLoginPage();
+    }
+
+    void StartServer()
+    {
+        _server = DriverServer.ServerHost.Build(_port, Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        _server.StartAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>Everything the host printed: sync traces, platform calls, notifications, and a "! " line for each exception on the UI thread.</summary>
@@ -205,8 +212,9 @@ public sealed class AppHarness : IDisposable
     /// Back to a settled login page: open dialogs answered, pages over the work list closed and its
     /// tab shown (an open scan session's navigation block lifted), a
     /// logged-in driver logged out through the work list's Logout command; a login page's error cleared.
+    /// freshServer: the server then starts anew from its seed (on the same address).
     /// </summary>
-    public void ResetToLogin()
+    public void ResetToLogin(bool freshServer = false)
     {
         while (AnswerDialog()) { }
         if (CurrentPage is not LoginPage)
@@ -231,6 +239,11 @@ public sealed class AppHarness : IDisposable
         Assert.True(WaitFor(() => CurrentPage is LoginPage { BindingContext: LoginViewModel { LoginRunning: false } }), "no login page after reset:\n" + Render());
         OnUi(() => ((LoginViewModel)CurrentPage.BindingContext).ConfirmErrorCommand.Execute(null));
         SettleLoginPage();
+        if (freshServer)
+        {
+            _server.StopAsync().GetAwaiter().GetResult();
+            StartServer();
+        }
     }
 
     // A login page that appears asks about location use once its form is shown: the person accepts.
@@ -247,6 +260,7 @@ public sealed class AppHarness : IDisposable
     public void Dispose()
     {
         _server.StopAsync().GetAwaiter().GetResult();
+        Http.Dispose();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 
