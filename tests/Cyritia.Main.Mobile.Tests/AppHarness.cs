@@ -24,6 +24,9 @@ public class AppCollection : ICollectionFixture<AppHarness> { }
 /// replacement server (stubs/DriverServer with its seed.json) on a free loopback port. Tests in
 /// [Collection("App")] take it in their constructor. The app stays as the last test left it:
 /// ResetToLogin brings it back to a settled login page, Login logs in through that page.
+/// A job test: app.ResetToLogin(); Assert.True(app.Login()); then app.Tab("scan"), app.Tap("label"),
+/// app.OnUi(() => vm.SomeCommand.Execute(null)), Assert.True(app.WaitFor(() => condition)),
+/// Assert.Empty(app.Errors(mark)) with mark = app.Log.Length taken before.
 /// </summary>
 public sealed class AppHarness : IDisposable
 {
