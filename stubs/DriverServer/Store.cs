@@ -322,6 +322,7 @@ namespace DriverServer
                     if (node.Root is Shipment shi)
                         push.AddRange(_sessions.Values.Where(o => o != s && o.ConnectionId != null && Owns(o, shi)).Select(o => o.ConnectionId));
                 }
+                Console.WriteLine($"{kind} from session {s.Id}: {data.Length} bytes, tables {string.Join(",", td.Tables.Select(t => t.Table))}, {touched.Count} records taken in");
                 var since = kind == SyncKind.ForceFull ? null : times.DynamicSyncTime;
                 bool sendFixed = kind != SyncKind.MissingResponse && (kind == SyncKind.ForceFull || times.FixedSyncTime == null || times.FixedSyncTime < FixedTime);
                 reply = Reply(s, since, sendFixed, kind == SyncKind.MissingResponse);
@@ -387,6 +388,8 @@ namespace DriverServer
             if (!ownOnly)
             {
                 roots.UnionWith(Data.Shipments.Where(x => Owns(s, x) && Newer(x, since)));
+                // The customers of the shipments sent (matched by SHI_CustomerId, as the app does).
+                roots.UnionWith(Data.ShipmentCustomers.Where(c => roots.OfType<Shipment>().Any(x => x.SHI_CustomerId == c.CUS_Id.ToString())));
                 roots.UnionWith(Data.FreeTextMessages.Where(x => ForUser(s, x.FTM_RES_Id, x.FTM_VHC_Id) && Newer(x, since)));
                 roots.UnionWith(Data.ResourceStatusLog.Where(x => ForUser(s, x.RSL_RES_Id, x.RSL_VHC_Id) && Newer(x, since)));
                 foreach (var id in s.SentShipments.ToList())
