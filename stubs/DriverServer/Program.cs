@@ -1,5 +1,6 @@
 // The replacement for the app's back-end server (stubs/DriverServer; the real one can't be had).
-// Usage: DriverServer <port> <seed.json>. Binds to 127.0.0.1 only.
+// Usage: DriverServer <port> <seed.json> [state-file]. Binds to 127.0.0.1 only. With a state file it
+// keeps what it holds across a restart: written when it stops (Ctrl+C), read over the seed at start.
 //   /mobile                      SignalR hub (MobileHub), the app's server address is http://127.0.0.1:<port>/mobile
 //   POST /shipments?user=NAME    body: one shipment in the seed's format; added for that user, who is told to sync
 //   POST /shipments/ID/assign?user=NAME  the shipment goes to that user; its former holder's devices see it revoked
@@ -24,22 +25,26 @@ namespace DriverServer
         {
             if (args.Length < 2 || !int.TryParse(args[0], out int port))
             {
-                System.Console.Error.WriteLine("usage: DriverServer <port> <seed.json>");
+                System.Console.Error.WriteLine("usage: DriverServer <port> <seed.json> [state-file]");
                 return 1;
             }
-            Build(port, args[1]).Run();
+            Build(port, args[1], args.Length > 2 ? args[2] : null).Run();
             return 0;
         }
 
-        public static WebApplication Build(int port, string seedPath)
+        public static WebApplication Build(int port, string seedPath, string statePath = null)
         {
             var store = new Store(seedPath);
+            if (statePath != null && System.IO.File.Exists(statePath))
+                store.Load(statePath);
             var builder = WebApplication.CreateBuilder();
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
             builder.Services.AddSingleton(store);
             builder.Services.AddSignalR(o => o.MaximumReceiveMessageSize = null)
                 .AddJsonProtocol(o => o.PayloadSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
             var app = builder.Build();
+            if (statePath != null)
+                app.Lifetime.ApplicationStopped.Register(() => store.Save(statePath));
 
             var hub = app.Services.GetRequiredService<IHubContext<MobileHub>>();
             store.Push = ids => hub.Clients.Clients(ids).SendAsync("ServerNotificationPush");

@@ -27,23 +27,21 @@ public partial class ConnectionStatusView : ContentView
 
     public void OnLoaded(object sender, EventArgs e)
     {
-        var methods = ServerProxy.SynchronizeWorker.MethodsSocketProxy;
-        // When the socket proxy does not exist yet, no handler is attached and the banner keeps
-        // its default transparent colour and empty text.
-        if (methods != null)
+        // The worker passes on the status of the socket proxy it holds, also of the one a new
+        // login makes. When the socket proxy does not exist yet, the banner keeps its default
+        // transparent colour and empty text.
+        var worker = ServerProxy.SynchronizeWorker;
+        worker.ConnectionStatusChanged -= ConnectionStatusChanged;
+        worker.ConnectionStatusChanged += ConnectionStatusChanged;
+        if (worker.MethodsSocketProxy != null)
         {
-            methods.ConnectionStatusChanged += ConnectionStatusChanged;
             UpdateConnectionStatus(ServerProxy.ConnectionStatus);
         }
     }
 
     public void OnUnloaded(object sender, EventArgs e)
     {
-        var methods = ServerProxy.SynchronizeWorker.MethodsSocketProxy;
-        if (methods != null)
-        {
-            methods.ConnectionStatusChanged -= ConnectionStatusChanged;
-        }
+        ServerProxy.SynchronizeWorker.ConnectionStatusChanged -= ConnectionStatusChanged;
 
         // Detaching its own Loaded handler means a view that is unloaded and later re-added will
         // not resubscribe or refresh its status.
