@@ -162,8 +162,9 @@ static class Screen
 				return;
 			case SwipeView sv:
 				Walk(sv.Content, depth);
-				foreach (var si in new[] { sv.LeftItems, sv.RightItems, sv.TopItems, sv.BottomItems }.SelectMany(x => x).OfType<SwipeItem>().Where(x => x.IsVisible))
-					Add(depth + 1, si, $"(swipe) {si.Text}", tap: () => { ((Microsoft.Maui.ISwipeItem)si).OnInvoked(); sv.Close(); });
+				// A swipe item is a SwipeItem (text) or a SwipeItemView (a view holding a label).
+				foreach (var si in new[] { sv.LeftItems, sv.RightItems, sv.TopItems, sv.BottomItems }.SelectMany(x => x).OfType<Element>().Where(x => x is SwipeItem { IsVisible: true } or SwipeItemView { IsVisible: true }))
+					Add(depth + 1, si, $"(swipe) {(si as SwipeItem)?.Text ?? ((IVisualTreeElement)si).GetVisualTreeDescendants().OfType<Label>().FirstOrDefault()?.Text}", tap: () => { ((Microsoft.Maui.ISwipeItem)si).OnInvoked(); sv.Close(); });
 				return;
 		}
 		if (HasTouch(e))

@@ -49,7 +49,26 @@ namespace DriverServer
                 Time = Time.Now,
             };
             _scans.Add(scan);
+            if (!undo && LCA_Id == 0 && info.HUB_Id == 0)
+                Advance(shi, info.Departure);
             return scan.Id;
+        }
+
+        /// <summary>
+        /// A scan at the customer (no hub) moves the shipment on to the status it stands for: picked
+        /// up on a pickup scan, delivered on a delivery scan. A shipment already at or past that
+        /// status keeps its own; its holders are told to sync.
+        /// </summary>
+        private void Advance(Shipment shi, bool pickup)
+        {
+            var target = shi?.ShipmentStatus.FirstOrDefault(x => pickup ? x.SHS_Pickup : x.SHS_Delivery);
+            var current = shi?.ShipmentStatus.FirstOrDefault(x => x.SHS_Id == shi.SHI_SHS_Id);
+            if (target == null || current?.SHS_Order >= target.SHS_Order)
+                return;
+            shi.SHI_SHS_Id = target.SHS_Id;
+            shi.SHS_Completed = target.SHS_Completed;
+            Touch(shi);
+            Push(ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id));
         }
 
         private ScanEntry LastScan(int PAC_Id, Func<ScanEntry, bool> where = null) =>
@@ -89,6 +108,8 @@ namespace DriverServer
                 ["SHI_LatestDeliveryDateTime"] = shi.SHI_LatestDeliveryTime,
                 ["SHI_EarliestPickupDateTime"] = shi.SHI_EarliestPickupTime,
                 ["LCA_Id"] = LCA_Id,
+                // The app reads the delivery's queries from this list; this server links no query to a delivery.
+                ["QueryIds"] = new List<int>(),
                 ["Packages"] = shi.ShipmentPackage.Select(p =>
                 {
                     var last = LastScan(p.SPA_Id, x => x.HUB_Id == info.HUB_Id && x.Departure == info.Departure);

@@ -253,6 +253,9 @@ public class ActiveScanViewModel : BaseViewModel
     public override async Task Init()
     {
         await base.Init();
+        // The page's query (direction, type, hub, comment, load carrier) is applied on the main
+        // thread right after this view model is made; the scan handler below waits for it.
+        await MainThread.InvokeOnMainThreadAsync(() => { });
         // The camera is needed unless the device has a hardware scanner, or is an iOS simulator.
         // It is only shown after camera permission is granted.
         var deviceRequiresCamera = !(DeviceInfo.DeviceType == DeviceType.Virtual && DeviceInfo.Platform == DevicePlatform.iOS) && !HardwareManager.HasScanner;
@@ -264,9 +267,7 @@ public class ActiveScanViewModel : BaseViewModel
         // Navigation is blocked while scanning and released before every intended page change.
         App.BlockNavigation = true;
 
-        // The scan handler is created with whatever HUB_Id and ScanDirectionType are set at this
-        // moment. Query properties that arrive after Init has passed this line are not seen by the
-        // handler.
+        // The scan handler is created with the HUB_Id and ScanDirectionType of the page's query.
         _scanHandler = new ScanHandler(this.ScanDirectionType, (int)_scanDirectionType, PersistentData.OFF_Id, this.HUB_Id, PersistentData.VHC_OFF_Id, PersistentData.VHC_Id, PersistentData.RES_OFF_Id, PersistentData.RES_Id);
         _scanHandler.ShipmentSelectionCallback += (object shipments, object e) => this.OnShipmentSelectionOnline((List<ScanResultDelivery>)shipments);
         _scanHandler.ScanCompleted += this.NewScanComplete;
@@ -1212,9 +1213,9 @@ public class ActiveScanViewModel : BaseViewModel
             HUB_ForcePODOnArrival = _hub?.HUB_ForcePODOnArrival
         };
 
-        // Pickup, departure and load-carrier scans open the action page in pickup mode. Every
-        // other direction opens it in delivery mode.
-        ActionPageViewModel.PageMode scanSourcePageMode = (_scanDirectionType == ScanDirectionType.Pickup || _scanDirectionType == ScanDirectionType.Departure || _scanDirectionType == ScanDirectionType.LoadCarrier) ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.Delivery;
+        // Pickup, departure and load-carrier scans open the action page in scan-pickup mode. Every
+        // other direction opens it in scan-delivery mode.
+        ActionPageViewModel.PageMode scanSourcePageMode = (_scanDirectionType == ScanDirectionType.Pickup || _scanDirectionType == ScanDirectionType.Departure || _scanDirectionType == ScanDirectionType.LoadCarrier) ? ActionPageViewModel.PageMode.ScanPickup : ActionPageViewModel.PageMode.ScanDelivery;
 
         await Shell.Current.GoToAsync(
             $"ActionPage?{"ItemIdJsonList"}={JsonConvert.SerializeObject(items)}&" +

@@ -68,6 +68,10 @@ public class ScanItemViewModel : BaseViewModel
     /// an empty list makes them all fall back to their empty values.
     /// </summary>
     public ScanData? ScanData => _scanDataList.FirstOrDefault();
+    /// <summary>
+    /// The scan rows' design binds under "ViewModel." (RenderSettings' default path start).
+    /// </summary>
+    public ScanItemViewModel ViewModel => this;
     public string SCANINPUT => ScanText;
     /// <summary>
     /// Shipment data wins over online delivery data whenever both exist. Most display properties

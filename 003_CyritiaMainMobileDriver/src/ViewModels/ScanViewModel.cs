@@ -175,6 +175,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
             _selectedScanDirectionType = scanDirectionType;
 
             OnPropertyChanged("Terminals");
+            OnPropertyChanged(nameof(ScanDestinationMenuTitle));
 
             ScanDestinationMenuOpen = true;
         }

@@ -62,6 +62,8 @@ public class StorageManager : INotifyPropertyChanged
     public ScanType LastScanDeliveryType { get => (ScanType)Get((int)ScanType.Shipment); set => Set((int)value); }
     public int LastScanPickupHub { get => Get(0); set => Set(value); }
     public int LastScanDeliveryHub { get => Get(0); set => Set(value); }
+    public bool LastScanPickupAvailable => Preferences.Default.ContainsKey(nameof(LastScanPickupType));
+    public bool LastScanDeliveryAvailable => Preferences.Default.ContainsKey(nameof(LastScanDeliveryType));
 
     #endregion
 
