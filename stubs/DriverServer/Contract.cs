@@ -1,44 +1,10 @@
 // Part of the replacement server (stubs/DriverServer): the values the hub takes and gives, shaped
-// as the app's own classes (LogonInformation, VersionInformation, OnlineScanInfo, LoadCarrier).
+// as the app's own classes (OnlineScanInfo, LoadCarrier); LogonInformation and VersionInformation are
+// the app's own files, compiled in (see the project file).
 using System;
 
 namespace DriverServer
 {
-    public class LogonInformation
-    {
-        public int ACD_OFF_Id { get; set; }
-        public int ACD_Id { get; set; }
-        public int RES_OFF_Id { get; set; }
-        public int RES_Id { get; set; }
-        public int VHC_OFF_Id { get; set; }
-        public int VHC_Id { get; set; }
-        public string ACD_Guid { get; set; }
-        public string Number { get; set; }
-        public string Name { get; set; }
-        public int ExternalSupplierId { get; set; }
-        public bool VehicleDevice { get; set; }
-        public bool OFF_ChooseVehicle { get; set; }
-        public bool OFF_ChooseVehicleIfSupplier { get; set; }
-        public bool OFF_ShowOnlySuppliersVehicles { get; set; }
-        public bool OFF_ChooseVehicleOptional { get; set; }
-        public bool OFF_ChooseVehicleIfSupplierOptional { get; set; }
-        public string OFF_Version { get; set; }
-        public bool OFF_ScanPermission { get; set; }
-        public bool AssignToVehicle { get; set; }
-        public bool AssignToDriver { get; set; }
-        public int OFF_Major { get; set; }
-        public int OFF_Minor { get; set; }
-        public int OFF_Build { get; set; }
-    }
-
-    public class VersionInformation
-    {
-        public bool Success { get; set; }
-        public int Major { get; set; }
-        public int Minor { get; set; }
-        public int Build { get; set; }
-    }
-
     public enum ScanType { Shipment, Package }
 
     public struct OnlineScanInfo
