@@ -168,10 +168,14 @@ namespace DriverServer
             foreach (var p in rec.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                if (p.GetIndexParameters().Length > 0 || !(t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime)))
+                // A change value (object) holds one of these too.
+                if (p.GetIndexParameters().Length > 0 || !(t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(byte[]) || t == typeof(object)))
                     continue;
                 object value;
                 try { value = p.GetValue(rec); } catch { continue; }
+                // Binary data (photos) shows as its size.
+                if (value is byte[] { Length: > 0 } bytes)
+                    value = $"{bytes.Length} bytes";
                 if (value is byte[] || value == null || (value is DateTime dt && dt == default) || (value is string s && s == "") || (value is bool b && !b) || (value is int i && i == 0) || (value is decimal m && m == 0))
                     continue;
                 d[p.Name] = t.IsEnum ? value.ToString() : value;

@@ -293,7 +293,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
             }
 
             // This is computed once per load, against the server-adjusted time at that moment.
-            _delayDeviationMandatory = Items.Any(item => item.Customer.CUS_CustomerForceDamageOnDelay && Util.IsShipmentDelayed(item.Shipment, ServerProxy.AdjustedTime));
+            _delayDeviationMandatory = Items.Any(item => item.Customer?.CUS_CustomerForceDamageOnDelay == true && Util.IsShipmentDelayed(item.Shipment, ServerProxy.AdjustedTime));
 
             Refresh();
         };

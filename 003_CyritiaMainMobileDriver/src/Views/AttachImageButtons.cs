@@ -15,10 +15,16 @@ public class AttachImageButtons : ContentView
     public static readonly BindableProperty ItemIdProperty = BindableProperty.Create(nameof(ItemId), typeof(string), typeof(AttachImageButtons));
     public static readonly BindableProperty OnOpenCommandProperty = BindableProperty.Create(nameof(OnOpenCommand), typeof(ICommand), typeof(AttachImageButtons));
     public static readonly BindableProperty OnFinishedCommandProperty = BindableProperty.Create(nameof(OnFinishedCommand), typeof(ICommand), typeof(AttachImageButtons));
+    public static readonly BindableProperty PODProperty = BindableProperty.Create(nameof(POD), typeof(ViewModels.ProofOfDeliveryViewModel), typeof(AttachImageButtons));
+    public static readonly BindableProperty ChangeProperty = BindableProperty.Create(nameof(Change), typeof(Change), typeof(AttachImageButtons));
 
     public string ItemId { get => (string)GetValue(ItemIdProperty); set => SetValue(ItemIdProperty, value); }
     public ICommand OnOpenCommand { get => (ICommand)GetValue(OnOpenCommandProperty); set => SetValue(OnOpenCommandProperty, value); }
     public ICommand OnFinishedCommand { get => (ICommand)GetValue(OnFinishedCommandProperty); set => SetValue(OnFinishedCommandProperty, value); }
+    /// <summary>The proof of delivery a photo of Kind POD goes to.</summary>
+    public ViewModels.ProofOfDeliveryViewModel POD { get => (ViewModels.ProofOfDeliveryViewModel)GetValue(PODProperty); set => SetValue(PODProperty, value); }
+    /// <summary>The change (a damage's photo list) a photo of Kind Change goes to.</summary>
+    public Change Change { get => (Change)GetValue(ChangeProperty); set => SetValue(ChangeProperty, value); }
     public ImageAttachment.Kind Kind { get; set; }
 
     public AttachImageButtons()
@@ -39,7 +45,9 @@ public class AttachImageButtons : ContentView
         {
             Data = stream.ToArray(),
             Name = $"{DateTime.Now:yyyyMMdd_HHmmss}.jpg",
-            AttachmentKind = Kind
+            AttachmentKind = Kind,
+            Change = Change,
+            POD = POD
         };
         if (await attachment.Save(ItemId))
             OnFinishedCommand?.Execute(null);

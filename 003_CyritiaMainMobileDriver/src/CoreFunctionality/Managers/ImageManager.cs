@@ -167,13 +167,27 @@ public static class ImageManager
 
     private static async Task<MemoryStream> Compress(Stream stream)
     {
-        var image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(stream);
+        // Read from a copy: off the phone Maui.Graphics closes the stream it reads, and
+        // OrientImage reads the source again.
+        var copy = new MemoryStream();
+        await stream.CopyToAsync(copy);
+        copy.Seek(0, SeekOrigin.Begin);
+        var image = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(copy);
         if (image != null)
         {
             using var memoryStream = new MemoryStream();
             // The second argument is passed as true, so the image is downsized to fit within 1200
             // pixels.
-            var normalizedImage = image.Downsize(1200, true);
+            Microsoft.Maui.Graphics.IImage normalizedImage;
+            try
+            {
+                normalizedImage = image.Downsize(1200, true);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Off the phone Maui.Graphics has no image code: the photo keeps its size and format.
+                return new MemoryStream(copy.ToArray());
+            }
             await normalizedImage.SaveAsync(memoryStream, Microsoft.Maui.Graphics.ImageFormat.Jpeg, 0.5f);
 
             return new MemoryStream(memoryStream.ToArray());

@@ -361,7 +361,13 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 					// was sent. A null result returns false and keeps them for the next attempt;
 					// a times-only call sent none, so it keeps them for the upload that follows.
 					if (!syncMissingIds && !dontSendData)
+					{
+						// Changes made while the upload was under way were not in it (no serialize
+						// attempt): they are kept for the next upload.
+						var unsent = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true).Where(dc => !dc.SerializeAttemptMade).ToList();
 						_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.Default, true);
+						unsent.ForEach(dc => dc.DataObject?.ForceAddChange(dc));
+					}
 
 					// Missing-id responses are deserialised with the flag set to false, and they
 					// skip the after-sync tasks.
