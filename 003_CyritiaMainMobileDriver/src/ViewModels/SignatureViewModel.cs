@@ -36,9 +36,14 @@ public class SignatureViewModel : BaseViewModel
 
     public string ItemIdJsonList
     {
-        set => Items = JsonConvert.DeserializeObject<List<string>>(value)
-            .Select(id => DataStore.GetItemAsync(id).ConfigureAwait(false).GetAwaiter().GetResult())
-            .Where(item => item != null).ToList();
+        set
+        {
+            Items = JsonConvert.DeserializeObject<List<string>>(value)
+                .Select(id => DataStore.GetItemAsync(id).ConfigureAwait(false).GetAwaiter().GetResult())
+                .Where(item => item != null).ToList();
+            // The legal information comes with the items, after the page has bound.
+            OnPropertyChanged(nameof(PodLegalInformationAvailable));
+        }
     }
 
     public string PodLegalInformation => Items.FirstOrDefault()?.Customer?.CUS_PodLegalInformation;
