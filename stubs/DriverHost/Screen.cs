@@ -34,6 +34,17 @@ static class Screen
 	public static Page ShellPage(Shell shell) =>
 		shell.CurrentPage ?? (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
 
+	// The tabs' badges as the Android shell renderer draws them, from the app's ShellTabbarBadgeManager.
+	static readonly Dictionary<int, int> _badges = new();
+
+	public static void Badges(Cyritia.Main.Mobile.Driver.CoreFunctionality.Managers.ShellTabbarBadgeManager manager) =>
+		manager.BadgeCountChanged += (_, b) => { lock (_badges) _badges[b.index] = b.count; };
+
+	static string Badge(int index)
+	{
+		lock (_badges) return _badges.GetValueOrDefault(index) is > 0 and var n ? $" ({n})" : "";
+	}
+
 	public static string Render()
 	{
 		Targets.Clear();
@@ -54,7 +65,7 @@ static class Screen
 		Layout(page);
 		Line(0, $"=== {page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)} ===");
 		if (page.Navigation.ModalStack.Count == 0 && Shell.Current?.CurrentItem is { } tabs && tabs.Items.Count > 1)
-			Line(0, "tabs: " + string.Join(" | ", tabs.Items.Where(s => s.IsVisible).Select(s => (s == tabs.CurrentItem ? "*" : "") + (s.Title ?? s.Route))));
+			Line(0, "tabs: " + string.Join(" | ", tabs.Items.Where(s => s.IsVisible).Select(s => (s == tabs.CurrentItem ? "*" : "") + (s.Title ?? s.Route) + Badge(tabs.Items.IndexOf(s)))));
 		foreach (var item in page.ToolbarItems)
 			Add(0, item, $"(toolbar) {item.Text}", tap: () => ((IMenuItemController)item).Activate());
 		Walk(page, 0);
@@ -154,7 +165,7 @@ static class Screen
 			case Cyritia.Main.Mobile.Driver.Renderers.CustomMap map:
 				Line(depth, "(map)");
 				foreach (var pin in map.CustomPins.ToList())
-					Add(depth + 1, pin, $"(pin) {pin.Label}: {pin.Address}", tap: () => MapPart.Tap(map, pin));
+					Add(depth + 1, pin, MapPart.Describe(pin), tap: () => MapPart.Tap(map, pin));
 				return;
 			case RefreshView rv:
 				Add(depth, rv, "(pull to refresh)", tap: () => rv.IsRefreshing = true);

@@ -251,6 +251,9 @@ public class StorageManager : INotifyPropertyChanged
         Status.NewMessages = status.NewMessages ?? Status.NewMessages;
         Status.LatestStatusChangeAt = status.LatestStatusChangeAt ?? Status.LatestStatusChangeAt;
         Status.LatestStatus = status.LatestStatus ?? Status.LatestStatus;
+        // The chat tab's badge counts the unread messages (the platform's shell renderer draws it).
+        if (status.NewMessages != null)
+            DependencyService.Get<ShellTabbarBadgeManager>()?.SetBadgeCount((int)ShellTabbarBadgeManager.TabIndex.Chat, Status.NewMessages.Value);
     }
 
     #endregion
