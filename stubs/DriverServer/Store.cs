@@ -359,6 +359,16 @@ namespace DriverServer
                         shi.SHS_Completed = status.SHS_Completed;
                     }
                     break;
+                case ShipmentPriceItem spi when node.Root is Shipment shi:
+                    // A price item added on the device is an active row of the shipment's article.
+                    var article = shi.ShipmentArticle.FirstOrDefault(x => x.SAR_Id == spi.SPI_SAR_Id);
+                    spi.SPI_Active = true;
+                    if (string.IsNullOrEmpty(spi.SPI_Name)) spi.SPI_Name = article?.SAR_Name;
+                    if (string.IsNullOrEmpty(spi.SPI_Code)) spi.SPI_Code = article?.SAR_Code;
+                    break;
+                case LooseItem dlb:
+                    dlb.DLB_Active = true;
+                    break;
                 case ResourceStatusLog rsl when !rsl.RSL_Outgoing:
                     if (!s.VehicleDevice)
                         s.VHC_Id = rsl.RSL_VHC_Id;

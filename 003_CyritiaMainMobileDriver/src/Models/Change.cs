@@ -65,6 +65,8 @@ public class Change : BaseViewModel
 
             OnPropertyChanged(nameof(MessageColor));
             OnPropertyChanged(nameof(ChangeShowMessage));
+            // A field with an error does not count as a change (ChangesMade), so saving follows it.
+            ChangesViewModel.OnPropertyChanged(nameof(ChangesViewModel.SaveEnabled));
         }
     }
     public bool Error => !string.IsNullOrWhiteSpace(ErrorMessage);
@@ -125,6 +127,8 @@ public class Change : BaseViewModel
                 if (ValueType != typeof(ObservableCollection<DamageAttachment>) && ValueType != typeof(ObservableCollection<DamagePackage>))
                 {
                     (value, ErrorMessage) = CoreFunctionality.Util.ConvertValueToTypeAndReturnError(value, ValueType);
+                    // The message is now the conversion's: a passing required check must not clear it.
+                    _requiredValueMissing = false;
                 }
 
                 // The minimum applies only to numeric ValueTypes. A parsed value below MinValue is

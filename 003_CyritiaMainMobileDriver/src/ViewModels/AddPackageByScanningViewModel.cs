@@ -225,6 +225,7 @@ public class AddPackageByScanningViewModel : BaseViewModel
         {
             shipment.ShipmentPackage.Add(ph);
         }
+        ServerProxy.NewDataToSync();
         // Clearing first makes the following cancel skip the unsaved popup and navigate back.
         NewPackages.Clear();
         Message = Util.GetLocalized("ShipmentChanges_Text_SentMessage");

@@ -66,6 +66,9 @@ namespace Cyritia.Main.Mobile.Driver.Views
                 // The damaged packages, one check box each.
                 case CET_ChangeElementType.DAM_SPA_Ids:
                     return CheckBoxListChangeTemplate;
+                // The damage's photos, with buttons to add more.
+                case CET_ChangeElementType.DAM_DEA_Id:
+                    return ImageListShipmentChangeTemplate;
                 // A new order starts from the app's default customer and service type.
                 case CET_ChangeElementType.SHI_CustomerCode when (item as Change).ChangesViewModel.CurrentChangesMode == ShipmentChangesViewModel.ChangesMode.Order:
                     (item as Change).Value = Storage.AppDefaultCustomerCode;
