@@ -15,6 +15,7 @@ namespace DriverServer
         private readonly List<LoadCarrier> _loadCarriers = new();
         private readonly List<int> _batches = new();
         private readonly List<object> _printRequests = new();
+        private readonly List<object> _terminalDeliveries = new();
 
         private IEnumerable<(Shipment Shipment, ShipmentPackage Package)> Packages() =>
             Data.Shipments.SelectMany(s => s.ShipmentPackage.Select(p => (s, p)));
@@ -278,7 +279,7 @@ namespace DriverServer
             return true;
         }
 
-        /// <summary>The driver leaves the shipment at a terminal: it goes back to the office, off the driver's list.</summary>
+        /// <summary>The driver leaves the shipment at a terminal (recorded): it goes back to the office, off the driver's list.</summary>
         public bool ShipmentDeliveryAtTerminal(int OFF_Id, int SHI_Id, int HUB_OFF_Id, int HUB_Id, int RES_OFF_Id, int RES_Id, int VHC_Id)
         {
             List<string> push;
@@ -287,6 +288,7 @@ namespace DriverServer
                 var shi = Data.Shipments.FirstOrDefault(x => x.SHI_Id == SHI_Id);
                 if (shi == null || !Data.Hubs.Any(h => h.HUB_Id == HUB_Id))
                     return false;
+                _terminalDeliveries.Add(new { SHI_Id, HUB_OFF_Id, HUB_Id, RES_OFF_Id, RES_Id, VHC_Id, Time = Time.Now });
                 push = ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id);
                 shi.SHI_RES_Id = 0;
                 shi.SHI_VHC_Id = 0;

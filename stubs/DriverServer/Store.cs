@@ -127,7 +127,7 @@ namespace DriverServer
         }
 
         /// <summary>
-        /// A shipment needs a delivery number, its own status list (from the office's default status
+        /// A shipment needs a delivery number, an order guid (its documents' id), its own status list (from the office's default status
         /// types), address ids and an owner. In the seed SHI_SHS_Id names a default status type.
         /// </summary>
         private void PrepareShipment(Shipment shi, Session owner)
@@ -140,6 +140,8 @@ namespace DriverServer
                 shi.SHI_DEL_Id = shi.SHI_Id.ToString();
             if (string.IsNullOrEmpty(shi.SHI_ExternalId))
                 shi.SHI_ExternalId = $"{shi.OFF_Id}-{shi.SHI_Id}";
+            if (string.IsNullOrEmpty(shi.SHI_OrderGuid))
+                shi.SHI_OrderGuid = Guid.NewGuid().ToString();
             if (shi.SHI_RES_Id == 0 && shi.SHI_VHC_Id == 0 && owner != null)
             {
                 shi.SHI_RES_Id = owner.RES_Id;
@@ -531,6 +533,7 @@ namespace DriverServer
                     LoadCarriers = _loadCarriers,
                     Batches = _batches,
                     PrintRequests = _printRequests,
+                    TerminalDeliveries = _terminalDeliveries,
                 };
         }
 
