@@ -146,7 +146,7 @@ public class DeliveryTests(AppHarness app)
     }
 
     [Fact]
-    public void Delivery_IsNotSavedWithoutTheMandatoryName()
+    public void Delivery_IsNotSavedWithoutTheMandatoryName_WhichTheSuggestionsFill()
     {
         Start();
         OpenDelivery();
@@ -159,7 +159,10 @@ public class DeliveryTests(AppHarness app)
         Assert.False(SaveEnabled);
         Assert.Contains("(button) Save (disabled)", app.Render());
 
-        app.Type("Full name", "Eva Lind");
+        // The name entry gets the focus (a finger in it): the names the office suggests for the shipment; one is picked.
+        app.OnUi(() => ((IView)AppHarness.Find<Entry>(Screen.CurrentPage).Single(e => e.AutomationId == "POD_Name")).IsFocused = true);
+        app.Tap("Erik Lind");
+        Assert.Equal("Erik Lind", app.OnUi(() => Pod().Name));
         Assert.True(SaveEnabled, app.Render());
         app.ResetToLogin();
     }
