@@ -31,9 +31,9 @@ public class ItemsListTests(AppHarness app)
         beforeLogin?.Invoke(app.Store);
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
         _vm = (ItemsViewModel)app.CurrentPage.BindingContext;
-        Assert.True(app.WaitFor(() => Rows().Count == 2 && _vm.NewItems.Count == 2), app.Render());
+        Assert.True(app.WaitFor(() => Rows().Count == 2 && _vm.NewItems.Count == 2), app.Render() + app.Log[^Math.Min(app.Log.Length, 4000)..]);
         // The new ones' automatic "arrived" reaches the server; the list reloads once more after it.
-        Assert.True(Until(() => Status(Held(101)) == "Arrived" && Status(Held(102)) == "Arrived"));
+        Assert.True(Until(() => Status(Held(101)) == "Arrived" && Status(Held(102)) == "Arrived"), Held(101) + "\n" + app.Log[^Math.Min(app.Log.Length, 3000)..]);
         Thread.Sleep(1000);
         Assert.True(app.WaitFor(() => !_vm.IsBusy && Rows().Count == 2), app.Render());
         return _vm;
@@ -213,7 +213,8 @@ public class ItemsListTests(AppHarness app)
     public void ShipmentGivenToAnotherDriver_ShowsRevoked_AndIsConfirmedAway()
     {
         var vm = Start();
-        Assert.True(app.Http.PostAsync("shipments/103/assign?user=driver2", null).Result.IsSuccessStatusCode);
+        var assigned = app.Http.PostAsync("shipments/103/assign?user=driver2", null).Result;
+        Assert.True(assigned.IsSuccessStatusCode, assigned.ToString());
         Assert.True(app.WaitFor(() => Bills(vm.RevokedItems).SequenceEqual(["FB1003"]) && Rows().SequenceEqual(["FB1004"])), app.Render());
         Assert.Contains("1 revoked orders to confirm", app.Render());
 
@@ -225,7 +226,12 @@ public class ItemsListTests(AppHarness app)
     [Fact]
     public void MultiSelect_AllOrNone_AndTheNextStatusForAllThroughTheProof()
     {
-        var vm = Start();
+        // The office offers a proof type the driver can pick at pickup.
+        var vm = Start(store =>
+        {
+            store.Data.DefaultPodTypes.Add(new Cyritia.Main.Mobile.SyncData.DefaultPodType
+                { IdentityId = 0, OFF_Id = 1, DPT_Id = 69, DPT_Name = "Handed over", DPT_Active = true, DPT_AllowBeforePickup = true, DPT_AllowAfterPickup = true });
+        });
         Run(vm.ToggleSelecting, true);
         Run(vm.SelectAllItems);
         Assert.True(app.WaitFor(() => vm.SelectedItems.Count == 2 && vm.AllSelected && vm.CanSetNextStatus), app.Render());
@@ -239,7 +245,7 @@ public class ItemsListTests(AppHarness app)
         Run(vm.SetNextStatus);
         Assert.True(app.WaitFor(() => app.CurrentPage is ActionPage), app.Render());
         var pod = app.OnUi(() => AppHarness.Find<Picker>(app.CurrentPage).First());
-        app.OnUi(() => pod.SelectedIndex = pod.Items.Count - 1);
+        app.OnUi(() => pod.SelectedIndex = pod.Items.IndexOf("Handed over"));
         app.Type("Full name", "Kim Receiver");
         app.Tap("Save");
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage), app.Render());
