@@ -16,6 +16,7 @@ namespace DriverServer
         private readonly List<int> _batches = new();
         private readonly List<object> _printRequests = new();
         private readonly List<object> _terminalDeliveries = new();
+        private readonly Dictionary<int, int> _statusBefore = new();
 
         private IEnumerable<(Shipment Shipment, ShipmentPackage Package)> Packages() =>
             Data.Shipments.SelectMany(s => s.ShipmentPackage.Select(p => (s, p)));
@@ -52,6 +53,14 @@ namespace DriverServer
             _scans.Add(scan);
             if (!undo && LCA_Id == 0 && info.HUB_Id == 0)
                 Advance(shi, info.Departure);
+            // Once every scan of the shipment is undone, it goes back to the status it had before.
+            if (undo && shi != null && _statusBefore.TryGetValue(shi.SHI_Id, out var before)
+                && _scans.Where(x => x.SHI_Id == shi.SHI_Id).GroupBy(x => x.PAC_Id).All(g => g.Last().Undo))
+            {
+                _statusBefore.Remove(shi.SHI_Id);
+                if (shi.ShipmentStatus.FirstOrDefault(x => x.SHS_Id == before) is ShipmentStatus status)
+                    SetStatus(shi, status);
+            }
             return scan.Id;
         }
 
@@ -66,8 +75,14 @@ namespace DriverServer
             var current = shi?.ShipmentStatus.FirstOrDefault(x => x.SHS_Id == shi.SHI_SHS_Id);
             if (target == null || current?.SHS_Order >= target.SHS_Order)
                 return;
-            shi.SHI_SHS_Id = target.SHS_Id;
-            shi.SHS_Completed = target.SHS_Completed;
+            _statusBefore.TryAdd(shi.SHI_Id, shi.SHI_SHS_Id);
+            SetStatus(shi, target);
+        }
+
+        private void SetStatus(Shipment shi, ShipmentStatus status)
+        {
+            shi.SHI_SHS_Id = status.SHS_Id;
+            shi.SHS_Completed = status.SHS_Completed;
             Touch(shi);
             Push(ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id));
         }
