@@ -114,15 +114,27 @@ public class RejectTransferPrintTests(AppHarness app)
     }
 
     [Fact]
-    public void LeaveAtTerminal_OfALockedShipment_WarnsFirst()
+    public void LeaveAtTerminal_OfSelectedShipmentsWithALockedOne_WarnsFirst_ThenLeavesThemAll()
     {
         Start("""{"SHI_FreightBill": "FB2001", "SHI_Customer": "Locked Goods", "SHI_SHS_Id": 12, "SHI_Locked": true}""");
-        var id = app.OnUi(() => app.Store.Data.Shipments.Single(s => s.SHI_FreightBill == "FB2001").SHI_Id);
-        var vm = OpenDetail(id);
-        app.OnUi(() => vm.OpenLeaveAtTerminalCommand.Execute(null));
-        Assert.True(app.OnUi(() => vm.ShowError));
+        var locked = app.OnUi(() => app.Store.Data.Shipments.Single(s => s.SHI_FreightBill == "FB2001").SHI_Id);
+        var vm = ItemsViewModel.StaticItemsViewModel;
+        Assert.True(app.WaitFor(() => vm.Items.OfType<Item>().Count() == 3 && !vm.IsBusy), app.Render());
+        app.OnUi(() => vm.ToggleSelecting.Execute(true));
+        app.OnUiAsync(() => ((IAsyncRelayCommand)vm.SelectAllItems).ExecuteAsync(null));
+        Assert.True(app.WaitFor(() => vm.SelectedItems.Count == 3), app.Render());
+        app.OnUi(() => vm.ToggleLeaveAtTerminalMenu.Execute(null));
+        var menu = app.OnUi(() => (LeaveAtTerminalViewModel)AppHarness.Find<LeaveAtTerminalMenu>(app.CurrentPage).Single().BindingContext);
+        Assert.True(app.OnUi(() => vm.ShowError && !menu.IsOpen));
         Assert.Equal(Util.GetLocalized("LeaveAtTerminal_Warning_LockedShipment"), app.OnUi(() => vm.ErrorMessage));
-        Assert.False(app.OnUi(() => ((LeaveAtTerminalViewModel)AppHarness.Find<LeaveAtTerminalMenu>(app.CurrentPage).Single().BindingContext).IsOpen));
+
+        // Closing the warning goes on to the terminals.
+        app.OnUi(() => vm.CloseErrorPopup.Execute(null));
+        Assert.True(app.WaitFor(() => menu.IsOpen && menu.Shipments.Count == 3), app.Render());
+        app.OnUi(() => menu.TerminalModels[0].MenuItems[0].Command.Execute(menu.TerminalModels[0].MenuItems[0].CommandParameter));
+        Assert.True(Until(() => Dump().GetProperty("TerminalDeliveries").EnumerateArray().Select(t => t.GetProperty("SHI_Id").GetInt32()).Order()
+            .SequenceEqual(new[] { 103, 104, locked })), app.Log);
+        Assert.True(app.WaitFor(() => !vm.Items.OfType<Item>().Any()), app.Render());
     }
 
     [Fact]
@@ -161,6 +173,7 @@ public class RejectTransferPrintTests(AppHarness app)
         var request = Dump().GetProperty("PrintRequests")[0];
         Assert.Equal(21, request.GetProperty("PRQ_HUB_Id").GetInt32());
         Assert.Equal(1, request.GetProperty("Scans").GetInt32());
-        Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
+        // Printed, the session goes on to what the scans still need.
+        Assert.True(app.WaitFor(() => app.CurrentPage is not ActiveScanPage), app.Render());
     }
 }
