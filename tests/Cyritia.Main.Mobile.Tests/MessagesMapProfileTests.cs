@@ -18,14 +18,10 @@ namespace Cyritia.Main.Mobile.Tests;
 [Collection("App")]
 public class MessagesMapProfileTests(AppHarness app)
 {
-    static readonly HttpClient _http = new();
-
-    string Server(string path) => app.ServerUrl.Replace("/mobile", path);
-
     // The server's list of that table, as its /dump shows it.
     JsonElement[] Held(string list)
     {
-        using var dump = JsonDocument.Parse(_http.GetStringAsync(Server("/dump")).Result);
+        using var dump = JsonDocument.Parse(app.Http.GetStringAsync("dump").Result);
         return dump.RootElement.GetProperty("Lists").TryGetProperty(list, out var l) ? l.EnumerateArray().Select(e => e.Clone()).ToArray() : [];
     }
 
@@ -52,32 +48,29 @@ public class MessagesMapProfileTests(AppHarness app)
         return (T)app.CurrentPage;
     }
 
-    // Logged in once the server has sent back the driver's work status (what messages are addressed with).
+    // Logged in (on the seed's data) once the server has sent back the driver's work status (what
+    // messages are addressed with).
     void LogIn()
     {
-        app.ResetToLogin();
+        app.ResetToLogin(freshServer: true);
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
         var container = DependencyService.Get<ServerProxy>().DataContainer;
         Assert.True(app.WaitFor(() => container.LatestResourceStatusLog.RSL_RES_Id == 31), app.Log);
     }
 
-    // The work list's shipments, once the first sync has brought them (what a map pins).
-    List<Driver.Models.Item> ListedItems()
+    // The work list's shipments (what the map tab pins) with the map tab's map, once it pins a pickup
+    // and a delivery stop for each of them.
+    (CustomMap, List<Driver.Models.Item>) TabMap()
     {
         var list = ItemsViewModel.StaticItemsViewModel;
-        List<Driver.Models.Item> items = null;
-        Assert.True(app.WaitFor(() => (items = list.ActiveItems.Concat(list.NewItems.Cast<Driver.Models.Item>()).ToList()).Count >= 4), app.Render());
-        return items;
-    }
-
-    // The map tab's map once it pins a pickup and a delivery stop for each of the items.
-    CustomMap TabMap(List<Driver.Models.Item> items)
-    {
+        Assert.True(app.WaitFor(() => list.ActiveItems.Count + list.NewItems.Count > 0), app.Render());
         var page = Page<MapPage>("map");
         CustomMap map = null;
-        Assert.True(app.WaitFor(() => (map = AppHarness.Find<CustomMap>(page).SingleOrDefault()) != null && map.CustomPins.Count == 2 * items.Count
+        List<Driver.Models.Item> items = null;
+        Assert.True(app.WaitFor(() => (map = AppHarness.Find<CustomMap>(page).SingleOrDefault()) != null
+            && (items = list.ActiveItems.Concat(list.NewItems.Cast<Driver.Models.Item>()).ToList()).Count * 2 == map.CustomPins.Count
             && items.All(i => map.CustomPins.Count(p => p.Item == i) == 2)), app.Render());
-        return map;
+        return (map, items);
     }
 
     [Fact]
@@ -91,7 +84,7 @@ public class MessagesMapProfileTests(AppHarness app)
         app.OnUi(() => { vm.NewMessageText = "On my way"; vm.SendCommand.Execute(null); });
         Assert.True(ServerHolds("FreeTextMessages", m => Text(m, "FTM_Text") == "On my way" && Text(m, "FTM_Outgoing") != "True" && Text(m, "FTM_RES_Id") == "31"));
 
-        var sent = _http.PostAsync(Server("/messages?user=driver1"), new StringContent("""{"Text": "Gate code 4711", "From": "Eva"}""")).Result;
+        var sent = app.Http.PostAsync("messages?user=driver1", new StringContent("""{"Text": "Gate code 4711", "From": "Eva"}""")).Result;
         var id = JsonDocument.Parse(sent.Content.ReadAsStringAsync().Result).RootElement.GetProperty("ftM_Id").GetInt32();
         Assert.True(app.WaitFor(() => vm.Messages.SelectMany(g => g).Any(m => m.FTM_Id == id && m.Outgoing && !m.Confirmed)), app.Log);
         Assert.True(app.WaitFor(() => chatBadge == 1 && vm.AnyUnconfirmedMessages), "badge " + chatBadge);
@@ -130,8 +123,7 @@ public class MessagesMapProfileTests(AppHarness app)
     public void TheMapTabPinsEachStopAndZooms()
     {
         LogIn();
-        var items = ListedItems();
-        var map = TabMap(items);
+        var (map, items) = TabMap();
         var vm = app.OnUi(() => (MapPageViewModel)app.CurrentPage.BindingContext);
 
         Assert.All(items, item =>
@@ -155,24 +147,24 @@ public class MessagesMapProfileTests(AppHarness app)
     public void AnItemsMapZoomsToItsRelevantStopAndBehindAndLinksDirections()
     {
         LogIn();
-        ListedItems();
-        var item = DependencyService.Get<IDataStore<Driver.Models.Item>>().GetItemsAsync().Result.Single(i => i.Shipment.SHI_FreightBill == "FB1003");
+        // A stop not yet delivered, as a pin's info window opens it, with its own map of its two stops.
+        var item = DependencyService.Get<IDataStore<Driver.Models.Item>>().GetItemsAsync().Result
+            .First(i => !i.Shipment.StatusDelivery && !i.Shipment.StatusRevoked && !i.Shipment.StatusRejected);
         var mark = app.Log.Length;
-
-        // The item opens as a pin's info window opens it, with its own map of its two stops.
         app.OnUiAsync(() => Shell.Current.GoToAsync(nameof(ItemDetailPage), new Dictionary<string, object> { ["ItemId"] = item.Id, ["SwitchEnabled"] = false }));
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemDetailPage d && AppHarness.Find<MapView>(d).Any(v => v.Map.CustomPins.Count == 2), 30), app.Render());
         var view = app.OnUi(() => AppHarness.Find<MapView>(app.CurrentPage).Single());
-        // Not yet picked up: auto-zoom follows the pickup.
-        var pickup = view.Map.CustomPins.Single(p => p.IsPickup);
-        Assert.True(app.WaitFor(() => app.Log[mark..].Contains($"camera shows {pickup.Label} and the device"), 10), app.Log[mark..]);
+        // Auto-zoom follows the pickup until the goods are picked up, then the delivery.
+        var relevant = view.Map.CustomPins.Single(p => p.IsPickup != item.Shipment.StatusPickup);
+        Assert.True(app.WaitFor(() => app.Log[mark..].Contains($"camera shows {relevant.Label} and the device"), 10), app.Log[mark..]);
 
         app.OnUi(() => view.ViewModel.DriveMode = true);
         Assert.True(app.WaitFor(() => app.Log[mark..].Contains("from behind the device"), 10), app.Log[mark..]);
         app.OnUi(() => view.ViewModel.DriveMode = false);
 
-        app.OnUi(() => AppHarness.Tap(AppHarness.Find<Label>(app.CurrentPage).First(l => l.Text == "Law Firm Lind" && l.GestureRecognizers.Count > 0)));
-        Assert.True(app.WaitFor(() => app.Log[mark..].Contains("maps app opens geo:0,0?q=Strandv")), app.Log[mark..]);
+        var to = item.Shipment.AddressTo;
+        app.OnUi(() => AppHarness.Tap(AppHarness.Find<Label>(app.CurrentPage).First(l => (l.Text == to.ADR_Company || l.Text == to.ADR_AddrLine1) && l.GestureRecognizers.Count > 0)));
+        Assert.True(app.WaitFor(() => app.Log[mark..].Contains("maps app opens geo:0,0?q=" + System.Web.HttpUtility.UrlEncode(to.ADR_Street))), app.Log[mark..]);
         Assert.Empty(app.Errors(mark));
         app.ResetToLogin();
     }
