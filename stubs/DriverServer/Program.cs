@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace DriverServer
 {
@@ -37,9 +38,12 @@ namespace DriverServer
             var store = new Store(seedPath);
             if (statePath != null && System.IO.File.Exists(statePath))
                 store.Load(statePath);
-            var builder = WebApplication.CreateBuilder();
+            // No configuration files to watch: each start (tests start several) takes no file watcher.
+            var builder = WebApplication.CreateBuilder(new[] { "--hostBuilder:reloadConfigOnChange=false" });
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
             builder.Services.AddSingleton(store);
+            // A stop (Ctrl+C) waits this long for the devices' open connections, not the default 30 s.
+            builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
             builder.Services.AddSignalR(o => o.MaximumReceiveMessageSize = null)
                 .AddJsonProtocol(o => o.PayloadSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
             var app = builder.Build();
