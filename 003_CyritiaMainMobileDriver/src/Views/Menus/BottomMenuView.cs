@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.Models;
 
 namespace Cyritia.Main.Mobile.Driver.Views.Menus;
@@ -139,6 +141,7 @@ public class BottomMenuView : ContentView, IDisposable
     public void Dispose()
     {
         App.OpenMenus.Remove(this);
+        WeakReferenceMessenger.Default.Unregister<CloseMenusMessage>(this);
         _sourceLists.Clear();
         _lists.Clear();
     }
@@ -150,11 +153,15 @@ public class BottomMenuView : ContentView, IDisposable
         {
             if (!App.OpenMenus.Contains(this))
                 App.OpenMenus.Add(this);
+            // The platform's back button closes open menus (CloseMenusMessage) before it leaves the page.
+            if (!WeakReferenceMessenger.Default.IsRegistered<CloseMenusMessage>(this))
+                WeakReferenceMessenger.Default.Register<BottomMenuView, CloseMenusMessage>(this, (menu, _) => { menu.Close(); menu.IsOpen = false; });
             UpdateHeight();
         }
         else
         {
             App.OpenMenus.Remove(this);
+            WeakReferenceMessenger.Default.Unregister<CloseMenusMessage>(this);
         }
     }
 
