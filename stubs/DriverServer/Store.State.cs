@@ -2,6 +2,7 @@
 // server's database does. With a state file the server writes its records (004's own File format)
 // and its logons there when it stops, and takes them back over the seed when it starts again, so a
 // device keeps its logon and its data across the restart.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -29,7 +30,12 @@ namespace DriverServer
             public int NextSession { get; set; }
             public List<SavedSession> Sessions { get; set; }
             public byte[] Data { get; set; }
+            public DateTime FixedTime { get; set; }
+            /// <summary>When each top-level record last changed, by "table/office/id".</summary>
+            public Dictionary<string, DateTime> Stamps { get; set; }
         }
+
+        private static string Stamp(SyncBase root) => $"{root.Table}/{root.OFF_Id}/{root.XXX_Id}";
 
         public void Save(string path)
         {
@@ -45,6 +51,8 @@ namespace DriverServer
                         SentShipments = s.SentShipments.ToList(),
                     }).ToList(),
                     Data = Data.SerializeV2(SerializeMethod.File, Os).GetBinaryData(),
+                    FixedTime = FixedTime,
+                    Stamps = _stamps.GroupBy(x => Stamp(x.Key)).ToDictionary(g => g.Key, g => g.Max(x => x.Value)),
                 };
                 File.WriteAllText(path, JsonSerializer.Serialize(state));
             }
@@ -52,7 +60,7 @@ namespace DriverServer
 
         /// <summary>
         /// The saved records update the seed's (matched by id; credentials stay the seed's) and add
-        /// those made since; every record counts as changed, so devices get them all once again.
+        /// those made since; each keeps the time it last changed, so devices get only what they lack.
         /// </summary>
         public void Load(string path)
         {
@@ -60,7 +68,7 @@ namespace DriverServer
             {
                 var state = JsonSerializer.Deserialize<SavedState>(File.ReadAllText(path));
                 Data.DeserializeV2(state.Data, SerializeMethod.File, new List<SyncBase>(), 0, 0, true, Os);
-                FixedTime = Tick();
+                FixedTime = state.FixedTime;
                 foreach (var node in Records.Walk(Data))
                 {
                     // Records made by the load got identity numbers (a device's could match them):
@@ -72,7 +80,7 @@ namespace DriverServer
                         Records.Add(node.List, node.Record);
                     }
                     node.Record.IdentityId = 0;
-                    _stamps[node.Root] = FixedTime;
+                    _stamps[node.Root] = state.Stamps.TryGetValue(Stamp(node.Root), out var t) ? t : Tick();
                 }
                 _nextId = state.NextId;
                 _nextSession = state.NextSession;

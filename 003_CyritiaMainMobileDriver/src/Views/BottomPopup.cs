@@ -5,8 +5,8 @@ namespace Cyritia.Main.Mobile.Driver.Views;
 
 /// <summary>
 /// A message box that rises from the bottom of a page: a coloured bar, a title, a text, a done
-/// button and an optional extra button. Done runs DoneCommand; close runs CloseCommand, or closes
-/// the popup itself when there is none.
+/// button and an optional extra button. Done runs DoneCommand, close runs CloseCommand; either then
+/// closes the popup (IsOpen, bound two-way, tells the view model).
 /// </summary>
 public class BottomPopup : ContentView
 {
@@ -60,6 +60,7 @@ public class BottomPopup : ContentView
         var done = new Button { AutomationId = "Popup_Done" };
         done.SetBinding(Button.TextProperty, new Binding(nameof(DoneCommandText), source: this));
         done.SetBinding(Button.CommandProperty, new Binding(nameof(DoneCommand), source: this));
+        done.Clicked += (_, _) => IsOpen = false;
         var extra = new Button { AutomationId = "Popup_Extra" };
         extra.SetBinding(Button.TextProperty, new Binding(nameof(ExtraCommandText), source: this));
         extra.SetBinding(Button.CommandProperty, new Binding(nameof(ExtraCommand), source: this));
@@ -92,15 +93,13 @@ public class BottomPopup : ContentView
     public void Show() => IsOpen = true;
 
     /// <summary>
-    /// Runs CloseCommand, which is expected to clear the bound IsOpen; without one the popup
-    /// closes itself.
+    /// Runs CloseCommand, then closes the popup.
     /// </summary>
     public void Close()
     {
         if (CloseCommand?.CanExecute(null) == true)
             CloseCommand.Execute(null);
-        else
-            IsOpen = false;
+        IsOpen = false;
     }
 
     private void OnIsOpenChanged(bool open)
