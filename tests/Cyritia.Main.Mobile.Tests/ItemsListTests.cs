@@ -246,7 +246,7 @@ public class ItemsListTests(AppHarness app)
         Assert.True(app.WaitFor(() => app.CurrentPage is ActionPage), app.Render());
         var pod = app.OnUi(() => AppHarness.Find<Picker>(app.CurrentPage).First());
         app.OnUi(() => pod.SelectedIndex = pod.Items.IndexOf("Handed over"));
-        app.Type("Full name", "Kim Receiver");
+        app.OnUi(() => AppHarness.Find<Entry>(app.CurrentPage).First(e => e.Placeholder == "Full name").Text = "Kim Receiver");
         app.Tap("Save");
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage), app.Render());
         Assert.True(Until(() => Status(Held(103)) == "Picked up" && Status(Held(104)) == "Picked up"), Held(103).ToString());
