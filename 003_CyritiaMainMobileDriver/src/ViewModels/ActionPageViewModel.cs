@@ -326,6 +326,8 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
 		public override void Dispose(bool disposing)
 		{
 			base.Dispose(disposing);
+			// A page that is gone hears no more messages (PODNameSelectedMessage would list its old items).
+			WeakReferenceMessenger.Default.UnregisterAll(this);
 
 			// Children joined through LoadedActionComponentMessage are disposed along with the
 			// page.
