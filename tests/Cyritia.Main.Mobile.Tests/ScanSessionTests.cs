@@ -31,6 +31,13 @@ public class ScanSessionTests(AppHarness app)
         Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
     }
 
+    // Back on the work list's tab, where the other tests start from.
+    void End()
+    {
+        app.Tab("items");
+        Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage), app.Render());
+    }
+
     ScanViewModel Tab => app.OnUi(() => (ScanViewModel)app.CurrentPage.BindingContext);
 
     // The scan tab's new scan: direction, the customer (no terminal), then the scan type.
@@ -100,6 +107,7 @@ public class ScanSessionTests(AppHarness app)
         Assert.Equal("Picked up", Status(dump, 101));
         // The scan tab offers this pickup as the latest one.
         Assert.True(app.OnUi(() => Tab.Storage.LastScanPickupAvailable));
+        End();
     }
 
     [Fact]
@@ -134,6 +142,7 @@ public class ScanSessionTests(AppHarness app)
         Assert.Equal("Lisa Lind", scanPod.GetProperty("SHP_Name").GetString());
         Assert.Equal(103, scanPod.GetProperty("ShipmentScans")[0].GetProperty("SHL_SHI_Id").GetInt32());
         Assert.Equal("Delivered", Status(dump, 103));
+        End();
     }
 
     [Fact]
@@ -158,7 +167,6 @@ public class ScanSessionTests(AppHarness app)
         app.OnUiAsync(() => ((IAsyncRelayCommand<ScanItemViewModel>)vm.UndoScanItemCommand).ExecuteAsync(row));
         Assert.True(app.WaitFor(() => vm.ScanItems.Count == 0), app.Render());
         Assert.True(app.WaitFor(() => Dump().GetProperty("Scans").EnumerateArray().Any(s => s.GetProperty("Undo").GetBoolean())), app.Log);
-        app.ResetToLogin();
     }
 
     [Fact]
@@ -185,7 +193,9 @@ public class ScanSessionTests(AppHarness app)
         app.OnUi(() => vm.OnResetLoadCarrier.Execute(null));
         Assert.Equal(0, app.OnUi(() => vm.LoadCarrier.PAC_Count));
         Assert.False(app.OnUi(() => vm.LoadCarrierInUseMenuOpen));
-        app.ResetToLogin();
+        app.OnUiAsync(() => ((IAsyncRelayCommand)vm.EndScanCommand).ExecuteAsync(null));
+        Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
+        End();
     }
 
     [Fact]
@@ -203,7 +213,7 @@ public class ScanSessionTests(AppHarness app)
         {
             app.OnUi(() => setting.SET_Value = "1");
         }
-        app.ResetToLogin();
+        End();
     }
 
     // Offline, a code is matched against the device's own shipments: a package of one shipment is
@@ -233,6 +243,6 @@ public class ScanSessionTests(AppHarness app)
         Assert.Null(delivery.IncomingScan(ScanType.Shipment, unknown, false, "NOSUCHCODE", false));
         Assert.True(unknown.Cancelled);
         Assert.Empty(delivery.CompletedScans);
-        app.ResetToLogin();
+        End();
     }
 }
