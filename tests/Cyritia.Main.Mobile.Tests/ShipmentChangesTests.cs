@@ -30,6 +30,10 @@ public class ShipmentChangesTests(AppHarness app)
     {
         app.ResetToLogin(freshServer: true);
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
+        // The new ones' automatic "arrived" reaches the server; the list reloads once more after it.
+        Assert.True(Until(() => Held(101).GetProperty("SHI_SHS_Id").GetInt32() == 14 && Held(102).GetProperty("SHI_SHS_Id").GetInt32() == 14), app.Log);
+        Thread.Sleep(1000);
+        Assert.True(app.WaitFor(() => !ItemsViewModel.StaticItemsViewModel.IsBusy), app.Render());
     }
 
     ItemDetailViewModel OpenDetail(int SHI_Id = 104)
