@@ -137,6 +137,9 @@ static class Screen
 			case Switch sw:
 				Add(depth, sw, $"(switch) {(sw.IsToggled ? "on" : "off")}{off}");
 				return;
+			case Slider sl:
+				Add(depth, sl, $"(slider) {sl.Value:0.##} [{sl.Minimum:0.##}..{sl.Maximum:0.##}]{off}");
+				return;
 			case CheckBox cb:
 				Add(depth, cb, $"(checkbox) [{(cb.IsChecked ? "x" : " ")}]{off}");
 				return;
@@ -332,6 +335,8 @@ static class Screen
 			case Entry en: en.Text = text; ((IEntry)en).Completed(); break;
 			case Editor ed: ed.Text = text; ((IEditor)ed).Completed(); break;
 			case DatePicker dp: dp.Date = DateTime.Parse(text); break;
+			// A slider is dragged to the value typed.
+			case Slider sl: sl.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture); break;
 			default: Host.Say("(not a text field)"); break;
 		}
 	}
