@@ -256,6 +256,11 @@ static class Screen
 		{
 			if (e is VisualElement { IsEnabled: false }) { Host.Say("(disabled)"); return; }
 			if (TapOne(e)) return;
+			if (e is Cyritia.Main.Mobile.Driver.Controls.SuperLabel { InputTransparent: false } sl && Link(sl.Text) is { } uri)
+			{
+				Launcher.Default.OpenAsync(uri);
+				return;
+			}
 			if (_itemViews.FirstOrDefault(p => p.Value == e) is { Value: not null } owned)
 			{
 				var (owner, key) = owned.Key;
@@ -264,6 +269,17 @@ static class Screen
 			}
 		}
 		Host.Say("(nothing happens)");
+	}
+
+	// The platform's text view makes web and e-mail addresses and phone numbers in a SuperLabel's
+	// text into links (Android's autolink); a tap opens the first one.
+	static Uri Link(string text)
+	{
+		if (string.IsNullOrEmpty(text)) return null;
+		if (System.Text.RegularExpressions.Regex.Match(text, @"https?://\S+") is { Success: true } web) return new Uri(web.Value);
+		if (System.Text.RegularExpressions.Regex.Match(text, @"[\w.+-]+@[\w-]+(\.[\w-]+)+") is { Success: true } mail) return new Uri("mailto:" + mail.Value);
+		if (System.Text.RegularExpressions.Regex.Match(text, @"\+?\d[\d \-]{5,}\d") is { Success: true } phone) return new Uri("tel:" + phone.Value.Replace(" ", "").Replace("-", ""));
+		return null;
 	}
 
 	// Breadth first: a tap on a row's background reaches the outermost view that takes taps.

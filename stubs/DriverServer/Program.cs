@@ -4,6 +4,7 @@
 //   /mobile                      SignalR hub (MobileHub), the app's server address is http://127.0.0.1:<port>/mobile
 //   POST /shipments?user=NAME    body: one shipment in the seed's format; added for that user, who is told to sync
 //   POST /shipments/ID/assign?user=NAME  the shipment goes to that user; its former holder's devices see it revoked
+//   POST /shipments/ID/changes   body: one shipment change in the seed's format; the office's change, its holder is told to sync
 //   POST /messages?user=NAME     body: {"Text": "...", "From": "..."}; a dispatch chat message for that user
 //   GET  /dump                   everything the server holds, as JSON
 using System;
@@ -67,6 +68,12 @@ namespace DriverServer
                 var vhc = res == null ? store.Data.Vehicles.FirstOrDefault(v => string.Equals(v.VHC_Username, user, StringComparison.OrdinalIgnoreCase)) : null;
                 bool done = (res != null || vhc != null) && store.AssignShipmentToAnotherResource(store.Office.OFF_Id, id, vhc?.OFF_Id ?? 0, vhc?.VHC_Id ?? 0, res?.OFF_Id ?? 0, res?.RES_Id ?? 0);
                 return done ? Results.Ok() : Results.NotFound();
+            });
+            app.MapPost("/shipments/{id}/changes", async (HttpRequest req, int id) =>
+            {
+                using var doc = await JsonDocument.ParseAsync(req.Body);
+                var shc = store.AddShipmentChange(id, doc.RootElement);
+                return shc == null ? Results.NotFound() : Results.Ok(new { shc.SCH_Id });
             });
             app.MapPost("/messages", async (HttpRequest req, string user) =>
             {

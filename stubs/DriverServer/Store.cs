@@ -492,6 +492,28 @@ namespace DriverServer
             return shi;
         }
 
+        /// <summary>Adds a change (seed format) to a shipment, as the office records one, and tells its holder's devices to sync.</summary>
+        public ShipmentChange AddShipmentChange(int SHI_Id, JsonElement json)
+        {
+            List<string> push;
+            ShipmentChange shc;
+            lock (_lock)
+            {
+                var shi = Data.Shipments.FirstOrDefault(x => x.SHI_Id == SHI_Id);
+                if (shi == null)
+                    return null;
+                shc = (ShipmentChange)Records.Create(typeof(ShipmentChange), json, Time.Now);
+                shc.SCH_SHI_Id = SHI_Id;
+                shi.ShipmentChange.Add(shc);
+                foreach (var node in Records.Walk(Data).Where(n => n.Record.XXX_Id == 0))
+                    AcceptNew(null, node);
+                Touch(shi);
+                push = ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id);
+            }
+            Push(push);
+            return shc;
+        }
+
         /// <summary>Adds a dispatch chat message for a user and tells the user's devices to sync.</summary>
         public FreeTextMessage AddMessage(string user, string text, string from)
         {

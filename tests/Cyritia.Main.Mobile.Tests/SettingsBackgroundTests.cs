@@ -152,7 +152,7 @@ public class SettingsBackgroundTests(AppHarness app)
     }
 
     [Fact]
-    public void NewAndRevokedShipments_AreNotified()
+    public void NewChangedAndRevokedShipments_AreNotified_AChangeOnce()
     {
         app.ResetToLogin();
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
@@ -164,8 +164,13 @@ public class SettingsBackgroundTests(AppHarness app)
         var id = JsonDocument.Parse(added.Content.ReadAsStringAsync().Result).RootElement.GetProperty("shI_Id").GetInt32();
         Assert.True(app.WaitFor(() => app.Log[mark..].Contains("Shipment/New") && app.Log[mark..].Contains("Quay 3")), app.Log[mark..]);
 
+        // The office's change to it; the shipment sent again later (revoked) holds the change unaltered.
+        Assert.True(app.Http.PostAsync($"shipments/{id}/changes", new StringContent("""{"SCH_Handled": true}""")).Result.IsSuccessStatusCode);
+        Assert.True(app.WaitFor(() => app.Log[mark..].Contains("Shipment/Changed")), app.Log[mark..]);
+
         Assert.True(app.Http.PostAsync($"shipments/{id}/assign?user=driver2", null).Result.IsSuccessStatusCode);
         Assert.True(app.WaitFor(() => app.Log[mark..].Contains("Shipment/Revoked")), app.Log[mark..]);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(app.Log[mark..], "Shipment/Changed"));
         app.ResetToLogin(freshServer: true);
     }
 

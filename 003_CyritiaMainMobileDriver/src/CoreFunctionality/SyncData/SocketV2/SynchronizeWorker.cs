@@ -550,6 +550,11 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 					{
 						continue;
 					}
+
+					SendShipmentChangeNotification(shipmentChange);
+					// Cleared once notified, so a later sync that returns the change unaltered does
+					// not notify again; the setters mark it changed when the server alters it.
+					shipmentChange.DataChanged = false;
 				}
 				else if (dso is FreeTextMessage ftm)
 				{
