@@ -303,7 +303,9 @@ static class Screen
 			case CheckBox cb: cb.IsChecked = !cb.IsChecked; return true;
 			case Switch sw: sw.IsToggled = !sw.IsToggled; return true;
 			case RadioButton rb: rb.IsChecked = true; return true;
-			case InputView or Picker or DatePicker: Host.Say("(use type/pick on it)"); return true;
+			// A finger on a text field focuses it (the keyboard opens); the text comes with type.
+			case InputView iv: Focus(iv); return true;
+			case Picker or DatePicker: Host.Say("(use pick/type on it)"); return true;
 		}
 		if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.NumberOfTapsRequired == 1) is { } tap)
 		{
@@ -321,6 +323,15 @@ static class Screen
 			return true;
 		}
 		return false;
+	}
+
+	static VisualElement _focused;
+
+	static void Focus(VisualElement view)
+	{
+		if (_focused != null && _focused != view) ((IView)_focused).IsFocused = false;
+		((IView)view).IsFocused = true;
+		_focused = view;
 	}
 
 	static bool Select(Element owner, object item)

@@ -41,9 +41,9 @@ public class DeliveryTests(AppHarness app)
     }
 
     // Delivered picked from the status menu: the action page opens for it.
-    void OpenDelivery()
+    void OpenDelivery(int SHI_Id = 103)
     {
-        var detail = OpenDetail(103);
+        var detail = OpenDetail(SHI_Id);
         var delivered = app.OnUi(() => detail.ShipmentStatuses.Single(s => s.SHS_Delivery));
         app.OnUiAsync(() => ((IAsyncRelayCommand<Cyritia.Main.Mobile.SyncData.ShipmentStatus>)detail.OnStatusPickedCommand).ExecuteAsync(delivered));
         Assert.True(app.WaitFor(() => Screen.CurrentPage is ActionPage), app.Render());
@@ -164,6 +164,31 @@ public class DeliveryTests(AppHarness app)
         app.Tap("Erik Lind");
         Assert.Equal("Erik Lind", app.OnUi(() => Pod().Name));
         Assert.True(SaveEnabled, app.Render());
+        app.ResetToLogin();
+    }
+
+    [Fact]
+    public void LateDelivery_WantsADelayReasonAndComment_WhichReachTheServer()
+    {
+        Start();
+        // Picked up at the terminal, to be delivered two hours ago.
+        var added = app.Http.PostAsync("shipments?user=driver1", new StringContent("""
+            {"SHI_FreightBill": "FB1951", "SHI_SHS_Id": 15, "SHI_LatestDeliveryDateTime": "-2", "SHI_LatestDeliveryDateTTY_Id": 1, "SHI_LatestDeliveryTimeTTY_Id": 1,
+             "AddressFrom": {"Type": "From", "ADR_HUB_Id": 21, "ADR_AddrLine1": "Main terminal"}, "AddressTo": {"Type": "To", "ADR_AddrLine1": "Late Bakery"}}
+            """)).Result;
+        var id = JsonDocument.Parse(added.Content.ReadAsStringAsync().Result).RootElement.GetProperty("shI_Id").GetInt32();
+        OpenDelivery(id);
+
+        app.Tap("Select time failure reason");
+        app.Tap("Traffic");
+        Assert.False(SaveEnabled, app.Render());
+        app.Type("Time failure comment", "Stuck on the E4");
+        Assert.True(SaveEnabled, app.Render());
+        app.Tap("(button) Save");
+
+        // The reason (41) and the comment go to the office as a change of the shipment.
+        Assert.True(Until(() => Held(id).TryGetProperty("ShipmentChange", out var changes)
+            && changes.EnumerateArray().SelectMany(c => c.GetProperty("ShipmentChangeValues").EnumerateArray()).Select(v => v.GetProperty("SCV_Value").ToString()).ToHashSet().IsSupersetOf(["41", "Stuck on the E4"])), Held(id).ToString());
         app.ResetToLogin();
     }
 

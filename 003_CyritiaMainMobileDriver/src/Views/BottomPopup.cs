@@ -1,4 +1,6 @@
 using System.Windows.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
 
 namespace Cyritia.Main.Mobile.Driver.Views;
@@ -106,9 +108,17 @@ public class BottomPopup : ContentView
     {
         IsVisible = open;
         if (open && !App.OpenMenus.Contains(this))
+        {
             App.OpenMenus.Add(this);
+            // The platform's back button closes open menus (CloseMenusMessage) before it leaves the page.
+            if (!WeakReferenceMessenger.Default.IsRegistered<CloseMenusMessage>(this))
+                WeakReferenceMessenger.Default.Register<BottomPopup, CloseMenusMessage>(this, (popup, _) => popup.IsOpen = false);
+        }
         else if (!open)
+        {
             App.OpenMenus.Remove(this);
+            WeakReferenceMessenger.Default.Unregister<CloseMenusMessage>(this);
+        }
     }
 
     private class IsNotNullConverter : IValueConverter
