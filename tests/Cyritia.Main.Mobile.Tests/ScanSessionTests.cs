@@ -23,10 +23,10 @@ namespace Cyritia.Main.Mobile.Tests;
 [Collection("App")]
 public class ScanSessionTests(AppHarness app)
 {
-    void Start()
+    void Start(string user = AppHarness.User, string password = AppHarness.Password)
     {
         app.ResetToLogin(freshServer: true);
-        Assert.True(app.Login(), app.Render());
+        Assert.True(app.Login(user, password), app.Render());
         app.Tab("scan");
         Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
     }
@@ -75,36 +75,39 @@ public class ScanSessionTests(AppHarness app)
         return shi.GetProperty("ShipmentStatus").EnumerateArray().First(s => s.GetProperty("SHS_Id").GetInt32() == shi.GetProperty("SHI_SHS_Id").GetInt32()).GetProperty("SHS_Name").GetString();
     }
 
+    // Two of driver2's FB1006's three packages, an unknown code and a repeat; the third is missing at the end.
     [Fact]
     public void PickupOfPackages_UnknownAndRepeatedCodes_EndsWithTheMissingPackage()
     {
-        Start();
+        Start("driver2", "pass2");
         var vm = Begin(t => t.ScanPickupCommand, t => t.OnPackageSelected);
         Assert.Equal((ScanDirectionType.Pickup, ScanType.Package), app.OnUi(() => (vm.ScanDirectionType, vm.ScanType)));
 
-        Scan("PKG1001-1");
-        var row = Row(vm, "PKG1001-1", ScanResult.FoundOne);
+        Scan("PKG1006-1");
+        var row = Row(vm, "PKG1006-1", ScanResult.FoundOne);
         // The row as the design draws it.
-        Assert.True(app.WaitFor(() => app.Render().Contains("] FB1001")), app.Render());
+        Assert.True(app.WaitFor(() => app.Render().Contains("] FB1006")), app.Render());
+        // The second package joins the shipment's row.
+        Scan("PKG1006-2");
+        Assert.True(app.WaitFor(() => row.PACKAGECOUNT == "2/3"), app.Render());
         Scan("NOSUCHCODE");
         Row(vm, "NOSUCHCODE", ScanResult.FoundNone);
         // The same package again opens its menu instead of a new row.
-        Scan("PKG1001-1");
+        Scan("PKG1006-1");
         Assert.True(app.WaitFor(() => vm.PackageMenu.IsOpen), app.Render());
         Assert.Equal(2, app.OnUi(() => vm.ScanItems.Count));
         Assert.Contains("[sound] scanalarm.mp3", app.Log);
 
         app.OnUiAsync(() => ((IAsyncRelayCommand)vm.EndScanCommand).ExecuteAsync(null));
         Assert.True(app.WaitFor(() => vm.MissingPackagesMenu.IsOpen), app.Render());
-        Assert.Contains("PKG1001-2", app.OnUi(() => string.Join(" ", vm.MissingPackagesMenu.Items.SelectMany(g => g.MenuItems).Select(m => m.PrimaryText + m.SecondaryText))));
+        Assert.Contains("Packages: PKG1006-3", app.OnUi(() => string.Join(" ", vm.MissingPackagesMenu.Items.SelectMany(g => g.MenuItems).Select(m => m.PrimaryText + m.SecondaryText))));
         app.OnUiAsync(() => ((IAsyncRelayCommand)vm.MissingPackagesEnd).ExecuteAsync(null));
         Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
 
         var dump = Dump();
         var scans = dump.GetProperty("Scans").EnumerateArray().ToList();
-        Assert.Single(scans, s => s.GetProperty("ScanText").GetString() == "PKG1001-1" && s.GetProperty("SHI_Id").GetInt32() == 101 && s.GetProperty("Departure").GetBoolean());
-        Assert.Single(scans, s => s.GetProperty("ScanText").GetString() == "NOSUCHCODE" && s.GetProperty("SHI_Id").GetInt32() == 0);
-        Assert.Equal("Picked up", Status(dump, 101));
+        Assert.Equal(["PKG1006-1/106/True", "PKG1006-2/106/True", "NOSUCHCODE/0/True"], scans.Select(s => s.GetProperty("ScanText").GetString() + "/" + s.GetProperty("SHI_Id").GetInt32() + "/" + s.GetProperty("Departure").GetBoolean()));
+        Assert.Equal("Picked up", Status(dump, 106));
         // The scan tab offers this pickup as the latest one.
         Assert.True(app.OnUi(() => Tab.Storage.LastScanPickupAvailable));
         End();
