@@ -41,9 +41,10 @@ public class DeliveryTests(AppHarness app)
     }
 
     // Delivered picked from the status menu: the action page opens for it.
-    void OpenDelivery(int SHI_Id = 103)
+    void OpenDelivery(int SHI_Id = 103) => OpenDelivery(OpenDetail(SHI_Id));
+
+    void OpenDelivery(ItemDetailViewModel detail)
     {
-        var detail = OpenDetail(SHI_Id);
         var delivered = app.OnUi(() => detail.ShipmentStatuses.Single(s => s.SHS_Delivery));
         app.OnUiAsync(() => ((IAsyncRelayCommand<Cyritia.Main.Mobile.SyncData.ShipmentStatus>)detail.OnStatusPickedCommand).ExecuteAsync(delivered));
         Assert.True(app.WaitFor(() => Screen.CurrentPage is ActionPage), app.Render());
@@ -164,6 +165,27 @@ public class DeliveryTests(AppHarness app)
         app.Tap("Erik Lind");
         Assert.Equal("Erik Lind", app.OnUi(() => Pod().Name));
         Assert.True(SaveEnabled, app.Render());
+        app.ResetToLogin();
+    }
+
+    [Fact]
+    public void StatusPicked_AfterAnActionPageLeftUnsaved_IsTheOneSet_OnTheSameDetailPage()
+    {
+        Start();
+        var detail = OpenDetail(104);
+        var page = app.CurrentPage;
+        // The next status (Picked up) opened, then left without saving.
+        app.Tap("➔");
+        Assert.True(app.WaitFor(() => Screen.CurrentPage is ActionPage), app.Render());
+        app.OnUi(() => ((ActionPage)Screen.CurrentPage).VM.CloseSavePopup.Execute(null));
+        Assert.True(app.WaitFor(() => Screen.CurrentPage == page), app.Render());
+        app.Settle();
+        Thread.Sleep(500);
+        Assert.Single(app.OnUi(() => AppHarness.Find<Cyritia.Main.Mobile.Driver.Renderers.CustomMap>(page).ToList()));
+
+        OpenDelivery(detail);
+        app.Tap("(button) Save");
+        Assert.True(Until(() => Status(Held(104)) == "Delivered"), Held(104).ToString());
         app.ResetToLogin();
     }
 

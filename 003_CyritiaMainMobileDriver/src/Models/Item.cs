@@ -336,8 +336,9 @@ namespace Cyritia.Main.Mobile.Driver.Models
             if(Util.GetShouldGoToPOD(st, shipment, Storage.ProofOfDeliveryPermission, Storage.ShowPodOnlyAtFinalDelivery))
             {
                 // WeakReferenceMessenger throws when a recipient registers twice for the same
-                // message type. Because of this guard, a handler left from an earlier call keeps
-                // its own captured status and shipment.
+                // message type. A handler left from an earlier call (its action page was left
+                // unsaved) holds that call's status and shipment, so it is dropped first.
+                WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
                 if(!WeakReferenceMessenger.Default.IsRegistered<ActionPageCompletedMessage>(this))
                 {
                     WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>

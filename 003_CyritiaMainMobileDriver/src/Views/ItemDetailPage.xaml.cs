@@ -109,7 +109,8 @@ public partial class ItemDetailPage : ContentPage, IDisposable
             {
                 // The menu is loaded only once. Insert at index 0 keeps it beneath the menus added
                 // later.
-                MenuGrid.Children.Insert(0, new ItemDetailMenu());
+                if (!MenuGrid.Children.OfType<ItemDetailMenu>().Any())
+                    MenuGrid.Children.Insert(0, new ItemDetailMenu());
             });
             WeakReferenceMessenger.Default.Unregister<LoadMenuMessage>(this);
         });
@@ -123,7 +124,7 @@ public partial class ItemDetailPage : ContentPage, IDisposable
             WeakReferenceMessenger.Default.Send(new ItemDetailMapLoadedMessage(true)); // Force since there is the "Layout ge weer mis!" issue
 
         // The layout below depends on content sizes measured at first appearance, so it runs once
-        // until OnDisappearing resets the flag.
+        // for the page (a return from a page or menu on top must not add a second map and menus).
         if (_hasAppeared) return; // The scroll view content sizes are all sporadically different, so don't run this part of the code more than once
         _hasAppeared = true;
 
@@ -197,8 +198,6 @@ public partial class ItemDetailPage : ContentPage, IDisposable
         // Usually, the control gets unheld and tossed by the Garbage Collector, when Shell.OnNavigating is fired.
         // However, that immediately happens when switching a shipment, which is less than optimal. In this case,
         // we'll clean up everything manually.
-
-        _hasAppeared = false;
 
 		OuterScrollView.Scrolled -= _sth.OnScroll;
 		Shell.Current.Navigating -= Current_Navigating;
