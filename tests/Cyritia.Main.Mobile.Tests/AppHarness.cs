@@ -147,6 +147,29 @@ public sealed class AppHarness : IDisposable
         Settle();
     }
 
+    /// <summary>Asks (off the app's UI thread) until the condition holds (true) or 20 s are up (false).</summary>
+    public static bool Until(Func<bool> condition)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) return false;
+            Thread.Sleep(250);
+        }
+        return true;
+    }
+
+    /// <summary>The server's shipment, as its /dump shows it.</summary>
+    public System.Text.Json.JsonElement Held(int SHI_Id)
+    {
+        using var dump = System.Text.Json.JsonDocument.Parse(Http.GetStringAsync("dump").Result);
+        return dump.RootElement.GetProperty("Lists").GetProperty("Shipments").EnumerateArray().First(s => s.GetProperty("SHI_Id").GetInt32() == SHI_Id).Clone();
+    }
+
+    /// <summary>The name of the shipment's current status (a shipment from Held).</summary>
+    public static string Status(System.Text.Json.JsonElement shipment) =>
+        shipment.GetProperty("ShipmentStatus").EnumerateArray().First(s => s.GetProperty("SHS_Id").GetInt32() == shipment.GetProperty("SHI_SHS_Id").GetInt32()).GetProperty("SHS_Name").GetString();
+
     /// <summary>Elements of type T under the element, as laid out (call on the UI thread, e.g. inside OnUi).</summary>
     public static IEnumerable<T> Find<T>(Element root) where T : Element =>
         ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>();

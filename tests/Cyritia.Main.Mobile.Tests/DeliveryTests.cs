@@ -10,6 +10,7 @@ using Xunit;
 using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 using Point = Microsoft.Maui.Graphics.Point;
 using Screen = DriverHost.Screen;
+using static Cyritia.Main.Mobile.Tests.AppHarness;
 
 namespace Cyritia.Main.Mobile.Tests;
 
@@ -85,26 +86,6 @@ public class DeliveryTests(AppHarness app)
         Assert.True(app.WaitFor(() => Screen.CurrentPage is ActionPage && Pod().SignatureExists), app.Render());
     }
 
-    JsonElement Held(int SHI_Id)
-    {
-        using var dump = JsonDocument.Parse(app.Http.GetStringAsync("dump").Result);
-        return dump.RootElement.GetProperty("Lists").GetProperty("Shipments").EnumerateArray().First(s => s.GetProperty("SHI_Id").GetInt32() == SHI_Id).Clone();
-    }
-
-    static string Status(JsonElement shipment) =>
-        shipment.GetProperty("ShipmentStatus").EnumerateArray().First(s => s.GetProperty("SHS_Id").GetInt32() == shipment.GetProperty("SHI_SHS_Id").GetInt32()).GetProperty("SHS_Name").GetString();
-
-    static bool Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) return false;
-            Thread.Sleep(250);
-        }
-        return true;
-    }
-
     [Fact]
     public void Detail_ShowsTheShipmentOnTheMapAndSwitchesToTheNext()
     {
@@ -134,8 +115,8 @@ public class DeliveryTests(AppHarness app)
         Assert.True(SaveEnabled, app.Render());
         app.Tap("(button) Save");
 
-        Assert.True(Until(() => Status(Held(103)) == "Delivered" && Held(103).TryGetProperty("ShipmentPod", out _)), Held(103).ToString());
-        var shipment = Held(103);
+        Assert.True(Until(() => Status(app.Held(103)) == "Delivered" && app.Held(103).TryGetProperty("ShipmentPod", out _)), app.Held(103).ToString());
+        var shipment = app.Held(103);
         var pod = shipment.GetProperty("ShipmentPod").EnumerateArray().Single();
         Assert.Equal("Eva Lind", pod.GetProperty("SHP_Name").GetString());
         Assert.EndsWith(",-1,-1", pod.GetProperty("SHP_Signature").GetString());
@@ -185,7 +166,7 @@ public class DeliveryTests(AppHarness app)
 
         OpenDelivery(detail);
         app.Tap("(button) Save");
-        Assert.True(Until(() => Status(Held(104)) == "Delivered"), Held(104).ToString());
+        Assert.True(Until(() => Status(app.Held(104)) == "Delivered"), app.Held(104).ToString());
         app.ResetToLogin();
     }
 
@@ -209,8 +190,8 @@ public class DeliveryTests(AppHarness app)
         app.Tap("(button) Save");
 
         // The reason (41) and the comment go to the office as a change of the shipment.
-        Assert.True(Until(() => Held(id).TryGetProperty("ShipmentChange", out var changes)
-            && changes.EnumerateArray().SelectMany(c => c.GetProperty("ShipmentChangeValues").EnumerateArray()).Select(v => v.GetProperty("SCV_Value").ToString()).ToHashSet().IsSupersetOf(["41", "Stuck on the E4"])), Held(id).ToString());
+        Assert.True(Until(() => app.Held(id).TryGetProperty("ShipmentChange", out var changes)
+            && changes.EnumerateArray().SelectMany(c => c.GetProperty("ShipmentChangeValues").EnumerateArray()).Select(v => v.GetProperty("SCV_Value").ToString()).ToHashSet().IsSupersetOf(["41", "Stuck on the E4"])), app.Held(id).ToString());
         app.ResetToLogin();
     }
 

@@ -10,6 +10,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Xunit;
 using Item = Cyritia.Main.Mobile.Driver.Models.Item;
+using static Cyritia.Main.Mobile.Tests.AppHarness;
 
 namespace Cyritia.Main.Mobile.Tests;
 
@@ -33,7 +34,7 @@ public class ItemsListTests(AppHarness app)
         _vm = (ItemsViewModel)app.CurrentPage.BindingContext;
         Assert.True(app.WaitFor(() => Rows().Count == 2 && _vm.NewItems.Count == 2), app.Render() + app.Log[^Math.Min(app.Log.Length, 4000)..]);
         // The new ones' automatic "arrived" reaches the server; the list reloads once more after it.
-        Assert.True(Until(() => Status(Held(101)) == "Arrived" && Status(Held(102)) == "Arrived"), Held(101) + "\n" + app.Log[^Math.Min(app.Log.Length, 3000)..]);
+        Assert.True(Until(() => Status(app.Held(101)) == "Arrived" && Status(app.Held(102)) == "Arrived"), app.Held(101) + "\n" + app.Log[^Math.Min(app.Log.Length, 3000)..]);
         Thread.Sleep(1000);
         Assert.True(app.WaitFor(() => !_vm.IsBusy && Rows().Count == 2), app.Render());
         return _vm;
@@ -55,27 +56,6 @@ public class ItemsListTests(AppHarness app)
     }
 
     bool RowsAre(params string[] bills) => app.WaitFor(() => Rows().SequenceEqual(bills) && !_vm.IsBusy, 10);
-
-    // The server's shipment, as its /dump shows it.
-    JsonElement Held(int SHI_Id)
-    {
-        using var dump = JsonDocument.Parse(app.Http.GetStringAsync("dump").Result);
-        return dump.RootElement.GetProperty("Lists").GetProperty("Shipments").EnumerateArray().First(s => s.GetProperty("SHI_Id").GetInt32() == SHI_Id).Clone();
-    }
-
-    static string Status(JsonElement shipment) =>
-        shipment.GetProperty("ShipmentStatus").EnumerateArray().First(s => s.GetProperty("SHS_Id").GetInt32() == shipment.GetProperty("SHI_SHS_Id").GetInt32()).GetProperty("SHS_Name").GetString();
-
-    static bool Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) return false;
-            Thread.Sleep(250);
-        }
-        return true;
-    }
 
     [Fact]
     public void List_ShowsTheDriversShipments_NewOnesOnACard_AndAnEmptyDoneTab()
@@ -188,7 +168,7 @@ public class ItemsListTests(AppHarness app)
         Run(vm.ToggleManualSorting);   // "Save the manual sorting"
         Assert.False(app.OnUi(() => vm.ManualSortingOn));
         Assert.True(RowsAre("FB1004", "FB1003"), app.Render());
-        Assert.True(Until(() => Held(104).TryGetProperty("ShipmentChange", out var c) && c.GetArrayLength() == 1), Held(104).ToString());
+        Assert.True(Until(() => app.Held(104).TryGetProperty("ShipmentChange", out var c) && c.GetArrayLength() == 1), app.Held(104).ToString());
     }
 
     [Fact]
@@ -206,7 +186,7 @@ public class ItemsListTests(AppHarness app)
 
         Run(vm.ConfirmNewShipments);
         Assert.True(app.WaitFor(() => vm.NewItems.Count == 0 && Rows().Contains("FB2001")), app.Render());
-        Assert.True(Until(() => Status(Held(id)) == "Accepted" && Status(Held(101)) == "Accepted"), Held(id).ToString());
+        Assert.True(Until(() => Status(app.Held(id)) == "Accepted" && Status(app.Held(101)) == "Accepted"), app.Held(id).ToString());
     }
 
     [Fact]
@@ -220,7 +200,7 @@ public class ItemsListTests(AppHarness app)
 
         Run(vm.ConfirmRevokedShipments);
         Assert.True(app.WaitFor(() => vm.RevokedItems.Count == 0 && Rows().SequenceEqual(["FB1004"])), app.Render());
-        Assert.True(Until(() => Held(103).TryGetProperty("SAS_RevokedConfirmed", out var c) && c.GetBoolean()), Held(103).ToString());
+        Assert.True(Until(() => app.Held(103).TryGetProperty("SAS_RevokedConfirmed", out var c) && c.GetBoolean()), app.Held(103).ToString());
     }
 
     [Fact]
@@ -249,7 +229,7 @@ public class ItemsListTests(AppHarness app)
         app.OnUi(() => AppHarness.Find<Entry>(app.CurrentPage).First(e => e.Placeholder == "Full name").Text = "Kim Receiver");
         app.Tap("Save");
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage), app.Render());
-        Assert.True(Until(() => Status(Held(103)) == "Picked up" && Status(Held(104)) == "Picked up"), Held(103).ToString());
+        Assert.True(Until(() => Status(app.Held(103)) == "Picked up" && Status(app.Held(104)) == "Picked up"), app.Held(103).ToString());
     }
 
     // Rules the list's commands rest on.

@@ -7,6 +7,7 @@ using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.Driver.Views;
 using Microsoft.Maui.Controls;
 using Xunit;
+using static Cyritia.Main.Mobile.Tests.AppHarness;
 
 namespace Cyritia.Main.Mobile.Tests;
 
@@ -26,18 +27,6 @@ public class MessagesMapProfileTests(AppHarness app)
     }
 
     bool ServerHolds(string list, Func<JsonElement, bool> record) => Until(() => Held(list).Any(record));
-
-    // Asks (off the app's UI thread) until the condition holds (true) or the time is up (false).
-    static bool Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) return false;
-            Thread.Sleep(250);
-        }
-        return true;
-    }
 
     static string Text(JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.ToString() : "";
 

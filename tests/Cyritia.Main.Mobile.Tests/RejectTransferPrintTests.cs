@@ -8,6 +8,7 @@ using Cyritia.Main.Mobile.Driver.Views;
 using Cyritia.Main.Mobile.Driver.Views.Menus;
 using Xunit;
 using Item = Cyritia.Main.Mobile.Driver.Models.Item;
+using static Cyritia.Main.Mobile.Tests.AppHarness;
 
 namespace Cyritia.Main.Mobile.Tests;
 
@@ -28,7 +29,7 @@ public class RejectTransferPrintTests(AppHarness app)
                 Assert.NotNull(app.Store.AddShipment(AppHarness.User, json.RootElement));
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
         // The new ones' automatic "arrived" reaches the server; the list reloads once more after it.
-        Assert.True(Until(() => Held(101).GetProperty("SHI_SHS_Id").GetInt32() == 14 && Held(102).GetProperty("SHI_SHS_Id").GetInt32() == 14), app.Log);
+        Assert.True(Until(() => app.Held(101).GetProperty("SHI_SHS_Id").GetInt32() == 14 && app.Held(102).GetProperty("SHI_SHS_Id").GetInt32() == 14), app.Log);
         Thread.Sleep(1000);
         Assert.True(app.WaitFor(() => !ItemsViewModel.StaticItemsViewModel.IsBusy), app.Render());
     }
@@ -47,20 +48,6 @@ public class RejectTransferPrintTests(AppHarness app)
 
     JsonElement Dump() => JsonDocument.Parse(app.Http.GetStringAsync("dump").Result).RootElement;
 
-    JsonElement Held(int SHI_Id) =>
-        Dump().GetProperty("Lists").GetProperty("Shipments").EnumerateArray().First(s => s.GetProperty("SHI_Id").GetInt32() == SHI_Id);
-
-    static bool Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) return false;
-            Thread.Sleep(200);
-        }
-        return true;
-    }
-
     [Fact]
     public void Reject_NeedsAReason_ThenTheServerHasTheRejectionAndTheReason()
     {
@@ -73,7 +60,7 @@ public class RejectTransferPrintTests(AppHarness app)
         Assert.True(app.OnUi(() => vm.SaveRejectEnabled));
         app.OnUiAsync(() => ((IAsyncRelayCommand)vm.ConfirmReject).ExecuteAsync(null));
 
-        Assert.True(Until(() => Held(103).GetProperty("SHI_SHS_Id").GetInt32() == 13), app.Log);
+        Assert.True(Until(() => app.Held(103).GetProperty("SHI_SHS_Id").GetInt32() == 13), app.Log);
         Assert.True(Until(() => Dump().GetProperty("Lists").GetProperty("FreeTextMessages").EnumerateArray()
             .Any(m => m.TryGetProperty("FTM_SHI_Id", out var shi) && shi.GetInt32() == 103 && m.GetProperty("FTM_Text").GetString().EndsWith("Customer closed today"))), app.Log);
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage), app.Render());
@@ -93,7 +80,7 @@ public class RejectTransferPrintTests(AppHarness app)
         Assert.True(app.WaitFor(() => menu.IsOpen && menu.Shipments.Length == 2), app.Render());
         app.OnUi(() => menu.ResourcesModels[1].MenuItems.Single(m => m.PrimaryText == "Bo Driver").Command.Execute(null));
 
-        Assert.True(Until(() => Held(103).GetProperty("SHI_RES_Id").GetInt32() == 32 && Held(104).GetProperty("SHI_RES_Id").GetInt32() == 32), app.Log);
+        Assert.True(Until(() => app.Held(103).GetProperty("SHI_RES_Id").GetInt32() == 32 && app.Held(104).GetProperty("SHI_RES_Id").GetInt32() == 32), app.Log);
         Assert.True(app.WaitFor(() => !vm.Items.OfType<Item>().Any() && vm.SelectedItems.Count == 0 && !menu.IsOpen), app.Render());
     }
 
@@ -109,7 +96,7 @@ public class RejectTransferPrintTests(AppHarness app)
 
         Assert.True(Until(() => Dump().GetProperty("TerminalDeliveries").EnumerateArray()
             .Any(t => t.GetProperty("SHI_Id").GetInt32() == 104 && t.GetProperty("HUB_Id").GetInt32() == 21 && t.GetProperty("RES_Id").GetInt32() == 31)), app.Log);
-        Assert.False(Held(104).TryGetProperty("SHI_RES_Id", out _));
+        Assert.False(app.Held(104).TryGetProperty("SHI_RES_Id", out _));
         Assert.True(app.WaitFor(() => app.CurrentPage is ItemsPage && !ItemsViewModel.StaticItemsViewModel.Items.OfType<Item>().Any(i => i.Shipment.SHI_Id == 104)), app.Render());
     }
 
@@ -145,7 +132,7 @@ public class RejectTransferPrintTests(AppHarness app)
         Assert.True(app.OnUi(() => vm.PrintPermission && vm.ShowPrintPackageLabels));
         int mark = app.Log.Length;
         app.OnUiAsync(() => ((IAsyncRelayCommand<bool>)vm.DisplayForPrint).ExecuteAsync(false));
-        var guid = Held(103).GetProperty("SHI_OrderGuid").GetString();
+        var guid = app.Held(103).GetProperty("SHI_OrderGuid").GetString();
         Assert.Contains($"Browser.OpenAsync(http://127.0.0.1:5080/Documents?id={guid}&type=1", app.Log[mark..]);
     }
 

@@ -13,6 +13,7 @@ using Xunit;
 using static Cyritia.Main.Mobile.SyncData.ShipmentChangeValue;
 using Item = Cyritia.Main.Mobile.Driver.Models.Item;
 using Screen = DriverHost.Screen;
+using static Cyritia.Main.Mobile.Tests.AppHarness;
 
 namespace Cyritia.Main.Mobile.Tests;
 
@@ -31,7 +32,7 @@ public class ShipmentChangesTests(AppHarness app)
         app.ResetToLogin(freshServer: true);
         Assert.True(app.Login(), app.Render() + "\n" + app.Log);
         // The new ones' automatic "arrived" reaches the server; the list reloads once more after it.
-        Assert.True(Until(() => Held(101).GetProperty("SHI_SHS_Id").GetInt32() == 14 && Held(102).GetProperty("SHI_SHS_Id").GetInt32() == 14), app.Log);
+        Assert.True(Until(() => app.Held(101).GetProperty("SHI_SHS_Id").GetInt32() == 14 && app.Held(102).GetProperty("SHI_SHS_Id").GetInt32() == 14), app.Log);
         Thread.Sleep(1000);
         Assert.True(app.WaitFor(() => !ItemsViewModel.StaticItemsViewModel.IsBusy), app.Render());
     }
@@ -95,8 +96,6 @@ public class ShipmentChangesTests(AppHarness app)
         Assert.True(app.WaitFor(taken), app.Log);
     }
 
-    JsonElement Held(int SHI_Id) => Shipments().First(s => s.GetProperty("SHI_Id").GetInt32() == SHI_Id);
-
     JsonElement[] Shipments()
     {
         using var dump = JsonDocument.Parse(app.Http.GetStringAsync("dump").Result);
@@ -108,18 +107,7 @@ public class ShipmentChangesTests(AppHarness app)
 
     static string Text(JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.ToString() : "";
 
-    bool ServerHolds(Func<JsonElement, bool> shipment104) => Until(() => shipment104(Held(104)));
-
-    static bool Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) return false;
-            Thread.Sleep(250);
-        }
-        return true;
-    }
+    bool ServerHolds(Func<JsonElement, bool> shipment104) => Until(() => shipment104(app.Held(104)));
 
     static bool HasChangeValue(JsonElement shipment, CET_ChangeElementType cet, string value) =>
         List(shipment, "ShipmentChange").SelectMany(c => List(c, "ShipmentChangeValues"))
@@ -239,7 +227,7 @@ public class ShipmentChangesTests(AppHarness app)
         app.Tap("(button) Leave");
         Assert.True(app.WaitFor(() => Screen.CurrentPage is ItemDetailPage), app.Render());
         Thread.Sleep(1000);
-        Assert.DoesNotContain(List(Held(104), "ShipmentPackage"), p => Text(p, "SPA_PackageId") == "PKG1004-10");
+        Assert.DoesNotContain(List(app.Held(104), "ShipmentPackage"), p => Text(p, "SPA_PackageId") == "PKG1004-10");
     }
 
     [Fact]
