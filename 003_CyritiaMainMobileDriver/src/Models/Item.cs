@@ -336,25 +336,22 @@ namespace Cyritia.Main.Mobile.Driver.Models
             if(Util.GetShouldGoToPOD(st, shipment, Storage.ProofOfDeliveryPermission, Storage.ShowPodOnlyAtFinalDelivery))
             {
                 // WeakReferenceMessenger throws when a recipient registers twice for the same
-                // message type. A handler left from an earlier call (its action page was left
+                // message type, and a handler left from an earlier call (its action page was left
                 // unsaved) holds that call's status and shipment, so it is dropped first.
                 WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
-                if(!WeakReferenceMessenger.Default.IsRegistered<ActionPageCompletedMessage>(this))
-                {
-                    WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>
+                WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>
+                                                                                   {
+                                                                                       var items = m.Value;
+                                                                                       // The message carries the completed items, and only
+                                                                                       // a batch containing this item's Id triggers the
+                                                                                       // status change.
+                                                                                       if(items.Any(item => item.Id == thisItem.Id))
                                                                                        {
-                                                                                           var items = m.Value;
-                                                                                           // The message carries the completed items, and only
-                                                                                           // a batch containing this item's Id triggers the
-                                                                                           // status change.
-                                                                                           if(items.Any(item => item.Id == thisItem.Id))
-                                                                                           {
-                                                                                               // unregister to prevent gotopage on loadasync
-                                                                                               WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
-                                                                                               await SetStatusRaw();
-                                                                                           }
-                                                                                       });
-                }
+                                                                                           // unregister to prevent gotopage on loadasync
+                                                                                           WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
+                                                                                           await SetStatusRaw();
+                                                                                       }
+                                                                                   });
             }
             else
             {

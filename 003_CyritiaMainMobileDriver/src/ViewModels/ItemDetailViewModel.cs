@@ -812,19 +812,16 @@ public class ItemDetailViewModel : BaseViewModel
         {
             if (Util.GetShouldGoToPOD(sh, Item.Shipment, Storage.ProofOfDeliveryPermission, Storage.ShowPodOnlyAtFinalDelivery))
             {
-                // This guards against a second Register for the same recipient, which would throw;
-                // a handler left from a POD page that was left unsaved holds that call's status,
-                // so it is dropped first. The status is set only when the POD page reports a save,
-                // not when the POD page is opened.
+                // A second Register for the same recipient would throw, and a handler left from a
+                // POD page that was left unsaved holds that call's status, so it is dropped first.
+                // The status is set only when the POD page reports a save, not when the POD page
+                // is opened.
                 WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
-                if (!WeakReferenceMessenger.Default.IsRegistered<PodSavedMessage>(this))
+                WeakReferenceMessenger.Default.Register<PodSavedMessage>(this, (r, m) =>
                 {
-                    WeakReferenceMessenger.Default.Register<PodSavedMessage>(this, (r, m) =>
-                    {
-                        Item.SetStatus.Execute(sh);
-                        WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
-                    });
-                }
+                    Item.SetStatus.Execute(sh);
+                    WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
+                });
 
                 await OnAddPODCommand(shipmentStatus: sh);
             }
