@@ -289,6 +289,17 @@ public class ItemsListTests(AppHarness app)
     }
 
     [Fact]
+    public void Logout_WithAReloadPending_LeavesNoRowsOfTheSession()
+    {
+        Start();
+        // A status change asks the list to reload (a second later), as Item does; the driver logs out meanwhile.
+        WeakReferenceMessenger.Default.Send(new LoadItemsMessage(false));
+        Thread.Sleep(500);
+        app.ResetToLogin();
+        Assert.True(app.WaitFor(() => !_vm.Items.OfType<Item>().Any(), 5), string.Join(", ", Rows()));
+    }
+
+    [Fact]
     public void SelectedShipmentsWithDifferentNextStatuses_GetNoCommonStatus()
     {
         // FB1004 is already picked up (its status numbered as its status type, DST 15).

@@ -66,6 +66,11 @@ public class MessagesMapProfileTests(AppHarness app)
     public void MessagesGoBothWaysAndDispatchsAreConfirmedOnTheServer()
     {
         LogIn();
+        // The seed's dispatch message is unread; its count goes with the logout, as the messages do.
+        Assert.True(app.WaitFor(() => StorageManager.Instance.Status.NewMessages > 0), app.Log);
+        app.ResetToLogin();
+        Assert.Equal(0, StorageManager.Instance.Status.NewMessages);
+        LogIn();
         int chatBadge = -1;
         DependencyService.Get<ShellTabbarBadgeManager>().BadgeCountChanged += (_, b) => { if (b.index == (int)ShellTabbarBadgeManager.TabIndex.Chat) chatBadge = b.count; };
         var vm = (MessagesViewModel)Page<MessagesPage>("chat").BindingContext;

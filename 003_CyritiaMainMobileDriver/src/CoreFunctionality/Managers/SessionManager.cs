@@ -257,6 +257,8 @@ public class SessionManager
             await DependencyService.Get<IDataStore<Item>>().ClearItemsAsync();
             WeakReferenceMessenger.Default.Send(new ClearItemsListsMessage(true));
             WeakReferenceMessenger.Default.Send(new ClearBaseMenuViewModelMessage(true));
+            // The messages go with the data below, and so does their unread count.
+            WeakReferenceMessenger.Default.Send(new SystemStatusDataUpdateMessage(new SystemStatus { NewMessages = 0 }));
 
             Preferences.Set("AutoLoginEnabled", false);
             SwipeBox.PauseSwipe = false;
@@ -271,6 +273,8 @@ public class SessionManager
 
             MainThread.BeginInvokeOnMainThread(() =>
             {
+                // A list load pending at logout may have refilled the lists before the data was wiped.
+                WeakReferenceMessenger.Default.Send(new ClearItemsListsMessage(true));
                 // Persistent data is reloaded only if a connection was ever set up;
                 // Initialize(false) never starts a new connection.
                 if (ServerProxy.ConnectionStatus != Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2.MethodsSocketProxy.ConnectionStatusType.None)
