@@ -483,13 +483,19 @@ namespace DriverServer
                 shi.SHI_VHC_Id = vhc?.VHC_Id ?? 0;
                 PrepareShipment(shi, null);
                 Data.Shipments.Add(shi);
-                foreach (var node in Records.Walk(Data).Where(n => n.Record.XXX_Id == 0))
-                    AcceptNew(null, node);
-                Touch(shi);
-                push = ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id);
+                push = AcceptOfficeChange(shi);
             }
             Push(push);
             return shi;
+        }
+
+        // The office's new records get their ids and the shipment its change time; returns the holder's connections to tell.
+        private List<string> AcceptOfficeChange(Shipment shi)
+        {
+            foreach (var node in Records.Walk(Data).Where(n => n.Record.XXX_Id == 0))
+                AcceptNew(null, node);
+            Touch(shi);
+            return ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id);
         }
 
         /// <summary>Adds a change (seed format) to a shipment, as the office records one, and tells its holder's devices to sync.</summary>
@@ -505,10 +511,7 @@ namespace DriverServer
                 shc = (ShipmentChange)Records.Create(typeof(ShipmentChange), json, Time.Now);
                 shc.SCH_SHI_Id = SHI_Id;
                 shi.ShipmentChange.Add(shc);
-                foreach (var node in Records.Walk(Data).Where(n => n.Record.XXX_Id == 0))
-                    AcceptNew(null, node);
-                Touch(shi);
-                push = ConnectionsFor(shi.SHI_RES_Id, shi.SHI_VHC_Id);
+                push = AcceptOfficeChange(shi);
             }
             Push(push);
             return shc;
