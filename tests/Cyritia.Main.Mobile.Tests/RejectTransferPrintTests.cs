@@ -154,6 +154,9 @@ public class RejectTransferPrintTests(AppHarness app)
 
         app.OnUiAsync(() => ((IAsyncRelayCommand)scan.EndScanCommand).ExecuteAsync(null));
         Assert.True(app.WaitFor(() => scan.PrintAssignmentListOpen), app.Render());
+        // The result reaches the scan page on the UI thread (it navigates on), though the request runs on its own thread.
+        bool? resultOnUi = null;
+        WeakReferenceMessenger.Default.Register<PrintAssignmentListMessage>(this, (_, _) => resultOnUi = DriverHost.Host._ui.IsCurrent);
         app.OnUiAsync(() => ((IAsyncRelayCommand)scan.PrintAssignmentListCommand).ExecuteAsync(null));
 
         Assert.True(Until(() => Dump().GetProperty("PrintRequests").GetArrayLength() == 1), app.Log);
@@ -162,5 +165,7 @@ public class RejectTransferPrintTests(AppHarness app)
         Assert.Equal(1, request.GetProperty("Scans").GetInt32());
         // Printed, the session goes on to what the scans still need.
         Assert.True(app.WaitFor(() => app.CurrentPage is not ActiveScanPage), app.Render());
+        WeakReferenceMessenger.Default.Unregister<PrintAssignmentListMessage>(this);
+        Assert.True(resultOnUi);
     }
 }

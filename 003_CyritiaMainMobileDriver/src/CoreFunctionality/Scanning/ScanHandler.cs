@@ -139,7 +139,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
             // the resource office takes its place.
             bool printResult =ServerProxy.PrintRequest(OFF_Id, VHC_OFF_Id > 0 ? VHC_OFF_Id : RES_OFF_Id, RES_Id, VHC_Id, HUB_Id, BatchId);
             
-            WeakReferenceMessenger.Default.Send(new PrintAssignmentListMessage(printResult)); 
+            // The request runs on a thread of its own; the scan page takes the result (and navigates) on the UI thread.
+            MainThread.BeginInvokeOnMainThread(() => WeakReferenceMessenger.Default.Send(new PrintAssignmentListMessage(printResult)));
 
         }
 
