@@ -1,7 +1,9 @@
+using System.Reflection;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyritia.Main.Mobile.Driver.CoreFunctionality;
+using Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning;
 using Cyritia.Main.Mobile.Driver.Messages;
 using Cyritia.Main.Mobile.Driver.ViewModels;
 using Cyritia.Main.Mobile.Driver.Views;
@@ -149,6 +151,9 @@ public class RejectTransferPrintTests(AppHarness app)
         app.OnUi(() => tab.OnPackageSelected.Execute(null));
         Assert.True(app.WaitFor(() => app.CurrentPage is ActiveScanPage { BindingContext: ActiveScanViewModel { WaitHandler: not null } }), app.Render());
         var scan = app.OnUi(() => (ActiveScanViewModel)app.CurrentPage.BindingContext);
+        // The session's batch comes from the server on a thread of its own; a scan before it carries batch 0.
+        var handler = typeof(ActiveScanViewModel).GetField("_scanHandler", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        Assert.True(app.WaitFor(() => ((ScanHandler)handler.GetValue(scan)).BatchId > 0), app.Render());
         app.OnUi(() => WeakReferenceMessenger.Default.Send(new ScanResultMessage("PKG1003-1")));
         Assert.True(app.WaitFor(() => scan.ScanItems.Any(x => x.ScanData?.Result == Util.Enums.ScanResult.FoundOne)), app.Render());
 
