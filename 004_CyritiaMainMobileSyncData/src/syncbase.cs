@@ -795,6 +795,12 @@ namespace Cyritia.Main.Mobile.SyncData
                 _detailedChanges.Clear();
             }
         }
+        /// <summary>Drops this change, unless a later change of the same property has replaced it.</summary>
+        public void RemoveChange(DataChange dc)
+        {
+            _changes.TryRemove(new KeyValuePair<int, DataChange>(dc.PropertyNumber, dc));
+            _detailedChanges.TryRemove(new KeyValuePair<int, DataChange>(dc.PropertyNumber, dc));
+        }
         public void AddChange(DataChange dc)
         {
             if (DontRegisterChanges)

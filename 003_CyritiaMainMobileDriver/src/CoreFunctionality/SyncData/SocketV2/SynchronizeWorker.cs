@@ -362,11 +362,10 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 					// a times-only call sent none, so it keeps them for the upload that follows.
 					if (!syncMissingIds && !dontSendData)
 					{
-						// Changes made while the upload was under way were not in it (no serialize
-						// attempt): they are kept for the next upload.
-						var unsent = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true).Where(dc => !dc.SerializeAttemptMade).ToList();
-						_dataContainer.ClearChanges(SyncBase.TypeOfClearChanges.Default, true);
-						unsent.ForEach(dc => dc.DataObject?.ForceAddChange(dc));
+						// Only the changes that were sent are cleared, one by one: changes made while
+						// the upload was under way, even during this clearing, are kept for the next upload.
+						var sent = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true).Where(dc => dc.SerializeAttemptMade).ToList();
+						sent.ForEach(dc => dc.DataObject?.RemoveChange(dc));
 					}
 
 					// Missing-id responses are deserialised with the flag set to false, and they
