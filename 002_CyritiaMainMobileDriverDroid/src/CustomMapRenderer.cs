@@ -193,6 +193,16 @@ namespace Cyritia.Main.Mobile.Driver.Droid
             NativeMap.SetMaxZoomPreference(18f);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Xamarin.Forms.Application.Current.RequestedThemeChanged -= SetTheme;
+            }
+
+            base.Dispose(disposing);
+        }
+
         private void SetTheme(object s, AppThemeChangedEventArgs e)
         {
             // The map style is switched only when the theme changes. Nothing here applies it when
