@@ -239,8 +239,8 @@ namespace Cyritia.Main.Mobile.Driver.Droid
         {
             base.OnNewIntent(intent);
 
-            // When the Intent has extras, there is one from the Advanced options of the notification
-            if (intent?.Extras != null)
+            // When the Intent has extras and is not a view link, there is one from the Advanced options of the notification
+            if (intent?.Extras != null && intent.Action != Intent.ActionView)
             {
                 var title = intent.GetStringExtra("Title");
                 var message = intent.GetStringExtra("Message");
@@ -278,7 +278,7 @@ namespace Cyritia.Main.Mobile.Driver.Droid
             }
             else
             {
-                // Only intents without extras are treated as links, and only hosts that match
+                // View intents and intents without extras are treated as links, and only hosts that match
                 // cyritia.com exactly or end in .cyritia.com are passed on, so a similar name such
                 // as notcyritia.com is rejected.
                 var host = intent?.Data?.Host;
