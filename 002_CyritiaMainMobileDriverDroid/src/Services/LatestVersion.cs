@@ -58,6 +58,7 @@ namespace Cyritia.Main.Mobile.Driver.Droid.Services
                 var uri = Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=" + BundleId);
 
                 Intent intent = new Intent(Intent.ActionView, uri);
+                intent.SetFlags(ActivityFlags.NewTask);
                 Application.Context.StartActivity(intent);
             }
 
