@@ -192,7 +192,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         // empty string.
         if (_sessionManager.ConnectedAndLoggedOn && _persistentData.ACD_Guid != string.Empty)
         {
-            await Task.Run(() => _serverProxy.VerifyConnection()).ConfigureAwait(false); // Just to check if we're really still connected, because Microsoft just marks themselves as connected in the background apparently
+            await Task.Run(() => _serverProxy.VerifyConnection()); // Just to check if we're really still connected, because Microsoft just marks themselves as connected in the background apparently
         }
 
         if (HardwareManager.ShouldRestoreState)
