@@ -78,7 +78,10 @@ public static class ImageManager
                         var imageWStream = await OrientImage(stream);
                         // Each image is inserted at the front, so the returned list is in reverse
                         // order of the picked files.
-                        streams.Insert(0, imageWStream);
+                        if (imageWStream != null)
+                        {
+                            streams.Insert(0, imageWStream);
+                        }
                     }
                 }
 
@@ -98,6 +101,11 @@ public static class ImageManager
         // Compress reads the source to its end, so it must run before the orientation read; it
         // returns null when the platform cannot load the image.
         var compressedStream = await Compress(stream);
+        if (compressedStream == null)
+        {
+            return null;
+        }
+
         stream.Seek(0, SeekOrigin.Begin);
 
         // Orientation is read from the untouched source stream, because the re-encoded JPEG
@@ -118,16 +126,18 @@ public static class ImageManager
     {
         switch (orientation)
         {
-            // A 180 degree turn keeps width and height, so the bitmap is redrawn onto itself about
-            // its centre; for 1200x900 the pivot is (600, 450).
+            // A 180 degree turn keeps width and height, so the bitmap is drawn onto a target of the
+            // same size about its centre; for 1200x900 the pivot is (600, 450).
             case SKEncodedOrigin.BottomRight:
-                using (var surface = new SKCanvas(bm))
+                var rotated2 = new SKBitmap(bm.Width, bm.Height);
+
+                using (var surface = new SKCanvas(rotated2))
                 {
                     surface.RotateDegrees(180, bm.Width / 2, bm.Height / 2);
                     surface.DrawBitmap(bm, 0, 0);
                 }
 
-                return bm;
+                return rotated2;
 
             case SKEncodedOrigin.RightTop:
                 // A quarter turn swaps the sides, so a 1200x900 bitmap needs a new 900x1200
