@@ -469,8 +469,8 @@ public class ScanData
         }
         
         // SHI_ExternalId is built from online data and is not empty even when that data is absent,
-        // so two shipments without online data can still match on it.
-        if(!SHI_ExternalId.Equals("") && SHI_ExternalId.Equals(shipment.SHI_ExternalId))
+        // so it is compared only when online data exists.
+        if(OnlineDeliveryOrPackage != null && !SHI_ExternalId.Equals("") && SHI_ExternalId.Equals(shipment.SHI_ExternalId))
         {
             return true;
         }
