@@ -116,7 +116,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
             UpdateScannedPackagesList(scanData, CompletedScans);
             // Removing an item not in the pending list does nothing, so offline scans pass through
             // here too.
-            _pendingScans.Remove(scanData);
+            lock (_pendingScans) _pendingScans.Remove(scanData);
             ScanCompleted?.Invoke(this, new ScanEventArgs(scanData));
         }
 
@@ -160,11 +160,12 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
             {
                 // An undo cancels every pending and completed scan with the same type, text and
                 // shipment id, so a barcode scanned twice is undone in both places at once.
-                List<ScanData> scansToUndo = _pendingScans.Concat(CompletedScans).Where(sd => sd.ScanType == scanType && sd.ScanText == scanText && sd.SHI_Id == SHI_Id).ToList();
+                List<ScanData> scansToUndo;
+                lock (_pendingScans) scansToUndo = _pendingScans.Concat(CompletedScans).Where(sd => sd.ScanType == scanType && sd.ScanText == scanText && sd.SHI_Id == SHI_Id).ToList();
                 scansToUndo.ForEach(sd =>
                 {
                     sd.Cancelled = true;
-                    _pendingScans.Remove(sd);
+                    lock (_pendingScans) _pendingScans.Remove(sd);
                     CompletedScans.Remove(sd);
                 });
             }
@@ -204,7 +205,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
 
         private ScanData QueueScan(ScanData scanData)
         {
-            _pendingScans.Add(scanData);
+            lock (_pendingScans) _pendingScans.Add(scanData);
             _autoReset.Set();
             StartThreadWorkerIfNotAlreadyStarted();
             
@@ -247,11 +248,13 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
                 _autoReset.Reset();
 
                 // The queue is re-read after every pass, so a scan that keeps failing while the
-                // connection is logged on stays at index 0 and is retried at once without waiting;
+                // connection is logged on stays at index 0 and is retried after the wait below;
                 // only the success path or the offline fallback ends its turn.
                 while (_pendingScans.Count > 0)
                 {
-                    ScanData scanData = _pendingScans[0];
+                    ScanData scanData;
+                    lock (_pendingScans) scanData = _pendingScans.FirstOrDefault();
+                    if (scanData == null) break;
 
                     if (HandleOnlineScan(scanData))
                     {
@@ -261,7 +264,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
                         if (ServerProxy.ConnectionStatus == MethodsSocketProxy.ConnectionStatusType.ConnectedAndLoggedOn)
                         {
                             scanData.ServerTransferRetryCount++;
-                            _pendingScans.Remove(scanData);
+                            lock (_pendingScans) _pendingScans.Remove(scanData);
                         }
                         else
                         {
@@ -276,6 +279,10 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
                             // still down.
                             scanData = OfflineIncomingScan(scanData.ScanText, false, scanData);
                         }
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
                 try
