@@ -94,9 +94,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs
                 if (designDoc == null)
                 {
                     ReportsManager.LogDebug("Design failed to load from both server and default structure!");
-                    // Returns null instead of an empty list, so AddDesign leaves Designs null in
-                    // this case.
-                    return null;
+                    // Returns an empty list, so AddDesign leaves Designs empty in this case.
+                    return [];
                 }
                 return await LoadDesignNodes(designDoc) ?? [];
             }
