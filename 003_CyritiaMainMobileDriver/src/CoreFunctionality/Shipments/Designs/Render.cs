@@ -1868,8 +1868,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 conditionData2 = cSTemp.Substring(i + 1, cSTemp.Length - i - 1);
                 conditionValue = ":";
             }
-            else if (cSTemp.Contains("in", StringComparison.OrdinalIgnoreCase)) {
-                conditionData2 = cSTemp.Substring(cSTemp.IndexOf("in", StringComparison.OrdinalIgnoreCase) + 2);
+            else if (Regex.IsMatch(cSTemp, @"[;\s]in[;\s]", RegexOptions.IgnoreCase)) {
+                conditionData2 = cSTemp.Substring(Regex.Match(cSTemp, @"[;\s]in[;\s]", RegexOptions.IgnoreCase).Index + 3);
                 conditionValue = "in";
             }
 
