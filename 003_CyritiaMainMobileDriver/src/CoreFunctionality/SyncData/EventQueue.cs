@@ -24,7 +24,7 @@ public class EventQueue
     private bool _stoppedSignaled;
     private bool _threadWorkerRunning;
     /// <summary>
-    /// Written by producer threads and drained by the worker thread without a lock.
+    /// Written by producer threads and drained by the worker thread under a lock on the queue.
     /// </summary>
     private Queue<EventArgs> _eventQueue = new();
     private AutoResetEvent _autoResetEvent = new(false);
@@ -74,7 +74,10 @@ public class EventQueue
 
         try
         {
-            _eventQueue.Enqueue(new ChangeListEventArgs(changes, dataChangesDuringDeserialize));
+            lock (_eventQueue)
+            {
+                _eventQueue.Enqueue(new ChangeListEventArgs(changes, dataChangesDuringDeserialize));
+            }
             _autoResetEvent.Set();
         }
         catch (Exception ex) { Util.LogError(ex); }
@@ -89,7 +92,10 @@ public class EventQueue
 
         try
         {
-            _eventQueue.Enqueue(new ConnectionAndSyncStatusEventArgs(connectionStatus, syncStatus));
+            lock (_eventQueue)
+            {
+                _eventQueue.Enqueue(new ConnectionAndSyncStatusEventArgs(connectionStatus, syncStatus));
+            }
             _autoResetEvent.Set();
         }
         catch (Exception ex) { Util.LogError(ex); }
@@ -128,9 +134,20 @@ public class EventQueue
                 // Reset comes before the drain, so a Set from an enqueue during the drain still
                 // wakes the next wait and the item is not left waiting for the timeout.
                 _autoResetEvent.Reset();
-                while (_eventQueue.Count > 0)
+                while (true)
                 {
-                    FireEvent(_eventQueue.Dequeue());
+                    EventArgs item;
+                    lock (_eventQueue)
+                    {
+                        if (_eventQueue.Count == 0)
+                        {
+                            break;
+                        }
+
+                        item = _eventQueue.Dequeue();
+                    }
+
+                    FireEvent(item);
                 }
 
                 _autoResetEvent.WaitOne(10000, false);
@@ -144,11 +161,20 @@ public class EventQueue
 
     public void Start()
     {
-        _stoppedSignaled = false;
-
         _semaphoreSlim.Wait();
         try
         {
+            if (_thread != null && _thread.IsAlive)
+            {
+                if (!_stoppedSignaled)
+                {
+                    return;
+                }
+
+                _thread.Join();
+            }
+
+            _stoppedSignaled = false;
             // A background thread, so it never keeps the process alive on exit.
             _thread = new Thread(EventQueueWorker)
             {
@@ -172,7 +198,10 @@ public class EventQueue
     /// </summary>
     public bool Stop(int timeoutSeconds)
     {
-        _eventQueue.Clear();
+        lock (_eventQueue)
+        {
+            _eventQueue.Clear();
+        }
         _stoppedSignaled = true;
         _autoResetEvent.Set();
 
@@ -205,7 +234,10 @@ public class EventQueue
     /// </summary>
     public bool Disable()
     {
-        _eventQueue.Clear();
+        lock (_eventQueue)
+        {
+            _eventQueue.Clear();
+        }
         _stoppedSignaled = true;
 
         _autoResetEvent.Set();
