@@ -893,9 +893,9 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                     return (str, GetLocalized("Change_ErrorText_NotNumerical")); //incomplete
                 }
 
-                // Only digits, commas, dots and minus signs pass. A matching string that fails
-                // TryParse falls through with value still a string, which ends in the default or
-                // the error below.
+                // Only digits, commas, dots and minus signs pass. A non-empty matching string that
+                // fails TryParse returns the error; an empty string falls through with value still
+                // a string, which ends in the default or the error below.
                 var pattern = @"^[0-9,.-]*$";
                 var match = Regex.Match(str, pattern, RegexOptions.IgnoreCase);
                 if (match.Success)
@@ -940,6 +940,11 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                             else
                                 return ((result), "");
                         }
+                    }
+
+                    if (!string.IsNullOrEmpty(str))
+                    {
+                        return (str, GetLocalized("Change_ErrorText_NotNumerical"));
                     }
                 }
                 else
