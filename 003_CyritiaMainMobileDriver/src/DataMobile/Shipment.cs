@@ -119,7 +119,7 @@ namespace Cyritia.Main.Mobile.Driver.DataMobile
         {
             get
             {
-                int order = CurrentStatus.SHS_Order;
+                int order = CurrentStatus?.SHS_Order ?? 0;
                 int? pickupCompleteOrder = ShipmentStatus?.Where(sts => sts.SHS_Pickup).Skip(ShipmentStatus?.Count(sts => sts.SHS_Pickup) == 3 ? 1 : 0).FirstOrDefault()?.SHS_Order;
                 return order < (pickupCompleteOrder ?? 0);
             }
