@@ -297,7 +297,7 @@ namespace Cyritia.Main.Mobile.Driver.Droid
             {
                 await OnNotificationIntent(intent);
             }
-            else if (intent?.Data?.Host?.EndsWith("cyritia.com") == true)
+            else if (intent?.Data?.Host is string host && (host == "cyritia.com" || host.EndsWith(".cyritia.com")))
             {
                 var data = intent.Data.ToString();
 
@@ -383,7 +383,7 @@ namespace Cyritia.Main.Mobile.Driver.Droid
 
                             // go to the appropriate shipment
                             await Shell.Current.GoToAsync($"{nameof(ItemDetailPage)}?{nameof(ItemDetailViewModel.ItemId)}=" +
-                                  $"{shipmentIdKey}?" +
+                                  $"{shipmentIdKey}&" +
                                   $"{nameof(ItemDetailViewModel.SwitchEnabled)}=" +
                                   $"{false}");
                         }
