@@ -55,6 +55,7 @@ public partial class LatestVersion : ILatestVersion
         {
             // if there is no app, use web url
             var intent = new Intent(Intent.ActionView, Uri.Parse("https://play.google.com/store/apps/details?id=" + BundleId));
+            intent.SetFlags(ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(intent);
         }
 
