@@ -78,8 +78,8 @@ namespace Cyritia.Main.Mobile.Driver.Handlers
         {
             base.ConnectHandler(platformView);
             platformView.Click += OnPickerClick;
-            // Focus also opens the dialog, so tapping may raise both click and focus and build the
-            // dialog twice.
+            // Focus also opens the dialog, so tapping may raise both click and focus; a dialog that
+            // is already showing is not built again.
             platformView.FocusChange += PlatformView_FocusChange;
             platformView.SetPadding(12, 0, 0, 0);
         }
@@ -105,6 +105,7 @@ namespace Cyritia.Main.Mobile.Driver.Handlers
         {
             // Opens the dialog at the current time, or at 00:00 when no time is set; it always
             // uses the 24-hour view.
+            if (_dialog != null && _dialog.IsShowing) return;
             CreateTimePickerDialog(Control.NullableTime?.Hours ?? 0, Control.NullableTime?.Minutes ?? 0, true);
             _dialog.Show();
         }
