@@ -364,7 +364,7 @@ namespace Cyritia.Main.Mobile.Driver
                 // A result of 0 means no element sorted before the new item.
                 var nIndex = GetSortedIndexOfItem(collection, item);
                 if (nIndex == 0)
-                    collection.Add(item);
+                    collection.Insert(0, item);
                 else
                     collection.Insert(nIndex, item);
             }
