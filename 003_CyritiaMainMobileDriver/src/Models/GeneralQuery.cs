@@ -140,9 +140,8 @@ namespace Cyritia.Main.Mobile.Driver.Models
 
         public override int GetHashCode()
         {
-            // Mixes in Id, which Equals does not compare, so equal queries with different ids can
-            // hash differently.
-            return Id.GetHashCode() ^ SHI_Id.GetHashCode() ^ OrderId.GetHashCode();
+            // Uses the same fields that Equals compares, so equal queries hash alike.
+            return SHI_Id.GetHashCode() ^ OrderId.GetHashCode() ^ (Question?.GetHashCode() ?? 0);
         }
     }
 }
