@@ -81,7 +81,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
         }
 
         /// <summary>
-        /// Runs at most once per instance; later calls return true even if the first save failed.
+        /// Stores the photo at most once per instance; after a failed save a later call tries again.
         /// </summary>
         public async Task<bool> Save(string itemId)
         {
@@ -93,20 +93,28 @@ namespace Cyritia.Main.Mobile.Driver.Models
 
             bool imageSaved = false;
 
-            if (_kind == Kind.Shipment)
+            try
             {
-                Item item = await DataStore.GetItemAsync(itemId);
-                imageSaved = AddToShipment(item);
-            }
+                if (_kind == Kind.Shipment)
+                {
+                    Item item = await DataStore.GetItemAsync(itemId);
+                    imageSaved = AddToShipment(item);
+                }
 
-            if (_kind == Kind.Change)
-            {
-                imageSaved = AddToChange();
-            }
+                if (_kind == Kind.Change)
+                {
+                    imageSaved = AddToChange();
+                }
 
-            if (_kind == Kind.POD)
+                if (_kind == Kind.POD)
+                {
+                    imageSaved = AddToPOD();
+                }
+            }
+            finally
             {
-                imageSaved = AddToPOD();
+                if (!imageSaved)
+                    _saved = false;
             }
 
             // Other screens hear about the save only when the photo was actually stored.
