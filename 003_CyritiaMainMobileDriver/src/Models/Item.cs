@@ -230,7 +230,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
         public ICommand CheckLockedShipmentBeforeStatusChange => new Command<int?>(delay =>
                                                                                    {
                                                                                        // Don't check for accept
-                                                                                       if(Shipment?.SHI_Locked == true && Shipment?.NextStatus.SHS_Accepted != true)
+                                                                                       if(Shipment?.SHI_Locked == true && Shipment?.NextStatus?.SHS_Accepted != true)
                                                                                        {
                                                                                            if(Storage.PreventChangeOnLockedShipment)
                                                                                            {
@@ -355,6 +355,10 @@ namespace Cyritia.Main.Mobile.Driver.Models
             }
             else
             {
+                // Handlers left from an earlier call hold that call's status, so they are dropped
+                // first, as above.
+                WeakReferenceMessenger.Default.Unregister<FreightbillCheckedMessage>(this);
+                WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
                 var (paperworkPermission, mandatoryPaperwork) = Util.GetCheckFreightbillSetup(shipment, mode, Customer, Storage.CheckFreightbillAlways);
 
                 // Paperwork is skipped when isMulti is set, and the next checks run instead.
@@ -597,7 +601,7 @@ namespace Cyritia.Main.Mobile.Driver.Models
             && (shipment.SHI_DEL_Id == Shipment.SHI_DEL_Id ||
                 shipment.SHI_DEL_Id_Consignment.ToString() == Shipment.SHI_DEL_Id ||
                 shipment.SHI_DEL_Id == Shipment.SHI_DEL_Id_Consignment.ToString() ||
-                shipment.SHI_DEL_Id_Consignment == Shipment.SHI_DEL_Id_Consignment
+                (Shipment.SHI_DEL_Id_Consignment != 0 && shipment.SHI_DEL_Id_Consignment == Shipment.SHI_DEL_Id_Consignment)
                ))
             {
                 return true;
