@@ -32,7 +32,7 @@ public class ScrollToHide
             _scrollAccumInDirection += deltaY;
             if (_scrollAccumInDirection > 50)
             {
-                _showBarsFraction = Math.Max(0, 1 - ((_scrollAccumInDirection - 50) / 75));
+                _showBarsFraction = Math.Max(0, _showBarsFraction - (Math.Min(deltaY, _scrollAccumInDirection - 50) / 75));
             }
             if (_showBarsFraction < -1)
                 _showBarsFraction = -1;
@@ -44,7 +44,7 @@ public class ScrollToHide
             _scrollAccumInDirection += deltaY;
             if (_scrollAccumInDirection < -25)
             {
-                _showBarsFraction = Math.Min(1, 0 + ((_scrollAccumInDirection + 25) / -50));
+                _showBarsFraction = Math.Min(1, _showBarsFraction + (Math.Min(-deltaY, -25 - _scrollAccumInDirection) / 50));
             }
             if (_showBarsFraction > 1)
                 _showBarsFraction = 1;
