@@ -442,6 +442,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
     {
         // The handler removes itself on the first reply, including a null reply, so each dialog
         // adds at most one deviation.
+        if (!WeakReferenceMessenger.Default.IsRegistered<NewShipmentDamageMessage>(this))
         WeakReferenceMessenger.Default.Register<NewShipmentDamageMessage>(this, (r, m) =>
         {
             WeakReferenceMessenger.Default.Unregister<NewShipmentDamageMessage>(this);
