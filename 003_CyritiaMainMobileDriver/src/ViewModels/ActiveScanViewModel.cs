@@ -185,7 +185,7 @@ public class ActiveScanViewModel : BaseViewModel
     /// an arrival at a hub with POD on arrival, or a load-carrier fill with load-carrier POD
     /// switched on.
     /// </summary>
-    private bool GoToActionPage => !ScanItems.All(x => x.OTHERRESORUCEBLOCKING) && (ScanItems.Any(x => x.ScanData?.OnlineDeliveryOrPackage?.QueryIds.Count > 0) || (_scanDirectionType == ScanDirectionType.Delivery && (_hub == null || _hub.HUB_OptionalPODOnArrival || _hub.HUB_ForcePODOnArrival)) || (_scanDirectionType == ScanDirectionType.Arrival && (_hub.HUB_OptionalPODOnArrival || _hub.HUB_ForcePODOnArrival)) || _scanDirectionType == ScanDirectionType.LoadCarrier && Storage.FillLoadCarrierPOD);
+    private bool GoToActionPage => !ScanItems.All(x => x.OTHERRESORUCEBLOCKING) && (ScanItems.Any(x => x.ScanData?.OnlineDeliveryOrPackage?.QueryIds.Count > 0) || (_scanDirectionType == ScanDirectionType.Delivery && (_hub == null || _hub.HUB_OptionalPODOnArrival || _hub.HUB_ForcePODOnArrival)) || (_scanDirectionType == ScanDirectionType.Arrival && _hub != null && (_hub.HUB_OptionalPODOnArrival || _hub.HUB_ForcePODOnArrival)) || _scanDirectionType == ScanDirectionType.LoadCarrier && Storage.FillLoadCarrierPOD);
 
     public BarcodeFormats BarcodeSymbologies => Util.GetBarcodeOptions();
 
@@ -606,6 +606,9 @@ public class ActiveScanViewModel : BaseViewModel
     {
         App.BlockNavigation = false;
 
+        // A handler left from an editor closed without a reply holds that call's row, so it is
+        // dropped first; registering twice would throw.
+        WeakReferenceMessenger.Default.Unregister<NewShipmentDamageMessage>(this);
         WeakReferenceMessenger.Default.Register<NewShipmentDamageMessage>(this, (r, m) =>
         {
             WeakReferenceMessenger.Default.Unregister<NewShipmentDamageMessage>(this);
@@ -1007,18 +1010,17 @@ public class ActiveScanViewModel : BaseViewModel
         {
             SoundManager.Vibrate(false);
             var item = new ScanItemViewModel() { ScanText = scanText };
-            // The row is added on the main thread, but the lookup runs in the background.
-            // NewScanComplete may run before the row exists, in which case it finds no row to
-            // update.
+            // The row is added on the main thread, and the lookup is started in the background
+            // only after the row exists, so NewScanComplete always finds it.
             Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
             {
                 ScanItems.Add(item);
                 ResetCameraHeightAfterScan();
-            });
-            Task.Run(() =>
-            {
-                var data = _scanHandler.CreateNewScanDataScan(_scanType, SessionManager.ConnectedAndLoggedOn, item.ScanText.Trim(), _scanComment, loadCarrier: LoadCarrier);
-                NewScanComplete(null, new ScanEventArgs(data));
+                Task.Run(() =>
+                {
+                    var data = _scanHandler.CreateNewScanDataScan(_scanType, SessionManager.ConnectedAndLoggedOn, item.ScanText.Trim(), _scanComment, loadCarrier: LoadCarrier);
+                    NewScanComplete(null, new ScanEventArgs(data));
+                });
             });
         }
         else
