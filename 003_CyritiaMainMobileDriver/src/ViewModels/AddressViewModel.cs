@@ -162,7 +162,8 @@ public class AddressViewModel : BaseViewModel
 
     public override int GetHashCode()
     {
-        // The hash uses the id, while equality ignores it.
-        return 19 * Address.ADR_Id.GetHashCode();
+        // The hash uses the same fields as equality; the id is ignored.
+        return HashCode.Combine(Address.ADR_AddrLine1, Address.ADR_AddrLine2, Address.ADR_AddrLine3,
+            Address.ADR_Street, Address.ADR_StreetNo, Address.ADR_ZipCode, Address.ADR_City);
     }
 }
