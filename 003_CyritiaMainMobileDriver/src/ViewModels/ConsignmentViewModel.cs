@@ -227,9 +227,10 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                 // ConsignmentShipments. One that matched only through SHI_DEL_Id_Consignment is a
                 // pre-split shipment and goes into OriginalShipments. The Contains checks keep
                 // repeated calls from adding a shipment twice.
-                if (shipment.SHI_DEL_Id == _baseShipment.SHI_DEL_Id && !ConsignmentShipments.Contains(shipment))
+                if (shipment.SHI_DEL_Id == _baseShipment.SHI_DEL_Id)
                 {
-                    ConsignmentShipments.Add(shipment);
+                    if (!ConsignmentShipments.Contains(shipment))
+                        ConsignmentShipments.Add(shipment);
                 }
                 else if (!OriginalShipments.Contains(shipment))
                 {
