@@ -266,12 +266,12 @@ public class ItemsViewModel : BaseViewModel
     {
         if (!SelectedItems.Any())
             return Storage.LeaveAtTerminalPermission;
-        // With selected items, the Storage permission is not checked; locked shipments block
-        // leaving at terminal only when changes to locked shipments are prevented.
+        // With selected items, locked shipments block leaving at terminal only when changes to
+        // locked shipments are prevented; otherwise the Storage permission decides.
         if (Storage.PreventChangeOnLockedShipment)
             if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked))
                 return false;
-        return true;
+        return Storage.LeaveAtTerminalPermission;
     }
 
     public bool CreateNewOrderPermission => Storage.CreateNewOrderPermission;
@@ -618,7 +618,7 @@ public class ItemsViewModel : BaseViewModel
                 return false;
             // Moving to an accepted status stays allowed on locked shipments.
             if (Storage.PreventChangeOnLockedShipment)
-                if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && !itm.Shipment.NextStatus.SHS_Accepted))
+                if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && itm.Shipment.NextStatus?.SHS_Accepted != true))
                     return false;
             if (!CheckCanSetNextStatusPermissions(SelectedItems.FirstOrDefault()))
                 return false;
@@ -868,7 +868,7 @@ public class ItemsViewModel : BaseViewModel
 
     private void ShowWarningLeaveAtTerminal(bool? open)
     {
-        if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && !itm.Shipment.NextStatus.SHS_Accepted) && Storage.ShowLockedShipmentWarning)
+        if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && itm.Shipment.NextStatus?.SHS_Accepted != true) && Storage.ShowLockedShipmentWarning)
         {
             ErrorMessage = GetLocalized("LeaveAtTerminal_Warning_LockedShipment");
             ShowError = true;
@@ -1123,12 +1123,12 @@ public class ItemsViewModel : BaseViewModel
     {
         void AddExtraList(ExtraListData extraList)
         {
-            // In Done mode the list shown is taken from ItemsActive without sorting, and in New or
+            // In Done mode the list shown is taken from ItemsDone without sorting, and in New or
             // Revoked mode no extra list is shown.
             var list = CurrentShipmentViewMode switch
             {
                 ShipmentViewMode.Default => _ilm.Apply(extraList.ItemsActive),
-                ShipmentViewMode.Done => extraList.ItemsActive,
+                ShipmentViewMode.Done => extraList.ItemsDone,
                 _ => null,
             };
             // An extra list's header is added only when the list has entries, so empty sections
@@ -1555,7 +1555,7 @@ public class ItemsViewModel : BaseViewModel
 
     private async Task ShowWarningSetNextStatus()
     {
-        if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && !itm.Shipment.NextStatus.SHS_Accepted) && Storage.ShowLockedShipmentWarning)
+        if (SelectedItems.Any(itm => itm.Shipment.SHI_Locked && itm.Shipment.NextStatus?.SHS_Accepted != true) && Storage.ShowLockedShipmentWarning)
         {
             ErrorMessage = GetLocalized("ShipmentChanges_Text_ChangeShipmentLockedShipmentWarning");
             ShowError = true;
@@ -1608,8 +1608,9 @@ public class ItemsViewModel : BaseViewModel
         var selectedIds = selectedItems.Select(x => x.Id).ToList();
         var selectedIdsJson = JsonConvert.SerializeObject(selectedIds);
 
-        // The handler registers only once; it sets the status without opening pages again, then
+        // Any earlier handler is replaced; it sets the status without opening pages again, then
         // unregisters.
+        WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
         if (!WeakReferenceMessenger.Default.IsRegistered<PodSavedMessage>(this))
         {
             WeakReferenceMessenger.Default.Register<PodSavedMessage>(this, async (r, m) =>
@@ -1627,6 +1628,8 @@ public class ItemsViewModel : BaseViewModel
         var selectedIds = selectedItems.Select(x => x.Id).ToList();
         var selectedIdsJson = JsonConvert.SerializeObject(selectedIds);
 
+        // Any earlier handler is replaced, as it holds an earlier selection and status.
+        WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
         if (!WeakReferenceMessenger.Default.IsRegistered<ActionPageCompletedMessage>(this))
         {
             WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>
