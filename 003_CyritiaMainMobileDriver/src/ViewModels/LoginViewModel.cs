@@ -195,7 +195,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                         case LogonResults.Success:
                             // This setter starts the secondary resource choice, which touches
                             // bound collections, so it is marshalled to the main thread.
-                            MainThread.BeginInvokeOnMainThread(() => LoginSuccessful = true);
+                            await MainThread.InvokeOnMainThreadAsync(() => LoginSuccessful = true);
                             break;
                         case LogonResults.Error:
                             ErrorMessage = $"{CoreFunctionality.Util.GetLocalized("Login_Text_LoginError")}{(ServerProxy.ErrorDescription != null ? "\n" + ServerProxy.ErrorDescription : "")}";
@@ -297,6 +297,9 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
             catch (Exception ex)
             {
                 CoreFunctionality.Util.LogError(ex);
+                ErrorMessage = CoreFunctionality.Util.GetLocalized("Login_Text_LoginError");
+                LoginSuccessful = false;
+                LoginRunning = false;
             }
         }
 
