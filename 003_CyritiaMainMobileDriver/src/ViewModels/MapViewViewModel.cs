@@ -73,12 +73,13 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                         // Zoom once right away so the first jump doesn't wait a full interval.
                         ZoomToRelevantPin?.Execute(null);
                         _autoZoomTokenSource = new CustomCancellationTokenSource();
+                        var token = _autoZoomTokenSource.Token;
                         Task.Run(async () =>
                         {
                             // The loop stops once it is cancelled or once no ItemDetailPage is
                             // left on the navigation stack, so leaving the detail page ends it
                             // even without cancellation.
-                            while (!_autoZoomTokenSource.Token.IsCancellationRequested &&
+                            while (!token.IsCancellationRequested &&
                                    Shell.Current.CurrentPage.Navigation.NavigationStack.Any(x => x is ItemDetailPage))
                             {
                                 ZoomToRelevantPin?.Execute(null);
@@ -86,7 +87,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                                 // 2000, the view re-zooms every 2 seconds.
                                 await Task.Delay(value);
                             }
-                        }, _autoZoomTokenSource.Token);
+                        }, token);
                     });
         }
 
