@@ -126,6 +126,7 @@ public class ProfileViewModel : BaseViewModel
             OnPropertyChanged(nameof(LunchButtonEnabled));
             OnPropertyChanged(nameof(BreakButtonEnabled));
             OnPropertyChanged(nameof(ResourceQueue));
+            OnPropertyChanged(nameof(ShowQueue));
         }
     }
 
