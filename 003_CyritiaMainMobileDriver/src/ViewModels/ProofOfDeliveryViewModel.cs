@@ -470,7 +470,7 @@ public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
                 SHP_DPT_Id = SelectedPodType.DPT_Id,
                 SHP_DPT_Id_Sub = SelectedSubPodType?.DPT_Id ?? 0,
 
-                SHP_PackageCount = (PackageCount == null ? (int?)null : int.Parse(PackageCount)),
+                SHP_PackageCount = (string.IsNullOrWhiteSpace(PackageCount) ? (int?)null : int.Parse(PackageCount)),
                 SHP_Name = Name,
                 SHP_Descr = Remark,
                 SHP_Comment = Comment,
@@ -656,10 +656,16 @@ public partial class ProofOfDeliveryViewModel : ActionComponentViewModel
             OnPropertyChanged(nameof(Comment));
 
             // Sub types are loaded for every type except the first in the list, so picking the
-            // first type leaves any earlier sub type list as it was.
+            // first type clears any earlier sub type list.
             if (value != null && (value != PodTypes.FirstOrDefault()))
             {
                 LoadSubPODTypes(value.DPT_Id);
+                OnPropertyChanged(nameof(SubPodTypeTextColor));
+            }
+            else
+            {
+                SubPodTypes.Clear();
+                SelectedSubPodType = null;
                 OnPropertyChanged(nameof(SubPodTypeTextColor));
             }
 
