@@ -257,6 +257,9 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
 
         public async Task OnBeginScan()
         {
+            // Only a comment from this scan's own comment step is sent; the menu is open exactly
+            // when that step was shown.
+            var scanComment = ScanCommentMenuOpen ? _scanComment : null;
             if (_selectedScanDirectionType == ScanDirectionType.Pickup)
             {
                 // Only Pickup and Delivery are remembered for the "repeat last" buttons. Other
@@ -298,7 +301,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
             {
                 { "ScanType", _scanType },
                 { "HUB_Id" , _HUB_Id },
-                { "ScanComment" , _scanComment },
+                { "ScanComment" , scanComment },
                 { "ScanDirectionType", _selectedScanDirectionType }
             };
 
