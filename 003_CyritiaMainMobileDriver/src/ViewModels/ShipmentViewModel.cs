@@ -1060,11 +1060,12 @@ public class ShipmentViewModel : BaseViewModel
       foreach (var x in ServerProxy.DataContainer.ShipmentPackageScans)
       {
         // A package is counted once per matching departure scan by the current resource
-        // (PersistentData.RES_Id) for this shipment; loadedPackages is never filled here, so the
-        // Contains check excludes nothing and the same package scanned twice counts twice.
-        if (!loadedPackages.Contains(x.Key) && x.SPL_Departure && x.SPL_RES_Id == PersistentData.RES_Id && x.ShipmentPackage != null &&
-            x.ShipmentPackage.SPA_SHI_Id == Shipment.SHI_Id)
+        // (PersistentData.RES_Id) for this shipment; each counted package's key is added to
+        // loadedPackages, so the Contains check keeps the same package from being counted twice.
+        if (x.SPL_Departure && x.SPL_RES_Id == PersistentData.RES_Id && x.ShipmentPackage != null &&
+            x.ShipmentPackage.SPA_SHI_Id == Shipment.SHI_Id && !loadedPackages.Contains(x.ShipmentPackage.Key))
         {
+          loadedPackages.Add(x.ShipmentPackage.Key);
           scannedPackages++;
         }
       }
@@ -1234,10 +1235,9 @@ public class ShipmentViewModel : BaseViewModel
 
   public bool ISPICKUPFERRY
   {
-    // AddressFrom is dereferenced without a null check, unlike the text properties, so this getter
-    // needs both addresses present. The other ferry and hub checks below likewise need their
-    // addresses.
-    get => Shipment.AddressFrom.ADR_ToFerryAdjacent || Shipment.AddressFrom.ADR_FromFerryAdjacent;
+    // A missing AddressFrom counts as not ferry-adjacent. The other ferry and hub checks below
+    // need their addresses.
+    get => Shipment.AddressFrom?.ADR_ToFerryAdjacent == true || Shipment.AddressFrom?.ADR_FromFerryAdjacent == true;
   }
   public bool ISFIRSTPICKUPFERRY
   {
@@ -1496,7 +1496,7 @@ public class ShipmentViewModel : BaseViewModel
         {
           return Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.CyritiaColors.Blue;
         }
-        else if (Shipment.AddressFrom.ADR_HUB_Id > 0)
+        else if (Shipment.AddressFrom?.ADR_HUB_Id > 0)
         {
           return Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.CyritiaColors.GrayNegative1_5;
         }
