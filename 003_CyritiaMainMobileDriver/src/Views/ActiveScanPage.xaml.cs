@@ -101,13 +101,13 @@ public partial class ActiveScanPage : ContentPage, IDisposable
                 _viewModel!.OpenDetail.Execute(bc);
             })
         };
-        if (!WeakReferenceMessenger.Default.IsRegistered<RefreshScanItemMessage>(this))
+        if (!WeakReferenceMessenger.Default.IsRegistered<RefreshScanItemMessage>(swipView))
         {
-            WeakReferenceMessenger.Default.Register<RefreshScanItemMessage>(this, (r, m) =>
+            WeakReferenceMessenger.Default.Register<RefreshScanItemMessage>(swipView, (r, m) =>
             {
-                if (m.Value == (ScanItemViewModel)swipView.BindingContext)
+                if (m.Value == (ScanItemViewModel)((SwipeBox)r).BindingContext)
                 {
-                    CreateSwipeItems(swipView);
+                    CreateSwipeItems((SwipeBox)r);
                 }
             });
         }
