@@ -233,7 +233,7 @@ public partial class ItemsPage : ContentPage
 	{
 		// In consignment mode the plain summary is drawn. Otherwise the consignment summary is
 		// drawn, and a null design yields an empty Grid.
-		return _viewModel.ConsignmentMode ? ShipmentDataTemplate(design.Summary) : CreateSingleItemDataTemplate(design?.SummaryConsignment);
+		return _viewModel.ConsignmentMode ? ShipmentDataTemplate(design?.Summary) : CreateSingleItemDataTemplate(design?.SummaryConsignment);
 	}
 	
 	private void OnScrollSavePosition_Collection(object sender, ItemsViewScrolledEventArgs e)
@@ -333,9 +333,6 @@ public partial class ItemsPage : ContentPage
 		// subscription is dropped before registering again. Registering the same recipient and
 		// token twice would throw.
 		WeakReferenceMessenger.Default.Unregister<SelectItemMessage, int>(this, item.XXX_Id);
-		// Only one RefreshItemMessage handler per page can exist. The latest bound SwipeBox
-		// replaces the previous one.
-		WeakReferenceMessenger.Default.Unregister<RefreshItemMessage>(this);
 		WeakReferenceMessenger.Default.Register<SelectItemMessage, int>(this, item.XXX_Id, (r, m) =>
 		{
 			// The template is reused while scrolling, so the message's item is compared with the
@@ -354,12 +351,13 @@ public partial class ItemsPage : ContentPage
 			OnSelectItem(m.Value);
 		});
 		
-		// Monitors changes to a single Item, need to update menu items
-		WeakReferenceMessenger.Default.Register<RefreshItemMessage>(this, (r, m) => {
+		// Monitors changes to a single Item, need to update menu items; each row listens for itself
+		if (!WeakReferenceMessenger.Default.IsRegistered<RefreshItemMessage>(swipeBox))
+		WeakReferenceMessenger.Default.Register<RefreshItemMessage>(swipeBox, (r, m) => {
 			var machedItem = m.Value;
-			if (machedItem == (Models.Item) swipeBox.BindingContext)
+			if (machedItem == (Models.Item) ((SwipeBox)r).BindingContext)
 			{
-				CreateSwipeItems(swipeBox);
+				CreateSwipeItems((SwipeBox)r);
 			}
 		});
 	}
@@ -378,6 +376,6 @@ public partial class ItemsPage : ContentPage
 		WeakReferenceMessenger.Default.Unregister<SelectItemMessage, int>(this, ((Models.Item) swipeBox.BindingContext).XXX_Id);
 		// Drops the page-wide ClearSelectionMessage handler registered in the constructor as well.
 		WeakReferenceMessenger.Default.Unregister<ClearSelectionMessage>(this);
-		WeakReferenceMessenger.Default.Unregister<RefreshItemMessage>(this);
+		WeakReferenceMessenger.Default.Unregister<RefreshItemMessage>(swipeBox);
 	}
 }
