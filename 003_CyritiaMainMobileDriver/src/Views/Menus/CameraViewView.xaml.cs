@@ -14,7 +14,7 @@ public partial class CameraViewView : ContentView
     /// </summary>
     public static readonly BindableProperty BarcodeSymbologiesProperty = BindableProperty.Create("BarcodeSymbologies",
         typeof(BarcodeFormats), typeof(CameraViewView),
-        (BarcodeFormats)131072, BindingMode.OneWayToSource);
+        (BarcodeFormats)131072, BindingMode.OneWay);
     public BarcodeFormats BarcodeSymbologies
     {
         get => (BarcodeFormats)GetValue(BarcodeSymbologiesProperty);
@@ -36,7 +36,7 @@ public partial class CameraViewView : ContentView
     /// </summary>
     public static readonly BindableProperty ShowScanProperty = BindableProperty.Create("ShowScan",
         typeof(bool), typeof(CameraViewView),
-        false, BindingMode.OneWayToSource, propertyChanged: ShowScanChanged);
+        false, BindingMode.OneWay, propertyChanged: ShowScanChanged);
     public bool ShowScan
     {
         get => (bool)GetValue(ShowScanProperty);
@@ -45,7 +45,7 @@ public partial class CameraViewView : ContentView
 
     public static readonly BindableProperty OnDetectionFinishedCommandProperty = BindableProperty.Create("OnDetectionFinishedCommand",
         typeof(ICommand), typeof(CameraViewView),
-        null, BindingMode.OneWayToSource, propertyChanged: OnDetectionFinishedCommandChanged);
+        null, BindingMode.OneWay, propertyChanged: OnDetectionFinishedCommandChanged);
     public ICommand OnDetectionFinishedCommand
     {
         get => (ICommand)GetValue(OnDetectionFinishedCommandProperty);
@@ -58,7 +58,7 @@ public partial class CameraViewView : ContentView
     /// </summary>
     public static readonly BindableProperty CameraHeightProperty = BindableProperty.Create("CameraHeight",
         typeof(double), typeof(CameraViewView),
-        -1d, BindingMode.OneWayToSource, propertyChanged: CameraHeightChanged);
+        -1d, BindingMode.OneWay, propertyChanged: CameraHeightChanged);
     public double CameraHeight
     {
         get => (double)GetValue(CameraHeightProperty);
@@ -233,6 +233,10 @@ public partial class CameraViewView : ContentView
 
             CameraGrid.Add(CameraView);
         }
+        else if (CameraView != null)
+        {
+            CameraView.CameraEnabled = ShowScan;
+        }
     }
 
     /// <summary>
@@ -243,8 +247,8 @@ public partial class CameraViewView : ContentView
         if (CameraView != null)
         {
             // Only capture is stopped, and the view stays in the grid. The next OnAppearing then
-            // finds the grid non-empty and does not rebuild or re-ask permission. Setting ShowScan
-            // to true turns capture back on.
+            // finds the grid non-empty and does not rebuild or re-ask permission, and turns capture
+            // back on when ShowScan is true. Setting ShowScan to true also turns capture back on.
             CameraView.CameraEnabled = false;
         }
     }
