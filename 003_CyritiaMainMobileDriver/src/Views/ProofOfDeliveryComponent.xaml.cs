@@ -110,10 +110,12 @@ public partial class ProofOfDeliveryComponent : ActionComponent, IDisposable
     {
         // IndexOf returns -1 when nothing is selected, so Down picks index 0 and Up picks the last
         // item.
+        if (PODVM.PodTypes.Count == 0)
+            return;
         var currentIndex = PODVM.PodTypes.IndexOf(PODVM.SelectedPodType);
         if (e.Direction == SwipeDirection.Down)
         {
-            // Wraps to the first item past the end. An empty list makes the indexer throw.
+            // Wraps to the first item past the end.
             var newIndex = currentIndex + 1 >= PODVM.PodTypes.Count ? 0 : currentIndex + 1;
             PODVM.SelectedPodType = PODVM.PodTypes[newIndex];
         }
@@ -126,6 +128,8 @@ public partial class ProofOfDeliveryComponent : ActionComponent, IDisposable
 
     private void PickerSubPodType_Swiped(object sender, SwipedEventArgs e)
     {
+        if (PODVM.SubPodTypes.Count == 0)
+            return;
         var currentIndex = PODVM.SubPodTypes.IndexOf(PODVM.SelectedSubPodType);
         if (e.Direction == SwipeDirection.Down)
         {
