@@ -100,7 +100,7 @@ public partial class ShipmentChangesPage : ContentPage
     {
         if (e.PropertyName == nameof(binding.Saved))
         {
-            if (binding.Saved && !saving && changes.Count == 0)
+            if (binding.Saved && !saving)
             {
                 // Set before processing so that repeated Saved notifications during this save are
                 // ignored until an error clears it.
