@@ -64,6 +64,7 @@ public partial class SignaturePage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        PODInfoStackLayout.Children.Clear();
         if (_vm.Items != null && _vm.Items.Count > 0)
         {
             foreach (Item item in _vm.Items)
