@@ -158,6 +158,12 @@ public partial class SwipeBox : SwipeView
         {
             _swipeStopwatch.Stop();
 
+            if (!IsEnabled || IsDisabled)
+            {
+                _swipeOffset = 0;
+                return;
+            }
+
             // An offset between -10 and 10 when the swipe ends counts as a tap, not a swipe; held
             // longer than 750 ms since SwipeStarted it becomes a long press instead.
             if (_swipeOffset is < _tapThreshold and > -10)
