@@ -269,8 +269,8 @@ namespace Cyritia.Main.Mobile.SyncData
                 case PropertyNumbers.DEA_DEL_Id: this.DEA_DEL_Id = (int)data; break;
                 case PropertyNumbers.DEA_Comment: DEA_Comment = (string)data; break;
                 case PropertyNumbers.FileName: FileName = (string)data; break;
-                // DEA_Revoked has no case here, so a received value is dropped even though it is
-                // serialized.
+                // DEA_Revoked is read back here like the other serialized properties.
+                case PropertyNumbers.DEA_Revoked: DEA_Revoked = (bool)data; break;
                 case PropertyNumbers.DEA_FFT_Id: DEA_FFT_Id = (int)data; break;
                 case PropertyNumbers.Data: Data = (byte[])data; break;
                 case PropertyNumbers.DEA_Guid: DEA_Guid = (string)data; break;
