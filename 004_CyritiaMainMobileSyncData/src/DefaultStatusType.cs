@@ -219,10 +219,10 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_Changes, DST_Changes, false, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_ChangesCustomerAgrees, DST_ChangesCustomerAgrees, false, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_Pod, DST_Pod, false, includeAll);
-                // These two booleans pass true as their fourth argument, unlike the other
+                // DST_QueryEnabled passes true as its fourth argument, unlike the other
                 // booleans, which pass false; that argument is the value each is compared against.
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_QueryEnabled, DST_QueryEnabled, true, includeAll);
-                SerializeV2Data(bs, (int)PropertyNumbers.DLC_CascadePickup, DLC_CascadePickup, true, includeAll);
+                SerializeV2Data(bs, (int)PropertyNumbers.DLC_CascadePickup, DLC_CascadePickup, false, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_Code, DST_Code, "", includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_Name, DST_Name, "", includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DST_Descr, DST_Descr, "", includeAll);
