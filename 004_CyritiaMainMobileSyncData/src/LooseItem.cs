@@ -283,8 +283,8 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializeV2Data(bs, (int)PropertyNumbers.DLB_Id, DLB_Id, 0, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DLB_DEL_Id, DLB_DEL_Id, 0, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.DLB_LIT_Id, DLB_LIT_Id, 0, includeAll);
-                SerializeV2Data(bs, (int)PropertyNumbers.DLB_StartingQuantity, DLB_StartingQuantity, 0, includeAll);
-                SerializeV2Data(bs, (int)PropertyNumbers.DLB_EndingQuantity, DLB_EndingQuantity, 0, includeAll);
+                SerializeV2Data(bs, (int)PropertyNumbers.DLB_StartingQuantity, DLB_StartingQuantity, (int?)null, includeAll);
+                SerializeV2Data(bs, (int)PropertyNumbers.DLB_EndingQuantity, DLB_EndingQuantity, (int?)null, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.LIT_Order, LIT_Order, 0, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.LIT_Name, LIT_Name, "", includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.LIT_Descr, LIT_Descr, "", includeAll);
@@ -372,7 +372,6 @@ namespace Cyritia.Main.Mobile.SyncData
                 ChildrenSerializedToFile = ChildrenSerializedToFile,
                 Confirmed = Confirmed,
                 ContainsData = ContainsData,
-                DataChanged = DataChanged,
                 DLB_Active = DLB_Active,
                 DLB_DEL_Id = DLB_DEL_Id,
                 DLB_EndingQuantity = DLB_EndingQuantity,
@@ -393,7 +392,8 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializedToFile = SerializedToFile,
                 Shipment = Shipment,
                 SyncRequired = SyncRequired,
-                XXX_Id = XXX_Id
+                XXX_Id = XXX_Id,
+                DataChanged = DataChanged
             };
         }
     }
