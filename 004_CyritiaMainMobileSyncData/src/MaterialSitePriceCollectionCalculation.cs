@@ -101,12 +101,11 @@ namespace Cyritia.Main.Mobile.SyncData
         }
 
         /// <summary>
-        /// Returns 1 when both _MAP_Id fields are equal and 0 otherwise, so it gives no ordering
-        /// and equal items do not yield 0.
+        /// Orders items by MAP_Id; equal ids yield 0.
         /// </summary>
         public int CompareTo(MaterialSitePriceCollectionCalculation m)
         {
-            return Convert.ToInt32(_MAP_Id == m._MAP_Id);
+            return MAP_Id.CompareTo(m.MAP_Id);
         }
 
         public override int CompareTo(object obj)
