@@ -147,9 +147,9 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializeV2Data(bs, (int)PropertyNumbers.QUE_Question, QUE_Question, "", includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.QUE_Active, QUE_Active, true, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.QUE_BooleanAnswer, QUE_BooleanAnswer, true, includeAll);
-                SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnOrderPickup, QUE_AskOnOrderPickup, true, includeAll);
+                SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnOrderPickup, QUE_AskOnOrderPickup, false, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnOrderDelivery, QUE_AskOnOrderDelivery, false, includeAll);
-                SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnShipmentPickup, QUE_AskOnShipmentPickup, true, includeAll);
+                SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnShipmentPickup, QUE_AskOnShipmentPickup, false, includeAll);
                 SerializeV2Data(bs, (int)PropertyNumbers.QUE_AskOnShipmentDelivery, QUE_AskOnShipmentDelivery, false, includeAll);
                 SerializeChanges(bs, method, os);
                 SerializeV2EndTable(bs);
