@@ -195,7 +195,7 @@ namespace Cyritia.Main.Mobile.SyncData
 							}
 							else
 							{
-								tableData.Exists = true;
+								tableData.Exists = false;
 								_addressFrom = ObjectCreator.InjectedObjectOrDefault.CreateAddressObject();
 								_addressFrom.SetIdentityFromKey(tableData.Key);
 								_addressFrom.ADR_ACD_OFF_Id = ACD_OFF_Id;
