@@ -433,7 +433,7 @@ namespace Cyritia.Main.Mobile.SyncData
                     case CET_ChangeElementType.SHI_ExtraDimension5:
                         try
                         {
-                            Decimal d = Convert.ToDecimal(_SCV_Value);
+                            Decimal d = Convert.ToDecimal(_SCV_Value, System.Globalization.CultureInfo.InvariantCulture);
                             AddField(strBldr, "E", d.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         }
                         catch
@@ -441,7 +441,8 @@ namespace Cyritia.Main.Mobile.SyncData
                         }
                         break;
                     default:
-                        AddField(strBldr, "E", _SCV_Value.ToString());
+                        if (_SCV_Value != null)
+                            AddField(strBldr, "E", _SCV_Value.ToString());
                         break;
                 }
             }
