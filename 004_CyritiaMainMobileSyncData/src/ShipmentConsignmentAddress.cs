@@ -268,6 +268,7 @@ namespace Cyritia.Main.Mobile.SyncData
             SerializeV2Data(bs, (int)PropertyNumbers.ShipmentOrder, ShipmentOrder, 0, includeAll);
             SerializeV2Data(bs, (int)PropertyNumbers.DEL_Id_Child, DEL_Id_Child, 0, includeAll);
             SerializeV2Data(bs, (int)PropertyNumbers.CAR_ExternalId, CAR_ExternalId, "", includeAll);
+            SerializeV2Data(bs, (int)PropertyNumbers.CAR_Revoked, CAR_Revoked, false, includeAll);
             // The consignment address is written inside this record's table block, before the base
             // changes. Any items it writes count toward the check below, so they keep this block
             // in the stream.
