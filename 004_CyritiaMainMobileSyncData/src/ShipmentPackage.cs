@@ -367,11 +367,6 @@ namespace Cyritia.Main.Mobile.SyncData
 				_SPA_ExtraDimension3 = 0;
 				_SPA_ExtraDimension4 = 0;
 				_SPA_ExtraDimension5 = 0;
-				_SPA_ExtraId1 = "";
-				_SPA_ExtraId2 = "";
-				_SPA_ExtraId3 = "";
-				_SPA_ExtraId4 = "";
-				_SPA_ExtraId5 = "";
 				_SPA_Text ="";
 				_SPA_PackageType ="";
 				_SPA_GoodsType ="";
