@@ -164,10 +164,12 @@ namespace Cyritia.Main.Mobile.SyncData
                 _deserializeItemCount++;
 
 
-                // SHS and HUB are not reset here, so when their codes are missing they keep their
-                // previous values.
+                // SHS and HUB are reset here too, so when their codes are missing they end as zero.
                 _SHL_SHI_Id = 0;
                 _SHL_SHP_Id = 0;
+
+                _SHL_SHS_Id = 0;
+                _SHL_HUB_Id = 0;
 
                 _SHL_RES_OFF_Id = 0;
                 _SHL_RES_Id = 0;
