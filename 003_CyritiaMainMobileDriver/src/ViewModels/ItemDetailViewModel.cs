@@ -188,14 +188,14 @@ public class ItemDetailViewModel : BaseViewModel
         {
             if (Item?.Shipment.SHI_Locked == true)
             {
-                if (Item?.Shipment.NextStatus.SHS_Accepted == false)
+                if (Item?.Shipment.NextStatus?.SHS_Accepted != true)
                 {
                     return false;
                 }
             }
         }
 
-        return true;
+        return Storage.LeaveAtTerminalPermission;
     }
 
     public bool Revoked => Item?.NextShipment?.IsRevokedAndNotConfirmed() == true;
@@ -757,7 +757,7 @@ public class ItemDetailViewModel : BaseViewModel
         pickedPotId = POT_Id;
         pickedStatus = null;
 
-        if (Item.Shipment != null && Item.Shipment.SHI_Locked && !Item.NextStatus.SHS_Accepted)
+        if (Item.Shipment != null && Item.Shipment.SHI_Locked && Item.NextStatus?.SHS_Accepted != true)
         {
             if (Storage.PreventChangeOnLockedShipment)
             {
