@@ -344,14 +344,15 @@ namespace Cyritia.Main.Mobile.SyncData
 			{
 				SyncBase._deserializeItemCount = SyncBase._deserializeItemCount + 1;
 				// These fields are reset so that a code missing from the message reads as its
-				// default. SHS_Id and HUB_Id are not in this list and keep their earlier values
-				// when their codes are absent.
+				// default.
 				this._SPL_SHP_Id = 0;
 				this._SPL_SPA_Id = 0;
 				this._SPL_RES_OFF_Id = 0;
 				this._SPL_RES_Id = 0;
 				this._SPL_VHC_OFF_Id = 0;
 				this._SPL_VHC_Id = 0;
+				this._SPL_SHS_Id = 0;
+				this._SPL_HUB_Id = 0;
 				this._SPL_Departure = false;
 				this._SPL_Undo = false;
 				this._SPL_ExternalId = "";
