@@ -104,8 +104,7 @@ namespace Cyritia.Main.Mobile.SyncData
 
 		/// <summary>
 		/// Fields absent from the incoming object fall back to the values reset below, not to the
-		/// earlier values. Code and description are not reset, so they keep their old values when
-		/// the server omits them.
+		/// earlier values.
 		/// </summary>
 		public void Deserialize(ObjectData o, SerializeMethod method)
 		{
@@ -121,6 +120,8 @@ namespace Cyritia.Main.Mobile.SyncData
 				_SHA_Number = 0;
 				_SHA_ExternalId = "";
 				_SHA_ExternalIdRequest = "";
+				_SHA_Code = "";
+				_SHA_Descr = "";
 				// Active resets to false here although a new object starts as true, so a record
 				// received without H reads as inactive.
 				_SHA_Active =false;
