@@ -167,8 +167,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 _deserializeItemCount++;
 
                 // Fields are reset before reading, so any field missing from the object ends up at
-                // its default. FTM_Created is not reset and keeps its earlier value if D is
-                // absent.
+                // its default.
                 _FTM_RES_Id = 0;
                 _FTM_VHC_Id = 0;
                 _FTM_SHI_Id = 0;
@@ -176,6 +175,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 _FTM_Confirmed = false;
                 _FTM_Text = "";
                 _FTM_ExternalId = "";
+                _FTM_Created = new DateTime();
 
                 // Backing fields are written directly, bypassing the setters, so this path
                 // registers no changes and raises no change notification.
