@@ -191,7 +191,8 @@ namespace Cyritia.Main.Mobile.SyncData
 				// Every field is reset before the fields are read, so any code missing from the
 				// payload ends up as zero, empty or false rather than keeping its old value.
 				// Direct field writes bypass change registration and SetDataChanged, so loading
-				// does not mark the record dirty. SPI_MAS_Id and the two ACD ids are not reset.
+				// does not mark the record dirty. SPI_MAS_Id, SPI_ExtraId8 (no text code) and the two
+				// ACD ids are not reset.
 				_SPI_SHI_Id = 0;
 				_SPI_SAR_Id = 0;
 				_SPI_Quantity = 0;
@@ -206,7 +207,6 @@ namespace Cyritia.Main.Mobile.SyncData
 				_SPI_ExtraId5 = "";
 				_SPI_ExtraId6 = "";
 				_SPI_ExtraId7 = "";
-				_SPI_ExtraId8 = "";
 				_SPI_Code = "";
 				_SPI_Name = "";
 				_SPI_Descr = "";
