@@ -295,5 +295,17 @@ public class AppCoreTests : IDisposable
         Assert.IsType<Header>(shown[4]);
     }
 
+    [Fact]
+    public void NewItem_SortingBeforeEveryItem_GoesToTheFront()
+    {
+        var manipulators = new ItemListManipulators(sorterName: "SorterDeliveryId");
+        var shown = new ObservableRangeCollection<object>();
+        shown.AddRange(manipulators.Apply(new[] { NewItem(3) }));
+
+        Assert.True(manipulators.AddItemToListSorted(shown, NewItem(1)));
+
+        Assert.Equal(new[] { 1, 3 }, Ids(shown));
+    }
+
     #endregion
 }

@@ -128,6 +128,21 @@ public class DeliveryTests(AppHarness app)
     }
 
     [Fact]
+    public void Delivery_WithThePackageCountTypedAndErased_ReachesTheServer()
+    {
+        Start();
+        OpenDelivery(104);
+        app.Type("Full name", "Bo Berg");
+        app.Tap("(button) +");
+        app.Type("(entry) : 1", "");
+        Assert.True(SaveEnabled, app.Render());
+        app.Tap("(button) Save");
+
+        Assert.True(Until(() => Status(app.Held(104)) == "Delivered" && app.Held(104).TryGetProperty("ShipmentPod", out _)), app.Held(104).ToString());
+        app.ResetToLogin();
+    }
+
+    [Fact]
     public void Delivery_IsNotSavedWithoutTheMandatoryName_WhichTheSuggestionsFill()
     {
         Start();

@@ -113,6 +113,24 @@ public class ScanSessionTests(AppHarness app)
         End();
     }
 
+    // Each row's swipe items follow its own result, not only the first row's.
+    [Fact]
+    public void SecondRow_FoundAfterAnUnknownCode_CanBeUndone()
+    {
+        Start("driver2", "pass2");
+        var vm = Begin(t => t.ScanPickupCommand, t => t.OnPackageSelected);
+        Scan("NOSUCHCODE");
+        Row(vm, "NOSUCHCODE", ScanResult.FoundNone);
+        Scan("PKG1006-1");
+        Row(vm, "PKG1006-1", ScanResult.FoundOne);
+        Assert.True(app.WaitFor(() => app.Render().Contains("(swipe) " + Util.GetLocalized("Scan_Btn_UndoScan"))), app.Render());
+        app.OnUiAsync(() => ((IAsyncRelayCommand)vm.EndScanCommand).ExecuteAsync(null));
+        Assert.True(app.WaitFor(() => vm.MissingPackagesMenu.IsOpen), app.Render());
+        app.OnUiAsync(() => ((IAsyncRelayCommand)vm.MissingPackagesEnd).ExecuteAsync(null));
+        Assert.True(app.WaitFor(() => app.CurrentPage is ScanPage), app.Render());
+        End();
+    }
+
     [Fact]
     public void DeliveryOfAFreightBill_EndsInTheScanProofOfDelivery()
     {

@@ -29,6 +29,19 @@ public class ServerSyncTests(AppHarness app)
     }
 
     [Fact]
+    public void LoginStaysDisabledWhileTheVehicleIsChosen()
+    {
+        app.ResetToLogin();
+        app.TypeCredentials(AppHarness.User, AppHarness.Password);
+        Assert.True(app.WaitFor(() => app.CurrentPage.BindingContext is LoginViewModel { SecondaryResourceMenuOpen: true }), app.Render());
+        app.Settle();
+        Assert.Contains("(button) Login (disabled)", app.Render());
+        app.Tap(AppHarness.Vehicle);
+        Assert.True(app.WaitFor(() => app.CurrentPage is Driver.Views.ItemsPage), app.Render());
+        app.ResetToLogin();
+    }
+
+    [Fact]
     public void WrongPasswordTakesTheWrongPasswordPath()
     {
         app.ResetToLogin();

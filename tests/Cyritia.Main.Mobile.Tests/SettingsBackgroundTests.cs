@@ -66,6 +66,31 @@ public class SettingsBackgroundTests(AppHarness app)
     }
 
     [Fact]
+    public void SettingsPage_OnAPhoneWithoutScanner_ReadsTheServerWithTheCamera()
+    {
+        var manufacturer = DriverHost.Platform.Manufacturer;
+        DriverHost.Platform.Manufacturer = "Google";
+        try
+        {
+            app.ResetToLogin();
+            app.Tap("Settings");
+            OnTop<AppSettingsPage>();
+            app.Type("(entry)", "");
+            Assert.True(app.WaitFor(() => app.Render().Contains("(camera: scan CODE)")), app.Render());
+            var code = $"https://cyritia.com/configuration?server={Uri.EscapeDataString(app.ServerUrl)}&identifier=dev1";
+            app.OnUi(() => typeof(DriverHost.Host).GetMethod("Scan", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [code]));
+            Assert.Equal(app.ServerUrl, Storage.Server);
+            app.Tap("Save");
+            OnTop<LoginPage>();
+        }
+        finally
+        {
+            DriverHost.Platform.Manufacturer = manufacturer;
+            Storage.Server = app.ServerUrl;
+        }
+    }
+
+    [Fact]
     public void FontSizeNearOne_SnapsToOne_AndOnlyAChangeToOneResetsIt()
     {
         app.ResetToLogin();

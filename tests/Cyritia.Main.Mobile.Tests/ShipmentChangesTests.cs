@@ -279,6 +279,7 @@ public class ShipmentChangesTests(AppHarness app)
     {
         Assert.Equal(Util.GetLocalized("Change_ErrorText_NotNumerical"), Util.ConvertValueToNumber("abc", typeof(decimal?)).error);
         Assert.Equal(Util.GetLocalized("Change_ErrorText_NotNumerical"), Util.ConvertValueToNumber("12.", typeof(int)).error);
+        Assert.Equal(Util.GetLocalized("Change_ErrorText_NotNumerical"), Util.ConvertValueToNumber("1-2", typeof(int)).error);
         Assert.Equal(((object)12, ""), Util.ConvertValueToNumber("12", typeof(int)));
     }
 

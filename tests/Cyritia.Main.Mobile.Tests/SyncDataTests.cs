@@ -88,6 +88,64 @@ public class SyncDataTests
     }
 
     [Fact]
+    public void FileRoundTrip_KeepsValuesThatDifferFromTheirInitialValue()
+    {
+        var shipment = ServerShipment(42);
+        var looseItem = Create.CreateLooseItemObject();
+        looseItem.OFF_Id = 1;
+        looseItem.XXX_Id = 77;
+        looseItem.DLB_StartingQuantity = 0;
+        shipment.ShipmentLooseItem.Add(looseItem);
+        var attachment = Create.CreateAttachmentObject();
+        attachment.OFF_Id = 1;
+        attachment.XXX_Id = 78;
+        attachment.DEA_Revoked = true;
+        shipment.ShipmentAttachment.Add(attachment);
+        var consignmentAddress = Create.CreateShipmentConsignmentAddress();
+        consignmentAddress.OFF_Id = 1;
+        consignmentAddress.XXX_Id = 79;
+        consignmentAddress.CAR_Revoked = true;
+        shipment.ShipmentConsignmentAddress.Add(consignmentAddress);
+        var saved = new DataContainer();
+        saved.Shipments.Add(shipment);
+        var damageType = Create.CreateDefaultDamageTypeObject();
+        damageType.OFF_Id = 1;
+        damageType.XXX_Id = 80;
+        damageType.DAT_AvailableInMobileDevice = false;
+        saved.DefaultDamageTypes.Add(damageType);
+        var query = Create.CreateQueryObject();
+        query.OFF_Id = 1;
+        query.XXX_Id = 81;
+        query.QUE_AskOnOrderPickup = true;
+        saved.Queries.Add(query);
+        var statusType = Create.CreateDefaultStatusTypeObject();
+        statusType.OFF_Id = 1;
+        statusType.XXX_Id = 82;
+        statusType.DLC_CascadePickup = true;
+        saved.DefaultStatusTypes.Add(statusType);
+        saved.ClearChanges(TypeOfClearChanges.Default, true);
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
+        try
+        {
+            Assert.True(saved.SaveToFile(path, Android));
+            var loaded = new DataContainer();
+            Assert.True(loaded.LoadFromFile(path, Android));
+
+            var back = Assert.Single(loaded.Shipments);
+            Assert.Equal(0, Assert.Single(back.ShipmentLooseItem).DLB_StartingQuantity);
+            Assert.True(Assert.Single(back.ShipmentAttachment).DEA_Revoked);
+            Assert.True(Assert.Single(back.ShipmentConsignmentAddress).CAR_Revoked);
+            Assert.False(Assert.Single(loaded.DefaultDamageTypes).DAT_AvailableInMobileDevice);
+            Assert.True(Assert.Single(loaded.Queries).QUE_AskOnOrderPickup);
+            Assert.True(Assert.Single(loaded.DefaultStatusTypes).DLC_CascadePickup);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
     public void PendingChange_SurvivesTheFile()
     {
         var saved = new DataContainer();
