@@ -78,7 +78,7 @@ public class ScrollToHide
             if (platformForivesNewBarsUpdateOnThread)
             {
                 // Thread based delivery of the bars visibility message, added for an Android issue
-                // where the bottom shelf was sometimes visible when scrolling (Issue #826).
+                // where the bottom shelf was sometimes visible when scrolling.
                 Task.Run(async () =>
                 {
                     // The delayed send reads _showBarsFraction when it runs, so it may send a

@@ -14,7 +14,7 @@ namespace Cyritia.Main.Mobile.Tests;
 [Collection("App")]
 public class AppStartTests(AppHarness app)
 {
-    // Issue 6: MauiProgram, the App's window and OnStart, as the platform runs them, end on the login page.
+    // MauiProgram, the App's window and OnStart, as the platform runs them, end on the login page.
     [Fact]
     public void StartShowsTheLoginPageOverTheShell()
     {
@@ -24,7 +24,7 @@ public class AppStartTests(AppHarness app)
         Assert.DoesNotContain("\n! ", "\n" + app.StartLog);
     }
 
-    // Issue 4: the shell and an existing page with its view model, made as the app makes them
+    // The shell and an existing page with its view model, made as the app makes them
     // (the shell as App's constructor does, the page through the shell's route) once the app registered its services.
     [Fact]
     public void ShellAndItemDetailPageAreMadeAfterTheAppsRegistration()
@@ -45,7 +45,7 @@ public class AppStartTests(AppHarness app)
         });
     }
 
-    // Issue 5: each tab page loads with its view model as the shell switches to it, and the login page's
+    // Each tab page loads with its view model as the shell switches to it, and the login page's
     // texts read through GetTerm come from the app's resx.
     [Fact]
     public void TabPagesLoadWithTheirViewModels()

@@ -15,7 +15,7 @@ using static Cyritia.Main.Mobile.Tests.AppHarness;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 9: a shipment's detail page, its status changes and the proof of delivery (ActionPage with
+/// A shipment's detail page, its status changes and the proof of delivery (ActionPage with
 /// its freight-bill check, checklist and POD; SignaturePage), as a driver does them against the
 /// replacement server. In the seed FB1003 (103) is accepted and its customer wants the receiver's
 /// name, a signature and a photo, a typed freight bill of six characters and a checklist answer on

@@ -15,7 +15,7 @@ using static Cyritia.Main.Mobile.Tests.AppHarness;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 8: the items tab (ItemsPage, ItemsViewModel) as a logged-in driver against the replacement
+/// The items tab (ItemsPage, ItemsViewModel) as a logged-in driver against the replacement
 /// server: the list and its groups, sync from the list, search, sort, filter, manual sorting, new and
 /// revoked shipments, multi-select. The seed gives driver1 FB1001/FB1002 (assigned: new) and
 /// FB1003/FB1004 (accepted); FB1005 is driver2's.

@@ -12,7 +12,7 @@ using static Cyritia.Main.Mobile.Tests.AppHarness;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 13: the chat with dispatch (MessagesViewModel), the map tab and an item's map (MapView,
+/// The chat with dispatch (MessagesViewModel), the map tab and an item's map (MapView,
 /// MapViewViewModel, CustomMap on the host's map part), the profile (ProfileViewModel), against the
 /// replacement server as a logged-in driver.
 /// </summary>

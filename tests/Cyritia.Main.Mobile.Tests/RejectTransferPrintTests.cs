@@ -15,7 +15,7 @@ using static Cyritia.Main.Mobile.Tests.AppHarness;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 11: rejecting a shipment, transferring shipments to another driver, leaving them at a
+/// Rejecting a shipment, transferring shipments to another driver, leaving them at a
 /// terminal, printing the freight bill and the assignment list, against the replacement server. In
 /// the seed driver1 holds FB1003 (103) and FB1004 (104), accepted; the office's only terminal is
 /// "Main terminal" (21), Bo Driver (32) the other driver; a reject needs a reason.

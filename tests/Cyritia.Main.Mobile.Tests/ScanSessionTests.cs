@@ -16,7 +16,7 @@ using ScanResult = Cyritia.Main.Mobile.Driver.CoreFunctionality.Util.Enums.ScanR
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 12: the scan tab and the active scan session (ScanViewModel, ActiveScanViewModel,
+/// The scan tab and the active scan session (ScanViewModel, ActiveScanViewModel,
 /// ScanItemViewModel, ScanHandler, ShipmentScanHandler) against the replacement server, codes
 /// reaching the app as the device's scanner delivers them.
 /// </summary>

@@ -19,7 +19,7 @@ using RST = Cyritia.Main.Mobile.SyncData.ResourceStatusLog.RST_ResourceStatusTyp
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 14: the settings page (AppSettingsViewModel, StorageManager), a configuration link
+/// The settings page (AppSettingsViewModel, StorageManager), a configuration link
 /// (App → OpenUrlMessage → AppShell), and the background work: sync across a server restart
 /// (SessionManager, SynchronizeWorker, ConnectionStatusView), notifications, the theme switch.
 /// </summary>

@@ -18,7 +18,7 @@ using static Cyritia.Main.Mobile.Tests.AppHarness;
 namespace Cyritia.Main.Mobile.Tests;
 
 /// <summary>
-/// Issue 10: shipment changes as a driver makes them on FB1004 (104) against the replacement server:
+/// Shipment changes as a driver makes them on FB1004 (104) against the replacement server:
 /// the change page (ShipmentChangesPage) in its modes from the detail menu and the items menu, packages
 /// added by scanning (AddPackageByScanningPage), a photo attached to the shipment; then the rules of
 /// the change fields (Change, Util). The seed gives 104 an article and an add-service type, and the
