@@ -305,8 +305,8 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Default, DAT_Default, false, includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_ForceEvent, DAT_ForceEvent, false, includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_ForcePicture, DAT_ForcePicture, false, includeAll);
-                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_AvailableInMobileDevice, DAT_AvailableInMobileDevice, (bool)true, includeAll);
-                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_AvailableInTerminalApp, DAT_AvailableInTerminalApp, (bool)true, includeAll);
+                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_AvailableInMobileDevice, DAT_AvailableInMobileDevice, true, includeAll);
+                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_AvailableInTerminalApp, DAT_AvailableInTerminalApp, true, includeAll);
                 // Registered changes follow the property values inside the same table block.
                 SerializeChanges(bs, method, os);
                 SerializeV2EndTable(bs);
