@@ -5,12 +5,12 @@ using CommunityToolkit.Mvvm.Messaging.Messages;
 namespace Cyritia.Main.Mobile.Driver.Messages
 {
     /// <summary>
-    /// Scan queries grouped by step and action; both key parts may be null, so a null part is a
+    /// Scan queries grouped by order (DEL_Id) and shipment (SHI_Id); both key parts may be null, so a null part is a
     /// valid key of its own.
     /// </summary>
-    public sealed class LoadScanQueriesMessage : ValueChangedMessage<Dictionary<(int? shiplStep, int? actionId), List<Query>>>
+    public sealed class LoadScanQueriesMessage : ValueChangedMessage<Dictionary<(int? orderId, int? shipmentId), List<Query>>>
     {
-        public LoadScanQueriesMessage(Dictionary<(int? shiplStep, int? actionId), List<Query>> value)
+        public LoadScanQueriesMessage(Dictionary<(int? orderId, int? shipmentId), List<Query>> value)
             : base(value)
         {
         }

@@ -13,7 +13,7 @@ public class ChecklistViewModel : ActionComponentViewModel
     public List<GeneralQuery> Queries { get; set; } = [];
     public List<ChecklistItemViewModel> Checklist { get; set; } = [];
 
-    public Dictionary<(int? queryId, int? orderId), List<SyncData.Query>>? ScanQueries { get; set; }
+    public Dictionary<(int? orderId, int? shipmentId), List<SyncData.Query>>? ScanQueries { get; set; }
 
     public Color Background => Util.GetActionComponentHighlightColor(true, IsReady);
 
@@ -97,8 +97,8 @@ public class ChecklistViewModel : ActionComponentViewModel
         if (ScanQueries != null)
         {
             queries.AddRange(ScanQueries.SelectMany(entry => entry.Value, (entry, query) => new { entry, query })
-                .Where(a => !Queries.Any(gq => a.entry.Key.queryId != null ? gq.OrderId == a.entry.Key.queryId.ToString() : true))
-                .Select(a => new GeneralQuery(a.query, a.entry.Key.queryId ?? 0, a.entry.Key.orderId ?? 0)));
+                .Where(a => !Queries.Any(gq => a.entry.Key.orderId != null ? gq.OrderId == a.entry.Key.orderId.ToString() : true))
+                .Select(a => new GeneralQuery(a.query, a.entry.Key.orderId ?? 0, a.entry.Key.shipmentId ?? 0)));
         }
 
         return queries;
