@@ -1,4 +1,4 @@
-// Stands in for the map's platform part, the app's Android map handler (003
+// Stands in for the map's platform part, the app's Android map handler (Cyritia.Main.Mobile.Driver/
 // src/Maps/CustomMapHandler.Android.cs): no map is drawn. It fills the same CustomMap actions (the
 // camera takes the region they frame, with the device where the location manager puts it, and a move
 // is printed), reports the map ready, describes each pin as its marker draws it, and takes taps on

@@ -1,4 +1,4 @@
-// Stand-ins for the platform services the Android head (003 src/Droid/MainActivity.cs) registers
+// Stand-ins for the platform services the Android head (Cyritia.Main.Mobile.Driver/src/Droid/MainActivity.cs) registers
 // with DependencyService; each tells what it would do instead of doing it on a device.
 using Cyritia.Main.Mobile.Driver.Services;
 using Microsoft.Maui.Controls.Internals;

@@ -1,4 +1,4 @@
-// Part of the replacement server (stubs/DriverServer): walks 004's record trees, builds records
+// Part of the replacement server (stubs/DriverServer): walks Cyritia.Main.Mobile.SyncData's record trees, builds records
 // from the seed's JSON and writes them back out as JSON for the dump endpoint.
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 // Part of the replacement server (stubs/DriverServer): what it holds outlives a restart, as a real
-// server's database does. With a state file the server writes its records (004's own File format)
+// server's database does. With a state file the server writes its records (Cyritia.Main.Mobile.SyncData's own File format)
 // and its logons there when it stops, and takes them back over the seed when it starts again, so a
 // device keeps its logon and its data across the restart.
 using System;

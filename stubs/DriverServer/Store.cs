@@ -1,4 +1,4 @@
-// Part of the replacement server (stubs/DriverServer): everything the server holds, in 004's own
+// Part of the replacement server (stubs/DriverServer): everything the server holds, in Cyritia.Main.Mobile.SyncData's own
 // DataContainer, and the logon and sync rules the app relies on.
 using System;
 using System.Collections;
