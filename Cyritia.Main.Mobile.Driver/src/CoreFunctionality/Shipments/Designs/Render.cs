@@ -718,7 +718,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
         }   
 
         // Add items to match items per row
-        private View AddDynamicItems(DynamicItems dynamicItems, object bindingContex,
+        private View AddDynamicItems(DynamicItems dynamicItems, object bindingContext,
                                      Grid itemsGrid, RenderSettings settings) {
             FlexLayout rvbL = new FlexLayout() {
                 JustifyContent = FlexJustify.SpaceBetween, Wrap = FlexWrap.Wrap, Direction = FlexDirection.Row,
@@ -726,8 +726,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 Padding = 0, Margin = 0,
             };
 
-            var valueResult = LoopItems(dynamicItems.Values, bindingContex, itemsGrid, settings);
-            var headerResult = LoopItems(dynamicItems.Headers, bindingContex, itemsGrid, settings);
+            var valueResult = LoopItems(dynamicItems.Values, bindingContext, itemsGrid, settings);
+            var headerResult = LoopItems(dynamicItems.Headers, bindingContext, itemsGrid, settings);
 
             if (valueResult.Item1.Count == 0) {
                 return null;
@@ -1085,7 +1085,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 itemNames = item.Name.Split(',')
                     .Select(x => x.Trim())
                     .Where(name => !string.IsNullOrWhiteSpace(name) && skipDps
-                                                                    || MyRegex().IsMatch(name)
+                                                                    || QuotedLiteralRegex().IsMatch(name)
                                                                     || ((dps?.ContainsKey(propertyStart + name) ?? false) && (dps?[propertyStart + name] ?? false)))
                     .ToList();
             }
@@ -1355,10 +1355,10 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 try {
                     // The extra dimension and id captions can be renamed by a server setting. A
                     // non-empty setting takes precedence over the localized default.
-                    if (mobileDataSettingsTerminologyMap.TryGetValue(placeholderName, out var  jmdcode)) {
-                        string optertterm = dataContainer.GetSetting(jmdcode, ""); 
-                        if (string.IsNullOrEmpty(optertterm) == false) {
-                            return optertterm;
+                    if (mobileDataSettingsTerminologyMap.TryGetValue(placeholderName, out var settingKey)) {
+                        string term = dataContainer.GetSetting(settingKey, ""); 
+                        if (string.IsNullOrEmpty(term) == false) {
+                            return term;
                         }
                     }
                     placeholderName = Util.GetLocalized(placeholderName.Substring(1));
@@ -1413,8 +1413,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
             var rowvbLayout = new VerticalStackLayout() {
                 VerticalOptions = LayoutOptions.Fill,
             };
-            var bindableLayout = new Binding(pathStart);
-            rowvbLayout.SetBinding(BindableLayout.ItemsSourceProperty, bindableLayout);
+            var itemsSourceBinding = new Binding(pathStart);
+            rowvbLayout.SetBinding(BindableLayout.ItemsSourceProperty, itemsSourceBinding);
 
             var sl = new RenderSettings(false, false, true);
             // The template builds a fresh grid and item views for every bound element, from a
@@ -1460,12 +1460,12 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
         private View CreateListWithDataTemplate(DesignItemCollection row,
                                                         string listSourcePath, string pathStart, object bindingContext, RenderSettings rs) {
             var rowvbLayout = new VerticalStackLayout();
-            var bindableLayout = new Binding(pathStart + listSourcePath);
+            var itemsSourceBinding = new Binding(pathStart + listSourcePath);
 
             // Bindingcontext is the Item(Detail) we are showing.
             // its single Items list should be populated on the ViewModel.load()
             if (bindingContext == null) {
-                rowvbLayout.SetBinding(BindableLayout.ItemsSourceProperty, bindableLayout);
+                rowvbLayout.SetBinding(BindableLayout.ItemsSourceProperty, itemsSourceBinding);
             }
             else {
                 var itemBindingContext =
@@ -1491,10 +1491,10 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                         // The collection prefix is removed so each item name binds relative to the
                         // element. PACKAGE.WEIGHT becomes WEIGHT.
                         var itemName = item.Name.Replace(listSourcePath + ".", "");
-                        Item feelsCopied = item.Copy();
-                        feelsCopied.Name = itemName;
+                        Item itemCopy = item.Copy();
+                        itemCopy.Name = itemName;
                             
-                        nrow.Items.Add(feelsCopied);
+                        nrow.Items.Add(itemCopy);
                     }
                 }
 
@@ -1608,7 +1608,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 var splitConditions = Regex.Split(cond, @"(\|)|(\,)").ToList();
                 splitConditions.RemoveAll(x => string.IsNullOrWhiteSpace(x));
 
-                ConditionModifier modifyer = ConditionModifier.None;
+                ConditionModifier modifier = ConditionModifier.None;
 
                 for (int i = 0; i < splitConditions.Count; i++) {
                     var currentValue = splitConditions[i];
@@ -1620,7 +1620,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                     if (!Util.ContainsAny(currentValue, new string[] { "&", ",", "|", "||" })) {
                         var child = new SubConditionData() {
                             Condition = currentValue,
-                            ConditionModifier = modifyer,
+                            ConditionModifier = modifier,
                         };
                         ranking.Children.Add(child);
                         //Attach [ConditionModifier] to when more then 1 child available.
@@ -1814,63 +1814,63 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                 return (null, null);
             }
             
-            string cSTemp = conditionData.Condition.Trim();
+            string conditionText = conditionData.Condition.Trim();
 
             //trim exclamation marks for value binding - we don't need them for evaluation.
             bool notModifier = false;
             // A leading '!' is stripped and passed on as the negation flag, so the operator
             // parsing below never sees it.
-            if (cSTemp.StartsWith('!')) {
+            if (conditionText.StartsWith('!')) {
                 notModifier = true;
-                cSTemp = cSTemp.Substring(1, cSTemp.Length - 1);
+                conditionText = conditionText.Substring(1, conditionText.Length - 1);
             }
             
             //CONDITION VALUE is typically retrieved from Object class - typically "Address"
-            string conditionData2 = ""; //eg. "2"
-            object conditionValue = ""; // struct: {>,=,<, !, ~-between, ~-contains}
+            string compareValue = ""; //eg. "2"
+            object conditionOperator = ""; // struct: {>,=,<, !, ~-between, ~-contains}
             char[] inTrim = { ';', ' ' };
 
             // Two-character operators are tested before '=', '>' and '<', so ">=" is not read as
             // ">" with a value of "=5". "==" and "=" both normalise to "=".
-            if (cSTemp.Contains(">=")) {
-                conditionData2 = cSTemp.Substring(cSTemp.IndexOf(">=") + 2);
-                conditionValue = ">=";
+            if (conditionText.Contains(">=")) {
+                compareValue = conditionText.Substring(conditionText.IndexOf(">=") + 2);
+                conditionOperator = ">=";
             }
-            else if (cSTemp.Contains("<=")) {
-                conditionData2 = cSTemp.Substring(cSTemp.IndexOf("<=") + 2);
-                conditionValue = "<=";
+            else if (conditionText.Contains("<=")) {
+                compareValue = conditionText.Substring(conditionText.IndexOf("<=") + 2);
+                conditionOperator = "<=";
             }
-            else if (cSTemp.Contains("!=")) {
-                conditionData2 = cSTemp.Substring(cSTemp.IndexOf("!=") + 2);
-                conditionValue = "!=";
+            else if (conditionText.Contains("!=")) {
+                compareValue = conditionText.Substring(conditionText.IndexOf("!=") + 2);
+                conditionOperator = "!=";
             }
-            else if (cSTemp.Contains("==")) {
-                conditionData2 = cSTemp.Substring(cSTemp.IndexOf("==") + 2);
-                conditionValue = "=";
+            else if (conditionText.Contains("==")) {
+                compareValue = conditionText.Substring(conditionText.IndexOf("==") + 2);
+                conditionOperator = "=";
             }
-            else if (cSTemp.Contains('=')) {
-                int i = cSTemp.IndexOf('=');
-                conditionData2 = cSTemp.Substring(i + 1, cSTemp.Length - i - 1);
-                conditionValue = "=";
+            else if (conditionText.Contains('=')) {
+                int i = conditionText.IndexOf('=');
+                compareValue = conditionText.Substring(i + 1, conditionText.Length - i - 1);
+                conditionOperator = "=";
             }
-            else if (cSTemp.Contains('>')) {
-                int i = cSTemp.IndexOf('>');
-                conditionData2 = cSTemp.Substring(i + 1, cSTemp.Length - i - 1);
-                conditionValue = ">";
+            else if (conditionText.Contains('>')) {
+                int i = conditionText.IndexOf('>');
+                compareValue = conditionText.Substring(i + 1, conditionText.Length - i - 1);
+                conditionOperator = ">";
             }
-            else if (cSTemp.Contains('<')) {
-                int i = cSTemp.IndexOf('<');
-                conditionData2 = cSTemp.Substring(i + 1, cSTemp.Length - i - 1);
-                conditionValue = "<";
+            else if (conditionText.Contains('<')) {
+                int i = conditionText.IndexOf('<');
+                compareValue = conditionText.Substring(i + 1, conditionText.Length - i - 1);
+                conditionOperator = "<";
             }
-            else if (cSTemp.Contains(':')) {
-                int i = cSTemp.IndexOf(':');
-                conditionData2 = cSTemp.Substring(i + 1, cSTemp.Length - i - 1);
-                conditionValue = ":";
+            else if (conditionText.Contains(':')) {
+                int i = conditionText.IndexOf(':');
+                compareValue = conditionText.Substring(i + 1, conditionText.Length - i - 1);
+                conditionOperator = ":";
             }
-            else if (Regex.IsMatch(cSTemp, @"[;\s]in[;\s]", RegexOptions.IgnoreCase)) {
-                conditionData2 = cSTemp.Substring(Regex.Match(cSTemp, @"[;\s]in[;\s]", RegexOptions.IgnoreCase).Index + 3);
-                conditionValue = "in";
+            else if (Regex.IsMatch(conditionText, @"[;\s]in[;\s]", RegexOptions.IgnoreCase)) {
+                compareValue = conditionText.Substring(Regex.Match(conditionText, @"[;\s]in[;\s]", RegexOptions.IgnoreCase).Index + 3);
+                conditionOperator = "in";
             }
 
             //CONDITION VALUENAME is the value we need to a) retrieve from condition equation and b) from object value
@@ -1879,21 +1879,21 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
             // The property name is the first token (split on ';' and space) that is not contained
             // in an operator. For "CURRENTSTATUS=LOADED" there is no space, so the token is the
             // whole text. For "CURRENTSTATUS = LOADED" it is "CURRENTSTATUS".
-            string conditionValueName = cSTemp.Split(inTrim)
+            string conditionValueName = conditionText.Split(inTrim)
                 .FirstOrDefault(x => !comparerChars.Any(s => s.Contains(x)) && !string.IsNullOrWhiteSpace(x));
-            conditionData2 = conditionData2.Trim(inTrim);
+            compareValue = compareValue.Trim(inTrim);
 
             //If conditionvalue is a string: Check for additional property checks:
             //Possibly a td-freighttype?
-            if (!string.IsNullOrWhiteSpace(conditionData2) &&
-                !Util.IsNumericDouble(conditionData2).isNumeric) {
+            if (!string.IsNullOrWhiteSpace(compareValue) &&
+                !Util.IsNumericDouble(compareValue).isNumeric) {
                 if (bindingContext is ItemDetailViewModel idVM) {
                     ShipmentViewModel baseProperty = idVM.ViewModel;
-                    PropertyInfo prop = baseProperty.GetType()?.GetProperty(conditionData2);
+                    PropertyInfo prop = baseProperty.GetType()?.GetProperty(compareValue);
 
                     if (conditionValueName != "EnabledProperties"
                         && prop != null) {
-                        conditionData2 = Convert.ToString(prop.GetValue(baseProperty, null));
+                        compareValue = Convert.ToString(prop.GetValue(baseProperty, null));
                     }
                 }
             }
@@ -1901,8 +1901,8 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
             // The array order (value, operator, negation) is what ConditionConverter and
             // ConditionCheck receive as parameters.
             var conditionDataArray = new object[] {
-                conditionData2,
-                conditionValue,
+                compareValue,
+                conditionOperator,
                 notModifier,
             };
 
@@ -1940,6 +1940,6 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
         private static partial Regex ISPHONE();
 
         [GeneratedRegex("'.*'")]
-        private static partial Regex MyRegex();
+        private static partial Regex QuotedLiteralRegex();
     }
 }
