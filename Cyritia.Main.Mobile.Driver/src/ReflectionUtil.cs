@@ -24,7 +24,7 @@ namespace Cyritia.Main.Mobile.Driver
 
             // determines if the string contains any of those values, this value determines
             // the condition is present in the string, and should be removed.
-            if (str.AsSpan().IndexOfAny(s_myChars) != -1)
+            if (str.AsSpan().IndexOfAny(s_operatorChars) != -1)
             {
                 // Two-character operators are tested before their one-character prefixes;
                 // otherwise "A>=1" would cut at ">" and still give "A", but "A<>1" tested for "="
@@ -49,7 +49,7 @@ namespace Cyritia.Main.Mobile.Driver
 
             // If the string contains the tokens, then split the string based on token position
             // Like this: [ , ]
-            if (str.AsSpan().IndexOfAny(s_myChars1) != -1)
+            if (str.AsSpan().IndexOfAny(s_pathChars) != -1)
             {
 
                 for (int i = 0; i < str.Length; i++)
@@ -102,8 +102,8 @@ namespace Cyritia.Main.Mobile.Driver
             return o;
         }
 
-        private static readonly SearchValues<char> s_myChars1 = SearchValues.Create("[].");
-        private static readonly SearchValues<char> s_myChars = SearchValues.Create("<>=:");
+        private static readonly SearchValues<char> s_pathChars = SearchValues.Create("[].");
+        private static readonly SearchValues<char> s_operatorChars = SearchValues.Create("<>=:");
 
         /// <summary>
         /// Keys are "FullName:member"; a null lookup result is cached too, so a missing member is

@@ -68,14 +68,14 @@ public class ScrollToHide
             _showBarsFraction = 0;
         }
 
-        var platformForivesNewBarsUpdateOnThread = DeviceInfo.Platform == DevicePlatform.Android;
-        var fractionToProcess = platformForivesNewBarsUpdateOnThread ? 0.05 : 0.02;  // non-main thread processing is slower.
+        var sendBarsUpdateOnThread = DeviceInfo.Platform == DevicePlatform.Android;
+        var fractionToProcess = sendBarsUpdateOnThread ? 0.05 : 0.02;  // non-main thread processing is slower.
 
         // Small changes are skipped to limit message traffic, but a fraction of 0 is always sent
         // so the bars end fully hidden.
         if (Math.Abs(_showBarsFraction - _lastShowbarsFraction) >= fractionToProcess || _showBarsFraction == 0) // always sent the final off signal
         {
-            if (platformForivesNewBarsUpdateOnThread)
+            if (sendBarsUpdateOnThread)
             {
                 // Thread based delivery of the bars visibility message, added for an Android issue
                 // where the bottom shelf was sometimes visible when scrolling.

@@ -1021,8 +1021,8 @@ namespace Cyritia.Main.Mobile.SyncData
       // the same pass finds it. Other child types are not attached.
       if (syncObject is ShipmentConsignmentAddress)
       {
-        ShipmentConsignmentAddress _cm = syncObject as ShipmentConsignmentAddress;
-        _consignmentAddress.Add(_cm);
+        ShipmentConsignmentAddress consignmentAddress = syncObject as ShipmentConsignmentAddress;
+        _consignmentAddress.Add(consignmentAddress);
         tableData.Exists = true;
 
         return false;

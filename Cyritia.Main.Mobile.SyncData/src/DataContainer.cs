@@ -32,7 +32,7 @@ namespace Cyritia.Main.Mobile.SyncData
         protected ObjectList<FreeTextMessage> _freeTextMessages;
         protected ObjectList<Position> _positions;
         protected ObjectList<LogData> _logData;
-        protected ObjectList<ResourceStatusLog> _resourseStatusLog;
+        protected ObjectList<ResourceStatusLog> _resourceStatusLog;
         protected ObjectList<UnknownPackageScan> _unknownPackageScans;
         protected ObjectList<UnknownShipmentScan> _unknownShipmentScans;
         protected ObjectList<ShipmentScan> _shipmentScans;
@@ -80,7 +80,7 @@ namespace Cyritia.Main.Mobile.SyncData
             _timeFailureExplanations = new ObjectList<TimeFailureExplanation>();
             _positions = new ObjectList<Position>();
             _logData = new ObjectList<LogData>();
-            _resourseStatusLog = new ObjectList<ResourceStatusLog>();
+            _resourceStatusLog = new ObjectList<ResourceStatusLog>();
             _unknownPackageScans = new ObjectList<UnknownPackageScan>();
             _unknownShipmentScans = new ObjectList<UnknownShipmentScan>();
             _shipmentScans = new ObjectList<ShipmentScan>();
@@ -173,7 +173,7 @@ namespace Cyritia.Main.Mobile.SyncData
 
         public ObjectList<LogData> LogData { get { return _logData; } }
 
-        public ObjectList<ResourceStatusLog> ResourceStatusLog { get { return _resourseStatusLog; } }
+        public ObjectList<ResourceStatusLog> ResourceStatusLog { get { return _resourceStatusLog; } }
 
         public ObjectList<UnknownPackageScan> UnknownPackageScans { get { return _unknownPackageScans; } }
 
@@ -284,7 +284,7 @@ namespace Cyritia.Main.Mobile.SyncData
             scanQueryAnswers.AddRange(_scanQueryAnswers);
             positions.AddRange(_positions);
             logData.AddRange(_logData);
-            resourceStatusLog.AddRange(_resourseStatusLog);
+            resourceStatusLog.AddRange(_resourceStatusLog);
             unknownPackageScans.AddRange(_unknownPackageScans);
             unknownShipmentScans.AddRange(_unknownShipmentScans);
             shipmentScan.AddRange(_shipmentScans);
@@ -599,7 +599,7 @@ namespace Cyritia.Main.Mobile.SyncData
 
             if( syncObject is ResourceStatusLog )
             {
-                _resourseStatusLog.Add( syncObject as ResourceStatusLog );
+                _resourceStatusLog.Add( syncObject as ResourceStatusLog );
                 tableData.Exists = true;
                 // Only outgoing status logs replace LatestResourceStatusLog. Incoming ones are
                 // stored in the list but do not change the current status. Objects are read in
@@ -885,10 +885,10 @@ namespace Cyritia.Main.Mobile.SyncData
                     return newLogData;
 
                 case Tables.ResourceStatusLog:
-                    if (_resourseStatusLog.Contains(tableData.Key))
+                    if (_resourceStatusLog.Contains(tableData.Key))
                     {
                         tableData.Exists = true;
-                        return (ResourceStatusLog)_resourseStatusLog[tableData.Key];
+                        return (ResourceStatusLog)_resourceStatusLog[tableData.Key];
                     }
                     tableData.Exists = false;
                     ResourceStatusLog newResourceStatusLog = ObjectCreator.InjectedObjectOrDefault.CreateResourceStatusLogObject();
@@ -1190,7 +1190,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 List<ScanQueryAnswer> scanQueryAnswers = new List<ScanQueryAnswer>(_scanQueryAnswers);
                 List<Position> positions = new List<Position>(_positions);
                 List<LogData> logData = new List<LogData>(_logData);
-                List<ResourceStatusLog> resourceStatusLog = new List<ResourceStatusLog>(_resourseStatusLog);
+                List<ResourceStatusLog> resourceStatusLog = new List<ResourceStatusLog>(_resourceStatusLog);
                 List<UnknownPackageScan> unknownPackageScans = new List<UnknownPackageScan>(_unknownPackageScans);
                 List<UnknownShipmentScan> unknownShipmentScans = new List<UnknownShipmentScan>(_unknownShipmentScans);
                 List<ShipmentScan> shipmentScan = new List<ShipmentScan>(_shipmentScans);
@@ -1299,7 +1299,7 @@ namespace Cyritia.Main.Mobile.SyncData
             List<ScanQueryAnswer> scanQueryAnswers = new List<ScanQueryAnswer>( _scanQueryAnswers );
             List<Position> positions = new List<Position>( _positions );
             List<LogData> logData = new List<LogData>( _logData );
-            List<ResourceStatusLog> resourceStatusLog = new List<ResourceStatusLog>( _resourseStatusLog );
+            List<ResourceStatusLog> resourceStatusLog = new List<ResourceStatusLog>( _resourceStatusLog );
             List<UnknownPackageScan> unknownPackageScans = new List<UnknownPackageScan>( _unknownPackageScans );
             List<UnknownShipmentScan> unknownShipmentScans = new List<UnknownShipmentScan>( _unknownShipmentScans );
             List<ShipmentScan> shipmentScan = new List<ShipmentScan>( _shipmentScans );
@@ -1502,7 +1502,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 _shipmentCustomers.Clear();
                 _positions.Clear();
                 _logData.Clear();
-                _resourseStatusLog.Clear();
+                _resourceStatusLog.Clear();
                 _unknownPackageScans.Clear();
                 _unknownShipmentScans.Clear();
                 _shipmentScans.Clear();

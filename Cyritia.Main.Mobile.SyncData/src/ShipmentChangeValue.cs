@@ -518,7 +518,7 @@ namespace Cyritia.Main.Mobile.SyncData
             // The position and item count are taken before the table header is written, so the
             // header can be rolled back below.
             long startPos = bs.Position;
-            long nrOfBytesAllreadySerialized = bs.DataItemsSerialized;
+            long itemsSerializedBefore = bs.DataItemsSerialized;
             SerializeV2StartTable(bs);
             SerializeV2BasicTableData(bs, includeAll);
 
@@ -552,7 +552,7 @@ namespace Cyritia.Main.Mobile.SyncData
 
             // If nothing beyond the header was written, the stream is rewound so that no empty
             // table block remains.
-            if (bs.DataItemsSerialized == nrOfBytesAllreadySerialized)
+            if (bs.DataItemsSerialized == itemsSerializedBefore)
                 bs.Position = startPos;
             // FileDiff marks the record as saved to file. Other methods leave that flag alone.
             if (method == SerializeMethod.FileDiff)

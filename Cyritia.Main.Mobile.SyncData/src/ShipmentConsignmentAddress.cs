@@ -251,7 +251,7 @@ namespace Cyritia.Main.Mobile.SyncData
                 return;
 
             long startPos = bs.Position;
-            long nrOfBytesAllreadySerialized = bs.DataItemsSerialized;
+            long itemsSerializedBefore = bs.DataItemsSerialized;
             SerializeV2StartTable(bs);
             SerializeV2BasicTableData(bs, includeAll);
 
@@ -280,7 +280,7 @@ namespace Cyritia.Main.Mobile.SyncData
             SerializeV2EndTable(bs);
 
             // The item count compared here includes anything the nested address wrote.
-            if (bs.DataItemsSerialized == nrOfBytesAllreadySerialized)
+            if (bs.DataItemsSerialized == itemsSerializedBefore)
                 bs.Position = startPos;
             // Only FileDiff sets the saved-to-file flag.
             if (method == SerializeMethod.FileDiff)

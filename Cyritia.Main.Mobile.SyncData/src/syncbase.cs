@@ -757,7 +757,7 @@ namespace Cyritia.Main.Mobile.SyncData
         {
             _changes.Clear();
         }
-        public virtual List<DataChange> GetChanges(TypeOfChanges type, bool recusive)
+        public virtual List<DataChange> GetChanges(TypeOfChanges type, bool recursive)
         {
             if (type == TypeOfChanges.DuringLastDeserialization)
                 return new List<DataChange>(_changesDuringLastDeserialization.Values);

@@ -100,11 +100,11 @@ public class ActionButtonsViewModel : ActionComponentViewModel
     public bool SmartLockVisible => ShipmentAvailable && _selectedLock != null;
     public string SmartLockName => Util.GetLocalized("SmartLock_Open", _selectedLock?.LOC_LockName);
 
-    private bool _newStatusChangesReqired;
+    private bool _newStatusChangesRequired;
     public bool NewStatusChangesReqired
     {
-        get => _newStatusChangesReqired;
-        set => SetProperty(ref _newStatusChangesReqired, value, () => Refresh());
+        get => _newStatusChangesRequired;
+        set => SetProperty(ref _newStatusChangesRequired, value, () => Refresh());
     }
 
     private bool _newStatusIsPickup;
@@ -659,7 +659,7 @@ public class ActionButtonsViewModel : ActionComponentViewModel
                 {
                     _shipmentChangesLooseItems[m.Value.Item1.DLB_LIT_Id] = m.Value.Item2;
                     var li = _looseItems[m.Value.Item1.DLB_LIT_Id];
-                    var odr = li.DontRegisterChanges;
+                    var dontRegisterChanges = li.DontRegisterChanges;
                     // For loose items that already have a server id, change tracking is switched
                     // off while the change values are copied in, so the copy is not recorded as a
                     // second change; the earlier flag value is restored afterwards.
@@ -669,10 +669,10 @@ public class ActionButtonsViewModel : ActionComponentViewModel
                         // Each change value is written back by reflection onto the property whose
                         // name equals the change element type's enum name; a value whose enum name
                         // matches no property is skipped because GetProperty returns null.
-                        var prob = li.GetType().GetProperty(((ShipmentChangeValue.CET_ChangeElementType)scv.SCV_CET_Id).ToString());
-                        prob?.SetValue(li, scv.SCV_Value);
+                        var property = li.GetType().GetProperty(((ShipmentChangeValue.CET_ChangeElementType)scv.SCV_CET_Id).ToString());
+                        property?.SetValue(li, scv.SCV_Value);
                     }
-                    li.DontRegisterChanges = odr;
+                    li.DontRegisterChanges = dontRegisterChanges;
                 }
 
                 IsDirty = true;

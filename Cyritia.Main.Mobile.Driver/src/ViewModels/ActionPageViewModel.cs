@@ -40,7 +40,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
 		private bool _newStatusIsPickup;
 		private bool _newStatusIsDelivery;
 		private int _newStatusOrder;
-		private bool _newStatusSHSPOd;
+		private bool _newStatusSHSPod;
 		private bool _newStatusSHSChanges;
 		private bool _showCompletions;
 		private bool _earlyPickupWarningVisible;
@@ -119,8 +119,8 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
 
 		public bool NewStatusSHSPod
 		{
-			get => _newStatusSHSPOd;
-			set => SetProperty(ref _newStatusSHSPOd, value);
+			get => _newStatusSHSPod;
+			set => SetProperty(ref _newStatusSHSPod, value);
 		}
 
 		public bool NewStatusSHSChanges

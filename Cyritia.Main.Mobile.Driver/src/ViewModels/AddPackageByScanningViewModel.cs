@@ -130,10 +130,10 @@ public class AddPackageByScanningViewModel : BaseViewModel
         await base.Init();
         // The camera is never offered when the device has a hardware scanner, and only after
         // camera permission is granted.
-        var usechamera = (DeviceInfo.DeviceType != DeviceType.Virtual || DeviceInfo.Platform != DevicePlatform.iOS || Storage.UseBTScanner) && !HardwareManager.HasScanner;
-        if (usechamera)
-            usechamera = await Util.GrantMe(new Permissions.Camera(), false);
-        if (usechamera)
+        var useCamera = (DeviceInfo.DeviceType != DeviceType.Virtual || DeviceInfo.Platform != DevicePlatform.iOS || Storage.UseBTScanner) && !HardwareManager.HasScanner;
+        if (useCamera)
+            useCamera = await Util.GrantMe(new Permissions.Camera(), false);
+        if (useCamera)
             ShowCamera = true;
         // Navigation stays blocked until the page leaves through force cancel or goes to the
         // package editor.
@@ -196,9 +196,9 @@ public class AddPackageByScanningViewModel : BaseViewModel
         // Navigation is unblocked here so the editor page can open; it is not blocked again on
         // return.
         App.BlockNavigation = false;
-        var dblocked = JsonConvert.SerializeObject(shipmentPackage);
+        var shipmentPackageJson = JsonConvert.SerializeObject(shipmentPackage);
         Dictionary<string, object> query = new() { { "CurrentChangesMode", ShipmentChangesViewModel.ChangesMode.Package },
-            { "LoadedItem", dblocked }, {"DoNotSave", true }
+            { "LoadedItem", shipmentPackageJson }, {"DoNotSave", true }
         };
         await Shell.Current.GoToAsync("ShipmentChangesPage", query);
     });

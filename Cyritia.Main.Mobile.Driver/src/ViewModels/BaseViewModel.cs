@@ -29,7 +29,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
         /// <summary>
         /// Persistent data backing store.
         /// </summary>
-        private PersistentData _persistantData;
+        private PersistentData _persistentData;
         /// <summary>
         /// Server proxy for communication with backend service.
         /// </summary>
@@ -80,7 +80,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
         /// <summary>
         /// Persistent data backing store.
         /// </summary>
-        public PersistentData PersistentData { get { if (_persistantData == null) { _persistantData = DependencyService.Get<PersistentData>(); } return _persistantData; } }
+        public PersistentData PersistentData { get { if (_persistentData == null) { _persistentData = DependencyService.Get<PersistentData>(); } return _persistentData; } }
 
         /// <summary>
         /// Server proxy for communication with backend service.

@@ -345,8 +345,7 @@ namespace Cyritia.Main.Mobile.Driver.ViewModels
                 shipment = ConsignmentShipments?.FirstOrDefault(x => x.NextStatus != null && !x.IsReadOnly);
                 if (shipment == null)
                 {
-                    var testShi = ConsignmentShipments?.LastOrDefault();
-                    return testShi;
+                    return ConsignmentShipments?.LastOrDefault();
                 }
                 return shipment;
             }

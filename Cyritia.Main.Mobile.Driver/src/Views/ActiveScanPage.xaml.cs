@@ -93,7 +93,7 @@ public partial class ActiveScanPage : ContentPage, IDisposable
         };
         var renderer = new Render();
         var view = renderer.RenderDesign(DesignLoader.DefaultDesign!.ScanRows!, GridLength.Star, rs);
-        var swipView = new SwipeBox(view)
+        var swipeBox = new SwipeBox(view)
         {
             CreateSwipeItems = CreateSwipeItems,
             TappedCommand = new Command(bc =>
@@ -101,9 +101,9 @@ public partial class ActiveScanPage : ContentPage, IDisposable
                 _viewModel!.OpenDetail.Execute(bc);
             })
         };
-        if (!WeakReferenceMessenger.Default.IsRegistered<RefreshScanItemMessage>(swipView))
+        if (!WeakReferenceMessenger.Default.IsRegistered<RefreshScanItemMessage>(swipeBox))
         {
-            WeakReferenceMessenger.Default.Register<RefreshScanItemMessage>(swipView, (r, m) =>
+            WeakReferenceMessenger.Default.Register<RefreshScanItemMessage>(swipeBox, (r, m) =>
             {
                 if (m.Value == (ScanItemViewModel)((SwipeBox)r).BindingContext)
                 {
@@ -111,7 +111,7 @@ public partial class ActiveScanPage : ContentPage, IDisposable
                 }
             });
         }
-        return swipView.CreateContextMenus();
+        return swipeBox.CreateContextMenus();
     }
 
     private void CreateSwipeItems(SwipeBox swipeView)

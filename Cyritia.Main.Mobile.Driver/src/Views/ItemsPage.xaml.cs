@@ -354,8 +354,8 @@ public partial class ItemsPage : ContentPage
 		// Monitors changes to a single Item, need to update menu items; each row listens for itself
 		if (!WeakReferenceMessenger.Default.IsRegistered<RefreshItemMessage>(swipeBox))
 		WeakReferenceMessenger.Default.Register<RefreshItemMessage>(swipeBox, (r, m) => {
-			var machedItem = m.Value;
-			if (machedItem == (Models.Item) ((SwipeBox)r).BindingContext)
+			var refreshedItem = m.Value;
+			if (refreshedItem == (Models.Item) ((SwipeBox)r).BindingContext)
 			{
 				CreateSwipeItems((SwipeBox)r);
 			}

@@ -9,7 +9,7 @@ using Cyritia.Main.Mobile.Driver.Models;
 using Cyritia.Main.Mobile.Driver.Renderers;
 namespace Cyritia.Main.Mobile.Driver.Views {
 	public partial class ShipmentChangesPage : global::Microsoft.Maui.Controls.ContentPage {
-		private sealed partial class hq {
+		private sealed partial class DateChangeTemplate {
 			/// <summary>
 			/// Builds one list entry for a Change: name label, bordered date picker with a calendar
 			/// icon, then the coloured message row. Each call returns a new tree, so entries share

@@ -8,7 +8,7 @@ namespace Cyritia.Main.Mobile.Driver.Views;
 
 public partial class ShipmentChangesPage
 {
-    private sealed partial class hn
+    private sealed partial class EntryChangeTemplate
     {
         /// <summary>
         /// Builds one change entry's view tree, with bindings resolved against the item's

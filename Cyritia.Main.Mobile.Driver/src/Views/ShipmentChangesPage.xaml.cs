@@ -44,9 +44,9 @@ public partial class ShipmentChangesPage : ContentPage
 	void SetCodeTemplates()
 	{
 		var selector = (ShipmentChangeTemplateSelector)Resources["ChangeTemplateSelector"];
-		selector.StringEntryShipmentChangeTemplate = new DataTemplate(new hn().LoadDataTemplate);
+		selector.StringEntryShipmentChangeTemplate = new DataTemplate(new EntryChangeTemplate().LoadDataTemplate);
 		selector.StringEditorShipmentChangeTemplate = new DataTemplate(new ShipmentChangeTemplate().LoadDataTemplate);
-		selector.DateShipmentChangeTemplate = new DataTemplate(new hq().LoadDataTemplate);
+		selector.DateShipmentChangeTemplate = new DataTemplate(new DateChangeTemplate().LoadDataTemplate);
 		selector.TimeShipmentChangeTemplate = new DataTemplate(new ChangeTemplate().LoadDataTemplate);
 		selector.DropDownShipmentChangeTemplate = new DataTemplate(new DropDownChangeTemplate().LoadDataTemplate);
 		selector.DropDownAndEntryShipmentChangeTemplate = CreateChangeTemplate();

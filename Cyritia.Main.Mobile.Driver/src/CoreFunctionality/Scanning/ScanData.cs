@@ -138,20 +138,20 @@ public class ScanData
             if(Shipment != null)
             {
                 int index = 0;
-                var stuff = ServerProxy.DataContainer.ShipmentsSortedByAddressIndex(true);
+                var sortedDeliveryIds = ServerProxy.DataContainer.ShipmentsSortedByAddressIndex(true);
                 // Contains is case-sensitive while the loop below compares ignoring case, so an id
                 // in the list with different casing gives "".
-                if(stuff != null && stuff.Count > 0 && stuff.Contains(Shipment.SHI_DEL_Id))
+                if(sortedDeliveryIds != null && sortedDeliveryIds.Count > 0 && sortedDeliveryIds.Contains(Shipment.SHI_DEL_Id))
                 {
                     // The loop does not break, so a repeated id yields its last position.
-                    for (int i = 0; i < stuff.Count; i++)
+                    for (int i = 0; i < sortedDeliveryIds.Count; i++)
                     {
-                        if (stuff[i].ToLowerInvariant().Equals(Shipment.SHI_DEL_Id.ToLowerInvariant()))
+                        if (sortedDeliveryIds[i].ToLowerInvariant().Equals(Shipment.SHI_DEL_Id.ToLowerInvariant()))
                         {
                             index = i + 1;
                         }
                     }
-                    return index.ToString() + "/" + stuff.Count.ToString();
+                    return index.ToString() + "/" + sortedDeliveryIds.Count.ToString();
                 }
             }
             return "";

@@ -156,9 +156,9 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
                                     {
                                         scanResultDelivery.PodRemarkAlwaysOptional = podRemarkAlwaysOptional;
                                     }
-                                    if (bool.TryParse(splitRow[20], out bool podSigntureAlwaysOptional))
+                                    if (bool.TryParse(splitRow[20], out bool podSignatureAlwaysOptional))
                                     {
-                                        scanResultDelivery.PodSignatureAlwaysOptional = podSigntureAlwaysOptional;
+                                        scanResultDelivery.PodSignatureAlwaysOptional = podSignatureAlwaysOptional;
                                     }
                                     scanResultDelivery.ADR_StreetFrom = splitRow[21];
                                     scanResultDelivery.ADR_StreetNoFrom = splitRow[22];
@@ -170,9 +170,9 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Scanning
                                     scanResultDelivery.ADR_ZipCodeTo = splitRow[28];
                                     scanResultDelivery.ADR_EntreCodeTo = splitRow[29];
                                     scanResultDelivery.ADR_PhoneTo = splitRow[30];
-                                    if (bool.TryParse(splitRow[31], out bool reqAddsUpd))
+                                    if (bool.TryParse(splitRow[31], out bool requireAddressUpdate))
                                     {
-                                        scanResultDelivery.DEL_RequireAddressUpdate = reqAddsUpd;
+                                        scanResultDelivery.DEL_RequireAddressUpdate = requireAddressUpdate;
                                     }
                                     // These per-customer flags are written to the overall
                                     // ScanResult, so with several DEL rows the last parsable value

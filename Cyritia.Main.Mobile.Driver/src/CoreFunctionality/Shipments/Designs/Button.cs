@@ -9,7 +9,7 @@ public class Button
     private int _column;
     private int _row;
     private string _text;
-    private string _fuction;
+    private string _function;
     private Page _page;
     private bool _default;
 
@@ -30,8 +30,8 @@ public class Button
 
     public string Function
     {
-        get { return _fuction; }
-        set { _fuction = value; }
+        get { return _function; }
+        set { _function = value; }
     }
 
 

@@ -254,7 +254,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				{
 					// A StartWork (vehicle ready) resource status among the inserted objects lets them be
 					// sent without first fetching server time.
-					var vriOnline = changes.Where(x => x.DataObject is Cyritia.Main.Mobile.SyncData.ResourceStatusLog).Select(x => ((Cyritia.Main.Mobile.SyncData.ResourceStatusLog)x.DataObject).RSL_RST_Id).Any(x => x == ResourceStatusLog.RST_ResourceStatusType.StartWork);
+					var startWorkIncluded = changes.Where(x => x.DataObject is Cyritia.Main.Mobile.SyncData.ResourceStatusLog).Select(x => ((Cyritia.Main.Mobile.SyncData.ResourceStatusLog)x.DataObject).RSL_RST_Id).Any(x => x == ResourceStatusLog.RST_ResourceStatusType.StartWork);
 							
 					if (AdjustedTimeExists) {
 						AdjustTimes(changes);
@@ -265,7 +265,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 						// Inserted objects carry device-clock times, but no server offset is known
 						// yet. A times-only sync is done first to learn the offset. The changes
 						// are then read again and adjusted, so no unadjusted times are sent.
-						if (unadjustedTimesExists && !vriOnline)
+						if (unadjustedTimesExists && !startWorkIncluded)
 						{
 							if (!Synchronize(false, true)) {
 								return false;
@@ -433,7 +433,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				// Unlike the periodic sync, a forced full sync does not clear inserted changes and
 				// does not run the after-sync tasks. It also does not update the time offset or
 				// the last-success tick count.
-				var gar = _dataContainer.DeserializeV2(result, SyncBase.SerializeMethod.FromServer, changes, 0, 0, false, HardwareManager.DeviceInformation);
+				_dataContainer.DeserializeV2(result, SyncBase.SerializeMethod.FromServer, changes, 0, 0, false, HardwareManager.DeviceInformation);
 				var changesDuringDeserialize = _dataContainer.GetChanges(SyncBase.TypeOfChanges.DuringLastDeserialization, true);
 				if (changes.Count > 0)
 				{
@@ -495,7 +495,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 					{
 						// Only editable shipments that have not reached the arrived status get the
 						// automatic arrived log.
-						if (!shipment.StatusArrived && !shipment.IsReadOnly) // Status arrived for this shipment is not endelig status, so differs from normal practice
+						if (!shipment.StatusArrived && !shipment.IsReadOnly) // Status arrived for this shipment is not arrivedStatus status, so differs from normal practice
 						{
 							SendMessageArrivedIfNotAlreadyExists(shipment);
 						}
@@ -586,17 +586,17 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 
 		private void SendMessageArrivedIfNotAlreadyExists(Shipment shi)
 		{
-			ShipmentStatus endelig =
+			ShipmentStatus arrivedStatus =
 				shi.ShipmentStatus.Where(shs => shs.SHS_Arrived).FirstOrDefault();
 
-			if (endelig != null)
+			if (arrivedStatus != null)
 			{
 				int? thisShsOrder = shi.CurrentStatus?.SHS_Order;
 
 				// If the current status has no order, the comparison is false and no log is added.
 				// The arrived log is added only while the shipment has not passed the arrived
 				// status.
-				if (thisShsOrder <= endelig.SHS_Order)
+				if (thisShsOrder <= arrivedStatus.SHS_Order)
 				{
 					shi.ShipmentStatusLog.Add
 						(
@@ -605,7 +605,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 								OFF_Id = PersistentData.OFF_Id,
 								SSL_LogTime = ServerProxy.AdjustedTime,
 								AdjustedTimes = ServerProxy.AdjustedTimeExists,
-								SSL_SHS_Id = endelig.SHS_Id
+								SSL_SHS_Id = arrivedStatus.SHS_Id
 							}
 						);
 
