@@ -298,8 +298,8 @@ namespace Cyritia.Main.Mobile.SyncData
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Name, DAT_Name, "", includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Descr, DAT_Descr, "", includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_ExternalId, DAT_ExternalId, "", includeAll);
-                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Order, DAT_Order, (int)0, includeAll);
-                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Active, DAT_Active, (bool)true, includeAll);
+                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Order, DAT_Order, 0, includeAll);
+                SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Active, DAT_Active, true, includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Id, DAT_Id, 0, includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_ForceComment, DAT_ForceComment, false, includeAll);
                 SerializeV2Data(bs, (int)DefaultDamageType.PropertyNumbers.DAT_Default, DAT_Default, false, includeAll);

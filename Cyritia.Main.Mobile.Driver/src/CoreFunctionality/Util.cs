@@ -912,7 +912,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                                 return (((decimal?)result), "");
                             }
                             else
-                                return (((decimal)result), "");
+                                return (result, "");
                         }
                     }
                     else if (typeof(double).IsAssignableFrom(type) ||
@@ -925,7 +925,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                                 return (((double?)result), "");
                             }
                             else
-                                return (((double)result), "");
+                                return (result, "");
                         }
                     }
                     else if (typeof(int).IsAssignableFrom(type) ||
@@ -938,7 +938,7 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality
                                 return (((int?)result), "");
                             }
                             else
-                                return ((result), "");
+                                return (result, "");
                         }
                     }
 
