@@ -311,7 +311,7 @@ namespace Cyritia.Main.Mobile.SyncData
 
         public SyncBase()
         {
-            _changes[0] = ObjectCreator.InjectedObjectOrDefault.CreateDataChangeObject(this, Table, 0, null);
+            _changes[(int)PropertyNumbers.NewObjectClearAndIgnoreChanges] = ObjectCreator.InjectedObjectOrDefault.CreateDataChangeObject(this, Table, (int)PropertyNumbers.NewObjectClearAndIgnoreChanges, null);
             __maxIdentityId++;
             __identityId = __maxIdentityId;
         }
@@ -745,7 +745,7 @@ namespace Cyritia.Main.Mobile.SyncData
             }
             else
             {
-                if (!_changes.ContainsKey(0))
+                if (!_changes.ContainsKey((int)PropertyNumbers.NewObjectClearAndIgnoreChanges))
                     Changes[propertyNumber] = dataChange;
                 _detailedChanges[propertyNumber] = dataChange;
             }
@@ -1084,8 +1084,8 @@ namespace Cyritia.Main.Mobile.SyncData
         }
         protected void SerializeV2BasicTableData(BinarySerializer bs, bool includeAll)
         {
-            SerializeV2Data(bs, 250, OFF_Id, 1, includeAll);
-            SerializeV2Data(bs, 251, XXX_Id, 0, includeAll);
+            SerializeV2Data(bs, (int)PropertyNumbers.OFF_Id, OFF_Id, 1, includeAll);
+            SerializeV2Data(bs, (int)PropertyNumbers.XXX_Id, XXX_Id, 0, includeAll);
         }
         protected void SerializeChanges(BinarySerializer bs, SerializeMethod method, DeviceInformation os)
         {

@@ -284,7 +284,7 @@ public class ItemsViewModel : BaseViewModel
     /// Manual sorting is only offered in the default to-do view, with nothing selected and outside
     /// consignment mode.
     /// </summary>
-    public bool ManualSortingAllowed => Storage.SortPermission && CurrentShipmentViewMode == 0 && SelectedItems.Count == 0 && !ConsignmentMode;
+    public bool ManualSortingAllowed => Storage.SortPermission && CurrentShipmentViewMode == ShipmentViewMode.Default && SelectedItems.Count == 0 && !ConsignmentMode;
 
      public bool FilterPermission => Storage.FilterPermission;
 
@@ -518,7 +518,7 @@ public class ItemsViewModel : BaseViewModel
     /// The empty message shows in the to-do view when nothing is assigned and the initial sync is
     /// over, or in the done view when nothing is finished.
     /// </summary>
-    public bool ShowEmptyMessage => !IsInitialSyncing && !ShipmentsAssigned && CurrentShipmentViewMode == 0 ||
+    public bool ShowEmptyMessage => !IsInitialSyncing && !ShipmentsAssigned && CurrentShipmentViewMode == ShipmentViewMode.Default ||
                                     !ShipmentsFinished && CurrentShipmentViewMode == ShipmentViewMode.Done;
 
     private string _searchText = "";
@@ -1714,15 +1714,15 @@ public class ItemsViewModel : BaseViewModel
                 if (Storage.SaveSortPermission)
                 {
                     var change = new Cyritia.Main.Mobile.SyncData.ShipmentChange();
-                    // Address type 0 writes the from-index, any other value the to-index.
-                    var valueType = item.NextShipment.CurrentStatusAddressType == 0
+                    // A pickup address type writes the from-index, a delivery one the to-index.
+                    var valueType = item.NextShipment.CurrentStatusAddressType == DataMobile.Shipment.AddressTypes.Pickup
                         ? Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_AddressIndexFrom
                         : Cyritia.Main.Mobile.SyncData.ShipmentChangeValue.CET_ChangeElementType.SHI_AddressIndexTo;
                     change.AddChangedValue(valueType, 0, 0, 0, 0, addressIndex);
                     await ServerProxy.SynchronizeWorker.AddShipmentChange(item.NextShipment, change, true);
                 }
 
-                if (item.NextShipment.CurrentStatusAddressType == 0)
+                if (item.NextShipment.CurrentStatusAddressType == DataMobile.Shipment.AddressTypes.Pickup)
                     item.NextShipment.SHI_AddressIndexFrom = addressIndex;
                 else
                     item.NextShipment.SHI_AddressIndexTo = addressIndex;

@@ -268,9 +268,9 @@ public class ServerProxy
     public void CreateNewOrder(Shipment shi)
     {
         // Marks the order and both addresses as changed so all three are uploaded.
-        shi.RegisterChange(0, null, "CreateNewOrder");
-        shi.AddressFrom.RegisterChange(0, null, "CreateNewOrder");
-        shi.AddressTo.RegisterChange(0, null, "CreateNewOrder");
+        shi.RegisterChange((int)SyncBase.PropertyNumbers.NewObjectClearAndIgnoreChanges, null, "CreateNewOrder");
+        shi.AddressFrom.RegisterChange((int)SyncBase.PropertyNumbers.NewObjectClearAndIgnoreChanges, null, "CreateNewOrder");
+        shi.AddressTo.RegisterChange((int)SyncBase.PropertyNumbers.NewObjectClearAndIgnoreChanges, null, "CreateNewOrder");
 
         // An unset order date falls back to the current time.
         shi.SHI_OrderDate = shi.SHI_OrderDate == default ? Time.Now : shi.SHI_OrderDate;

@@ -237,9 +237,9 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.SyncData.SocketV2
 				_syncInProgress = true;	
 				
 				var deviceChanges = _dataContainer.GetChanges(SyncBase.TypeOfChanges.Default, true);
-				// A change with PropertyNumber 0 makes a missing-id sync run first. If that sync
+				// A new object's change (NewObjectClearAndIgnoreChanges) makes a missing-id sync run first. If that sync
 				// fails, the whole pass is abandoned and nothing else is sent.
-				if (deviceChanges.Any(dc => dc.PropertyNumber == 0)) {
+				if (deviceChanges.Any(dc => dc.PropertyNumber == (int)SyncBase.PropertyNumbers.NewObjectClearAndIgnoreChanges)) {
 					var syncMissing  = Synchronize(true, false);
 						
 					if (!syncMissing) {
