@@ -129,46 +129,46 @@ public static class ImageManager
             // A 180 degree turn keeps width and height, so the bitmap is drawn onto a target of the
             // same size about its centre; for 1200x900 the pivot is (600, 450).
             case SKEncodedOrigin.BottomRight:
-                var rotated2 = new SKBitmap(bm.Width, bm.Height);
+                var rotated180 = new SKBitmap(bm.Width, bm.Height);
 
-                using (var surface = new SKCanvas(rotated2))
+                using (var surface = new SKCanvas(rotated180))
                 {
                     surface.RotateDegrees(180, bm.Width / 2, bm.Height / 2);
                     surface.DrawBitmap(bm, 0, 0);
                 }
 
-                return rotated2;
+                return rotated180;
 
             case SKEncodedOrigin.RightTop:
                 // A quarter turn swaps the sides, so a 1200x900 bitmap needs a new 900x1200
                 // target.
-                var rotated = new SKBitmap(bm.Height, bm.Width);
+                var rotated90 = new SKBitmap(bm.Height, bm.Width);
 
-                using (var surface = new SKCanvas(rotated))
+                using (var surface = new SKCanvas(rotated90))
                 {
                     // After moving the origin to the right edge and turning 90 degrees, the
                     // source's top-left lands at the target's top-right and the whole image stays
                     // within bounds.
-                    surface.Translate(rotated.Width, 0);
+                    surface.Translate(rotated90.Width, 0);
                     surface.RotateDegrees(90);
                     surface.DrawBitmap(bm, 0, 0);
                 }
 
-                return rotated;
+                return rotated90;
 
             case SKEncodedOrigin.LeftBottom:
-                var rotated1 = new SKBitmap(bm.Height, bm.Width);
+                var rotated270 = new SKBitmap(bm.Height, bm.Width);
 
-                using (var surface = new SKCanvas(rotated1))
+                using (var surface = new SKCanvas(rotated270))
                 {
                     // After moving the origin to the bottom edge and turning 270 degrees, the
                     // source's top-left lands at the target's bottom-left.
-                    surface.Translate(0, rotated1.Height);
+                    surface.Translate(0, rotated270.Height);
                     surface.RotateDegrees(270);
                     surface.DrawBitmap(bm, 0, 0);
                 }
 
-                return rotated1;
+                return rotated270;
         }
 
         // Any other origin, including mirrored ones, is returned unchanged.
