@@ -102,6 +102,8 @@ public class MessagesMapProfileTests(AppHarness app)
     public void AnEmptyMessageStaysAndCallDispatchDialsTheOffice()
     {
         LogIn();
+        // The chat page reads the office's dispatch number as it shows; the office comes with the first sync.
+        Assert.True(app.WaitFor(() => DependencyService.Get<ServerProxy>().DataContainer.Offices.Any(o => !string.IsNullOrEmpty(o.OFF_PhoneNoDispatch))), app.Log);
         var vm = (MessagesViewModel)Page<MessagesPage>("chat").BindingContext;
         var messages = DependencyService.Get<ServerProxy>().DataContainer.FreeTextMessages;
         var count = messages.Count;
