@@ -32,6 +32,23 @@ public class SyncDataTests
     static byte[] Bytes(DataContainer container, SerializeMethod method) =>
         container.SerializeV2(method, Android).GetBinaryData();
 
+    /// <summary>The container saved to a file and loaded back into a new one, as the app keeps its data.</summary>
+    static DataContainer ThroughTheFile(DataContainer saved)
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
+        try
+        {
+            Assert.True(saved.SaveToFile(path, Android));
+            var loaded = new DataContainer();
+            Assert.True(loaded.LoadFromFile(path, Android));
+            return loaded;
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     [Fact]
     public void FileRoundTrip_RestoresShipmentWithAddressPackagesAndStatusLog()
     {
@@ -61,30 +78,20 @@ public class SyncDataTests
         var saved = new DataContainer();
         saved.Shipments.Add(shipment);
         saved.ClearChanges(TypeOfClearChanges.Default, true);
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
-        try
-        {
-            Assert.True(saved.SaveToFile(path, Android));
-            var loaded = new DataContainer();
-            Assert.True(loaded.LoadFromFile(path, Android));
+        var loaded = ThroughTheFile(saved);
 
-            var back = Assert.Single(loaded.Shipments);
-            Assert.Equal(42, back.XXX_Id);
-            Assert.Equal("Acme", back.SHI_Customer);
-            Assert.Equal(12.5m, back.SHI_Weight);
-            Assert.Equal("Lund", back.AddressFrom.ADR_City);
-            Assert.Equal(new[] { 2, 3 }, back.ShipmentPackage.Select(p => p.SPA_Quantity).OrderBy(q => q));
-            var backLog = Assert.Single(back.ShipmentStatusLog);
-            Assert.Equal(7, backLog.SSL_SHS_Id);
-            Assert.Equal(log.SSL_LogTime, backLog.SSL_LogTime);
-            Assert.Same(back, backLog.Shipment);
-            Assert.True(Assert.Single(back.ShipmentStatus).SHS_Pickup);
-            Assert.Empty(loaded.GetChanges(TypeOfChanges.Default, true));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var back = Assert.Single(loaded.Shipments);
+        Assert.Equal(42, back.XXX_Id);
+        Assert.Equal("Acme", back.SHI_Customer);
+        Assert.Equal(12.5m, back.SHI_Weight);
+        Assert.Equal("Lund", back.AddressFrom.ADR_City);
+        Assert.Equal(new[] { 2, 3 }, back.ShipmentPackage.Select(p => p.SPA_Quantity).OrderBy(q => q));
+        var backLog = Assert.Single(back.ShipmentStatusLog);
+        Assert.Equal(7, backLog.SSL_SHS_Id);
+        Assert.Equal(log.SSL_LogTime, backLog.SSL_LogTime);
+        Assert.Same(back, backLog.Shipment);
+        Assert.True(Assert.Single(back.ShipmentStatus).SHS_Pickup);
+        Assert.Empty(loaded.GetChanges(TypeOfChanges.Default, true));
     }
 
     [Fact]
@@ -124,25 +131,15 @@ public class SyncDataTests
         statusType.DLC_CascadePickup = true;
         saved.DefaultStatusTypes.Add(statusType);
         saved.ClearChanges(TypeOfClearChanges.Default, true);
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
-        try
-        {
-            Assert.True(saved.SaveToFile(path, Android));
-            var loaded = new DataContainer();
-            Assert.True(loaded.LoadFromFile(path, Android));
+        var loaded = ThroughTheFile(saved);
 
-            var back = Assert.Single(loaded.Shipments);
-            Assert.Equal(0, Assert.Single(back.ShipmentLooseItem).DLB_StartingQuantity);
-            Assert.True(Assert.Single(back.ShipmentAttachment).DEA_Revoked);
-            Assert.True(Assert.Single(back.ShipmentConsignmentAddress).CAR_Revoked);
-            Assert.False(Assert.Single(loaded.DefaultDamageTypes).DAT_AvailableInMobileDevice);
-            Assert.True(Assert.Single(loaded.Queries).QUE_AskOnOrderPickup);
-            Assert.True(Assert.Single(loaded.DefaultStatusTypes).DLC_CascadePickup);
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var back = Assert.Single(loaded.Shipments);
+        Assert.Equal(0, Assert.Single(back.ShipmentLooseItem).DLB_StartingQuantity);
+        Assert.True(Assert.Single(back.ShipmentAttachment).DEA_Revoked);
+        Assert.True(Assert.Single(back.ShipmentConsignmentAddress).CAR_Revoked);
+        Assert.False(Assert.Single(loaded.DefaultDamageTypes).DAT_AvailableInMobileDevice);
+        Assert.True(Assert.Single(loaded.Queries).QUE_AskOnOrderPickup);
+        Assert.True(Assert.Single(loaded.DefaultStatusTypes).DLC_CascadePickup);
     }
 
     [Fact]
@@ -153,21 +150,11 @@ public class SyncDataTests
         saved.Shipments.Add(shipment);
         saved.ClearChanges(TypeOfClearChanges.Default, true);
         shipment.SHI_Customer = "Acme";
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
-        try
-        {
-            Assert.True(saved.SaveToFile(path, Android));
-            var loaded = new DataContainer();
-            Assert.True(loaded.LoadFromFile(path, Android));
+        var loaded = ThroughTheFile(saved);
 
-            var change = Assert.Single(loaded.GetChanges(TypeOfChanges.Default, true));
-            Assert.Equal((int)Shipment.PropertyNumbers.SHI_Customer, change.PropertyNumber);
-            Assert.Same(Assert.Single(loaded.Shipments), change.DataObject);
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var change = Assert.Single(loaded.GetChanges(TypeOfChanges.Default, true));
+        Assert.Equal((int)Shipment.PropertyNumbers.SHI_Customer, change.PropertyNumber);
+        Assert.Same(Assert.Single(loaded.Shipments), change.DataObject);
     }
 
     [Fact]
