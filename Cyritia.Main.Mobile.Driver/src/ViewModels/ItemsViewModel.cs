@@ -1611,14 +1611,11 @@ public class ItemsViewModel : BaseViewModel
         // Any earlier handler is replaced; it sets the status without opening pages again, then
         // unregisters.
         WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
-        if (!WeakReferenceMessenger.Default.IsRegistered<PodSavedMessage>(this))
+        WeakReferenceMessenger.Default.Register<PodSavedMessage>(this, async (r, m) =>
         {
-            WeakReferenceMessenger.Default.Register<PodSavedMessage>(this, async (r, m) =>
-            {
-                await SetStatusShipmentList(status.SHS_Id, selectedItems, true);
-                WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
-            });
-        }
+            await SetStatusShipmentList(status.SHS_Id, selectedItems, true);
+            WeakReferenceMessenger.Default.Unregister<PodSavedMessage>(this);
+        });
         var mode = status.SHS_Delivery ? ActionPageViewModel.PageMode.Delivery : status.SHS_Pickup ? ActionPageViewModel.PageMode.Pickup : ActionPageViewModel.PageMode.None;
         await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPageViewModel.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPageViewModel.NewStatusIsPickup)}={status.SHS_Pickup}&{nameof(ActionPageViewModel.NewStatusIsDelivery)}={status.SHS_Delivery}&{nameof(ActionPageViewModel.ModeStr)}={mode}");
     }
@@ -1630,16 +1627,13 @@ public class ItemsViewModel : BaseViewModel
 
         // Any earlier handler is replaced, as it holds an earlier selection and status.
         WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
-        if (!WeakReferenceMessenger.Default.IsRegistered<ActionPageCompletedMessage>(this))
+        WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>
         {
-            WeakReferenceMessenger.Default.Register<ActionPageCompletedMessage>(this, async (r, m) =>
-            {
-                // The handler unregisters before setting the status, so a second completion does
-                // not apply it again.
-                WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
-                await SetStatusShipmentList(statusId, selectedItems, true);
-            });
-        }
+            // The handler unregisters before setting the status, so a second completion does
+            // not apply it again.
+            WeakReferenceMessenger.Default.Unregister<ActionPageCompletedMessage>(this);
+            await SetStatusShipmentList(statusId, selectedItems, true);
+        });
 
         await Shell.Current.GoToAsync($"{nameof(ActionPage)}?{nameof(ActionPageViewModel.ItemIdJsonList)}={selectedIdsJson}&{nameof(ActionPageViewModel.ModeStr)}={ActionPageViewModel.PageMode.Pickup}");
     }
