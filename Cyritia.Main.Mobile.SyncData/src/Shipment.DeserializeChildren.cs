@@ -536,6 +536,19 @@ namespace Cyritia.Main.Mobile.SyncData
 
 					return af;
 
+				case Tables.ContainerItem:
+					if (_shipmentContainerItem.Contains(tableData.Key))
+					{
+						tableData.Exists = true;
+						return _shipmentContainerItem[tableData.Key];
+					}
+
+					tableData.Exists = false;
+					ContainerItem aj = new ContainerItem();
+					aj.SetIdentityFromKey(tableData.Key);
+
+					return aj;
+
 				case Tables.LooseItem:
 					if (_shipmentLooseItem.Contains(tableData.Key))
 					{

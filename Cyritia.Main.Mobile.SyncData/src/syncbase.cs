@@ -156,15 +156,15 @@ namespace Cyritia.Main.Mobile.SyncData
             }
             public bool IsVersionNewerThan(DeviceInformation other)
             {
-                if (Major < other.Major)
-                    return true;
                 if (Major > other.Major)
-                    return false;
-                if (Minor < other.Minor)
                     return true;
-                if (Minor > other.Minor)
+                if (Major < other.Major)
                     return false;
-                return Build < other.Build;
+                if (Minor > other.Minor)
+                    return true;
+                if (Minor < other.Minor)
+                    return false;
+                return Build > other.Build;
             }
             public static DeviceInformation Unknown()
             {
@@ -909,7 +909,7 @@ namespace Cyritia.Main.Mobile.SyncData
             }
             else if (!_changes.ContainsKey(propertyNumber))
                 return;
-            byte[] tmp = data;
+            byte[] tmp = data ?? new byte[0];
             int len = tmp.Length;
             bs.WriteData(Convert.ToByte(BinaryDataTypes.ByteArray)); // 1
             bs.WriteData(Convert.ToByte(propertyNumber)); // 1

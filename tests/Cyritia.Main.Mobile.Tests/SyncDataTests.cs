@@ -75,6 +75,7 @@ public class SyncDataTests
         log.SSL_SHS_Id = 7;
         log.SSL_LogTime = new DateTime(2025, 6, 1, 8, 30, 0, DateTimeKind.Local);
         shipment.ShipmentStatusLog.Add(log);
+        shipment.ShipmentContainerItem.Add(new ContainerItem { OFF_Id = 1, XXX_Id = 6, CON_Name = "Dock 4" });
         var saved = new DataContainer();
         saved.Shipments.Add(shipment);
         saved.ClearChanges(TypeOfClearChanges.Default, true);
@@ -91,6 +92,7 @@ public class SyncDataTests
         Assert.Equal(log.SSL_LogTime, backLog.SSL_LogTime);
         Assert.Same(back, backLog.Shipment);
         Assert.True(Assert.Single(back.ShipmentStatus).SHS_Pickup);
+        Assert.Equal("Dock 4", Assert.Single(back.ShipmentContainerItem).CON_Name);
         Assert.Empty(loaded.GetChanges(TypeOfChanges.Default, true));
     }
 
@@ -155,6 +157,36 @@ public class SyncDataTests
         var change = Assert.Single(loaded.GetChanges(TypeOfChanges.Default, true));
         Assert.Equal((int)Shipment.PropertyNumbers.SHI_Customer, change.PropertyNumber);
         Assert.Same(Assert.Single(loaded.Shipments), change.DataObject);
+    }
+
+    [Fact]
+    public void ImageTakenAway_ReachesTheServerAsEmpty()
+    {
+        var device = new DataContainer();
+        var shipment = ServerShipment(42);
+        device.Shipments.Add(shipment);
+        var damage = Create.CreateShipmentDamageObject();
+        damage.OFF_Id = 1;
+        damage.XXX_Id = 8;
+        damage.DAM_Image = [1, 2];
+        shipment.ShipmentDamage.Add(damage);
+        device.ClearChanges(TypeOfClearChanges.Default, true);
+        damage.DAM_Image = null;
+
+        var server = new DataContainer();
+        server.DeserializeV2(Bytes(device, SerializeMethod.ToServer), SerializeMethod.ToServer, new List<SyncBase>(), 1, 1, false, Android);
+        Assert.Empty(Assert.Single(Assert.Single(server.Shipments).ShipmentDamage).DAM_Image);
+    }
+
+    [Fact]
+    public void DeviceVersion_IsNewerWhenItsFirstDifferingPartIsHigher()
+    {
+        static DeviceInformation Version(int major, int minor, int build) => new() { Major = major, Minor = minor, Build = build };
+        Assert.True(Version(2, 0, 0).IsVersionNewerThan(Version(1, 9, 9)));
+        Assert.True(Version(1, 2, 0).IsVersionNewerThan(Version(1, 1, 9)));
+        Assert.True(Version(1, 1, 2).IsVersionNewerThan(Version(1, 1, 1)));
+        Assert.False(Version(1, 9, 9).IsVersionNewerThan(Version(2, 0, 0)));
+        Assert.False(Version(1, 1, 1).IsVersionNewerThan(Version(1, 1, 1)));
     }
 
     [Fact]
