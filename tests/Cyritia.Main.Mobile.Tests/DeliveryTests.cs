@@ -98,6 +98,22 @@ public class DeliveryTests(AppHarness app)
 
         app.Tap("(button) ›");
         Assert.True(app.WaitFor(() => Screen.CurrentPage is ItemDetailPage { BindingContext: ItemDetailViewModel { Item.Shipment.SHI_Id: 104 } }), app.Render());
+
+        // A shipment no longer on the phone (a late notification's) opens an empty page, also
+        // where new packages may not be added.
+        var mark = app.Log.Length;
+        var setting = app.OnUi(() => DependencyService.Get<Driver.CoreFunctionality.SyncData.ServerProxy>().DataContainer.Settings.First(s => s.SET_Name == "AddNewPackagePermission"));
+        app.OnUi(() => setting.SET_Value = "0");
+        try
+        {
+            app.OnUiAsync(() => Shell.Current.GoToAsync(nameof(ItemDetailPage), new Dictionary<string, object> { ["ItemId"] = "1-999" }));
+            app.Settle();
+        }
+        finally
+        {
+            app.OnUi(() => setting.SET_Value = "1");
+        }
+        Assert.Empty(app.Errors(mark));
         app.ResetToLogin();
     }
 

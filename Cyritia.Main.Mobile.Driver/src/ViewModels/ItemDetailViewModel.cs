@@ -204,7 +204,7 @@ public class ItemDetailViewModel : BaseViewModel
     /// <summary>
     /// A service-type value, when present, overrides the global scanning permission.
     /// </summary>
-    public bool AddPackageByScanningEnabled => Item.Shipment.SHI_ServiceTypeAllowAddPackage ?? Storage.AddPackageByScanningPermission;
+    public bool AddPackageByScanningEnabled => Item?.Shipment.SHI_ServiceTypeAllowAddPackage ?? Storage.AddPackageByScanningPermission;
     public bool PriceItemEnabled
     {
         get
@@ -649,7 +649,7 @@ public class ItemDetailViewModel : BaseViewModel
         // These statuses are offered in the status picker. Rejected statuses are left out because
         // rejecting has its own menu. Pickup and delivery statuses require their manual-change
         // permissions.
-        ShipmentStatuses = Item.Shipment.ShipmentStatus.ObjectItems.Where(sh => sh.SHS_UserOption && !sh.SHS_Rejected && (!sh.SHS_Pickup || Storage.ManualStatusChangePickUpPermission) && (!sh.SHS_Delivery || Storage.ManualStatusChangeDeliveryPermission)).ToList();
+        ShipmentStatuses = Item?.Shipment.ShipmentStatus.ObjectItems.Where(sh => sh.SHS_UserOption && !sh.SHS_Rejected && (!sh.SHS_Pickup || Storage.ManualStatusChangePickUpPermission) && (!sh.SHS_Delivery || Storage.ManualStatusChangeDeliveryPermission)).ToList();
     }
 
     public void SetAttachments(bool force = false)
