@@ -26,8 +26,10 @@ namespace Cyritia.Main.Mobile.Driver
             try
             {
                 // The index is swapped in only after the background build has finished, never
-                // while it is partly built.
-                _index = await CreateIndexAsync(items);
+                // while it is partly built, and together with the items it was built from.
+                var snapshot = items.ToList();
+                _index = await CreateIndexAsync(snapshot);
+                _items = snapshot;
             }
             catch (Exception exception)
             {
@@ -50,10 +52,8 @@ namespace Cyritia.Main.Mobile.Driver
                 {
                     // Ids in the index are positions in this snapshot, so _items must be replaced
                     // together with the index that was built from it.
-                    _items = items.ToList();
-
                     var id = 0;
-                    foreach (var item in _items)
+                    foreach (var item in items)
                     {
                         // Each label is cleaned of '.' and ',' so that Tokenize cannot split it.
                         // For example, label "Route name" with value "North.A" yields the keys

@@ -152,6 +152,9 @@ public class AppCoreTests : IDisposable
         var searcher = await Indexed(north, NewItem(2, s => s.SHI_ROU_Name = "South"));
 
         Assert.Equal(new[] { north }, searcher.Search("nort"));
+        // A rebuild that fails (an item without id) leaves the old index and its items.
+        await searcher.InitializeAsync([NewItem(3), new Item()]);
+        Assert.Equal(new[] { north }, searcher.Search("nort"));
     }
 
     [Theory]
