@@ -79,7 +79,7 @@ namespace Cyritia.Main.Mobile.Driver.Renderers
 
         public Func<Task> OnPinsReadyAction { get; set; }
 
-        public bool IsPinSelected { get; set; }
+        public bool IsPinSelected { get => (bool)GetValue(IsPinSelectedProperty); set => SetValue(IsPinSelectedProperty, value); }
 
         /// <summary>
         /// Radius is in kilometres; with no known position it falls back to the fixed centre with

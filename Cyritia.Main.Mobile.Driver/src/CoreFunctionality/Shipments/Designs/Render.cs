@@ -217,9 +217,9 @@ namespace Cyritia.Main.Mobile.Driver.CoreFunctionality.Shipments.Designs {
                         boxContentGrid.Children.Add(mainGrid);    
                     }
 
-                    // The right-side view gets an Auto column after the content. The same View
-                    // instance is added to every box, and MAUI lets a view have only one parent.
-                    if (settings.RightSideExtra != null) {
+                    // The right-side view gets an Auto column after the content. MAUI lets a view
+                    // have only one parent, so only the first box gets it.
+                    if (settings.RightSideExtra != null && boxIndex == 0) {
                         boxContentGrid.ColumnDefinitions.Add(new ColumnDefinition() {
                             Width = GridLength.Auto
                         });
