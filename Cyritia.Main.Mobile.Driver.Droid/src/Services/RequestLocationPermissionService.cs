@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Android;
 using Android.Content;
 using Android.Content.PM;
@@ -14,9 +15,9 @@ namespace Cyritia.Main.Mobile.Driver.Droid.Services
 {
     public class RequestLocationPermissionService : IRequestLocationPermissionService
     {
-        public bool EnsureGranted()
+        public async Task<bool> EnsureGranted()
         {
-            Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () => {
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () => {
                 await CoreFunctionality.Util.GetOrRequestPermissionAsync<Permissions.LocationAlways>(new Permissions.LocationAlways());
             });
             
